@@ -1,0 +1,10 @@
+namespace Jalnotec.Commerce.Core.Services.Interfaces
+{
+    public interface IPhoneDialerService
+    {
+        /// <summary>
+        /// Starts a phone call to the given number.
+        /// </summary>
+        void Dial(string number);
+    }
+}

@@ -1,0 +1,14 @@
+namespace Jalnotec.Commerce.Core.ViewModels
+{
+    /// <summary>
+    /// The outcome of the latest scan.
+    /// </summary>
+    public enum ScanState
+    {
+        Idle,
+
+        Success,
+
+        Fail
+    }
+}
