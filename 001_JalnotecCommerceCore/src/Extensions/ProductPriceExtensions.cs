@@ -37,7 +37,7 @@ namespace Jalnotec.Commerce.Core.Extensions
                 : productPrice.ExtendedUnitNetPriceDisplay;
         }
 
-        public static string GetUnitOfMeasure(this ProductPriceDto productPrice, bool shouldUseRealtimePricingForUnitOfMeasure, string defaultUnitOfMeasure)
+        public static string GetUnitOfMeasure(this ProductPriceDto productPrice, bool shouldUseRealtimePricingForUnitOfMeasure, string defaultUnitOfMeasure = null)
         {
             if (productPrice == null)
             {

@@ -346,7 +346,7 @@ namespace Jalnotec.Commerce.Core.Services
             await GetContentManagement(false, keys.Item1);
 
             //Call SCMS to switch content
-            var changeContentModeUri = CurrentCMSMode == CMSMode.Blipp ?
+            var changeContentModeUri = CurrentCMSMode == CMSMode.Classic ?
                 string.Format(SwitchContentModeFormatUri, newContentMode) :
                 string.Format(SwitchSpireContentModeFormatUri, newContentMode);
 
@@ -395,7 +395,7 @@ namespace Jalnotec.Commerce.Core.Services
             var responseString = await GetContentManagement(useCache, keys.Item1);
 
             //Blipp specific
-            if (CurrentCMSMode == CMSMode.Blipp)
+            if (CurrentCMSMode == CMSMode.Classic)
             {
                 // In Blipp mode the Spire response is replaced by the Blipp page for the same page
                 // name.
@@ -422,7 +422,7 @@ namespace Jalnotec.Commerce.Core.Services
             var csmsContent = DeserializeModel<PageContentManagement>(responseString, new WidgetConverter(), new ActionConverter(), new PageTypeConverter(), new PageWidgetTypeConverter());
             // Status 200 with page information selects Spire. Anything else selects Blipp, so
             // every later call depends on this order.
-            CurrentCMSMode = (csmsContent != null && csmsContent.StatusCode == 200 && csmsContent.PageInformation != null) ? CMSMode.Spire : CMSMode.Blipp;
+            CurrentCMSMode = (csmsContent != null && csmsContent.StatusCode == 200 && csmsContent.PageInformation != null) ? CMSMode.Spire : CMSMode.Classic;
             return responseString;
         }
         //Special case when there's no network available

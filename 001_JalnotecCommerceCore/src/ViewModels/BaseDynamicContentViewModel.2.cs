@@ -1,7 +1,6 @@
 namespace Jalnotec.Commerce.Core.ViewModels
 {
     using Jalnotec.Commerce.API.Models;
-    using Jalnotec.Commerce.API.Models.Enumerations;
     using Jalnotec.Commerce.API.Services.Interfaces;
     using Jalnotec.Commerce.Core.Services;
     using Jalnotec.Commerce.Core.Services.Interfaces;

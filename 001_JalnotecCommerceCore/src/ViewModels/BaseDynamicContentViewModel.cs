@@ -1,4 +1,3 @@
-using Jalnotec.Commerce.API.Models.ContentManagement.Navigation;
 using Jalnotec.Commerce.API.Models.ContentManagement.Pages;
 using Jalnotec.Commerce.API.Models.ContentManagement.Widgets;
 using Jalnotec.Commerce.API.Services.Interfaces;
@@ -795,7 +794,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
         {
             if (await platformService.DisplayAlertAsync(LocalizationConstants.Keyword.SignOut.Localized(), string.Empty,
                     LocalizationConstants.Keyword.OK.Localized(), LocalizationConstants.Keyword.Cancel.Localized()) ==
-                WorkResult.Ok)
+                AlertAction.Ok)
             {
                 trackingService.TrackEvent(new AnalyticsEvent(AnalyticsConstants.EventSignOut, ScreenName));
                 await DoSignOut();
@@ -856,7 +855,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
                     return;
                 }
 
-                var currentState = await authenticationService.IsAuthenticatedAsync() ? AccountState.SignedIn : AccountState.SignedOut;
+                var currentState = await authenticationService.IsAuthenticatedAsync() ? AccountState.Autenticated : AccountState.NotAuthenticated;
                 // Unless forced, an unchanged state is not reassigned, which avoids needless work
                 // in overriding setters.
                 if (!forceReload && CurrentAccountState == currentState)

@@ -5,6 +5,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
         /// <summary>
         /// Values start at 1.
         /// </summary>
+        None = 0,
         ListView = 1,
         GridView = 2
     }

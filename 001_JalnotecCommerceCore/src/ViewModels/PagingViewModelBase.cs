@@ -170,7 +170,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
             this.numberOfPages = pagination?.NumberOfPages ?? 0;
         }
 
-        protected void CreateModelList(IList<TModel> initialList)
+        protected void CreateModelList(IList<TModel> initialList = null)
         {
             this.ModelList = initialList == null
                 ? new MvxObservableCollection<TModel>()

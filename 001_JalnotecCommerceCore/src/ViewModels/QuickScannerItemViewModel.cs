@@ -7,7 +7,6 @@ namespace Jalnotec.Commerce.Core.ViewModels
     using Jalnotec.Commerce.API.Services.Interfaces;
     using Jalnotec.Commerce.Core.Extensions;
 	using Jalnotec.Commerce.Core.Helpers;
-    using Jalnotec.Commerce.Core.Models;
     using Jalnotec.Commerce.Core.Services.Constants;
 	using Jalnotec.Commerce.Core.Services;
     using Jalnotec.Commerce.Core.Services.Interfaces;

@@ -1,6 +1,4 @@
 using MvvmCross.ViewModels;
-using Jalnotec.Commerce.Core.Interfaces;
-using Jalnotec.Commerce.Core.Models;
 
 namespace Jalnotec.Commerce.Core.ViewModels
 {

@@ -522,7 +522,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
             var cameraAcessDenied = await websiteService.GetSiteMessage(SiteMessageConstants.NameMobileAppAlertCameraAcessDenied, SiteMessageConstants.DefaultMobileAppAlertCameraAcessDenied);
             var result = await platformService.DisplayAlertAsync(string.Empty, cameraAcessDenied, LocalizationConstants.Keyword.Settings.Localized(), LocalizationConstants.Keyword.Cancel.Localized());
             // Left is the Settings button, the first option passed to DisplayAlertAsync.
-            if (result == DialogResult.Left)
+            if (result == AlertAction.Ok)
             {
                 platformService.GoTo(AppGoToOptions.Settings);
             }
@@ -555,7 +555,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
         public async Task<ProductSettings> DisplayReloadSettingDialog()
         {
             var result = await platformService.DisplayAlertAsync(LocalizationConstants.Keyword.Error.Localized(), serverCommunicationErrorMessage, LocalizationConstants.Keyword.Retry.Localized(), null);
-            if (result == DialogResult.Left)
+            if (result == AlertAction.Ok)
             {
                 var productSettings = await settingsService.GetProductSettingsAsync();
                 return productSettings;
@@ -640,7 +640,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
         public virtual async Task DisplayNotSignedInAlert(string message, TabIndex tabIndex, BillToShipToSelectionMode selectionMode, bool reloadMainView)
         {
             var result = await platformService.DisplayAlertAsync(LocalizationConstants.Keyword.NotSignedIn.Localized(), message, LocalizationConstants.Keyword.SignIn.Localized(), LocalizationConstants.Keyword.Cancel.Localized());
-            if (result == DialogResult.Left)
+            if (result == AlertAction.Ok)
             {
                 // WillNotReloadMainViewModelAfterSignIn receives reloadMainView as is, so callers
                 // pass the value for the "will not reload" meaning.

@@ -4,7 +4,6 @@ namespace Jalnotec.Commerce.Core.ViewModels
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
-    using Jalnotec.Commerce.API.Helpers;
     using Jalnotec.Commerce.API.Models;
     using Jalnotec.Commerce.API.Services.Attributes;
     using Jalnotec.Commerce.API.Services.Interfaces;
@@ -222,7 +221,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
         {
             try
             {
-                var wishListSettings = await this.agw.GetWishListSettingAsync();
+                var wishListSettings = await this.settingsService.GetWishListSettingAsync();
                 // A null settings response is replaced with default settings, so later checks on
                 // WishListSettings have an object to read.
                 this.WishListSettings = wishListSettings ?? new WishListSettings();
@@ -593,7 +592,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
             {
                 string detailMessage = await this.websiteService.GetSiteMessage(SiteMessageConstants.NameAddToCartQuantityAdjusted, SiteMessageConstants.DefaultValueAddToCartQuantityAdjusted);
                 var userAlertResponse = await this.platformService.DisplayAlertAsync(string.Empty, detailMessage, LocalizationConstants.Keyword.OK.Localized());
-                if (userAlertResponse == CustomMessageButton.OK)
+                if (userAlertResponse == AlertAction.Ok)
                 {
                     this.platformService.DisplayToast(toastMessage);
                 }
@@ -614,7 +613,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
                     LocalizationConstants.Keyword.OK.Localized(),
                     LocalizationConstants.Keyword.Cancel.Localized());
 
-            if (userAlertResponse != CustomMessageButton.OK)
+            if (userAlertResponse != AlertAction.Ok)
             {
                 return;
             }
@@ -642,7 +641,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
                     LocalizationConstants.Keyword.OK.Localized(),
                     LocalizationConstants.Keyword.Cancel.Localized());
 
-            if (userAlertResponse != CustomMessageButton.OK)
+            if (userAlertResponse != AlertAction.Ok)
             {
                 return;
             }
@@ -677,7 +676,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
                 LocalizationConstants.Keyword.Cancel.Localized());
 
             // Cancelling the out-of-stock warning adds nothing to the cart.
-            if (userAlertResponse != CustomMessageButton.OK)
+            if (userAlertResponse != AlertAction.Ok)
             {
                 return;
             }

@@ -806,7 +806,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
                                                                                   LocalizationConstants.Keyword.OK.Localized(),
                                                                                   LocalizationConstants.Keyword.Cancel.Localized());
 
-                        if (alertAction == AlertAction.PositiveAction)
+                        if (alertAction == AlertAction.Ok)
                         {
                             trackingService.TrackEvent(new AnalyticsEvent(AnalyticsConstants.EventDeleteProduct, ScreenName)
                                 .WithProperty(AnalyticsConstants.EventPropertyListId, WishList.Id.ToString()));
@@ -1079,7 +1079,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
                     var qtyAdjustedMessage = await websiteService.GetSiteMessage(SiteMessageConstants.NameAddToCartQuantityAdjusted, SiteMessageConstants.DefaultValueAddToCartQuantityAdjusted);
                     var alertAction = await platformService.DisplayAlertAsync(string.Empty, qtyAdjustedMessage, LocalizationConstants.Keyword.OK.Localized(), null);
 
-                    if (alertAction == AlertAction.PositiveAction)
+                    if (alertAction == AlertAction.Ok)
                     {
                         platformService.DisplayToast(toastMessage, 3);
                     }
@@ -1358,7 +1358,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
                     LocalizationConstants.Keyword.OK.Localized(),
                     LocalizationConstants.Keyword.Cancel.Localized());
 
-                if (alertAction == AlertAction.PositiveAction)
+                if (alertAction == AlertAction.Ok)
                 {
                     await DoDeleteWishListLine(wishListLineViewModel.WishListLine);
                 }
@@ -1410,7 +1410,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
                 LocalizationConstants.Keyword.OK.Localized(),
                 LocalizationConstants.Keyword.Cancel.Localized());
 
-            if (alertAction == AlertAction.PositiveAction)
+            if (alertAction == AlertAction.Ok)
             {
                 if (WishList != null)
                 {
@@ -1439,7 +1439,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
                                                                       LocalizationConstants.Keyword.OK.Localized(),
                                                                       LocalizationConstants.Keyword.Cancel.Localized());
 
-            if (alertAction == AlertAction.PositiveAction)
+            if (alertAction == AlertAction.Ok)
             {
                 await DoAddWishListToCart();
             }
@@ -1453,7 +1453,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
                 LocalizationConstants.Keyword.OK.Localized(),
                 LocalizationConstants.Keyword.Cancel.Localized());
 
-            if (alertAction == AlertAction.PositiveAction)
+            if (alertAction == AlertAction.Ok)
             {
                 if (WishList != null)
                 {

@@ -129,7 +129,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
             await base.Initialize();
 
             // get settings
-            var wishListSettings = await agw.GetWishListSettingAsync();
+            var wishListSettings = await settingsService.GetWishListSettingAsync();
             // Treated as false when the settings call returns null, so a missing settings response
             // never enables editing.
             allowEditingOfWishLists = wishListSettings?.AllowEditingOfWishLists == true;
@@ -169,7 +169,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
             // there.
             var allowChangeWishlist = true;
 
-            if (presentationType == WishListInformationPresentationType.WishListInformation)
+            if (presentationType == WishListInformationPresentationType.Information)
             {
                 this.HeaderViewModel = new BaseNavigationHeaderViewModel
                 {
@@ -182,7 +182,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
 
                 // This branch dereferences wishList, so the WishListInformation presentation
                 // requires a list in the parameter.
-                var wishListSettings = await agw.GetWishListSettingAsync();
+                var wishListSettings = await settingsService.GetWishListSettingAsync();
                 // A list shared with this user is read-only here even when the site allows editing
                 // of lists.
                 allowChangeWishlist = wishListSettings?.AllowEditingOfWishLists == true && !wishList.IsSharedList;
@@ -305,7 +305,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
                 // Ask the user whether to discard the changes
                 var result = await platformService.DisplayAlertAsync(string.Empty, LocalizationConstants.Keyword.DiscardChanges.Localized(), LocalizationConstants.Keyword.Discard.Localized(), LocalizationConstants.Keyword.Cancel.Localized());
                 // Any other answer leaves the screen open with the edits kept.
-                if (result == Services.Interfaces.AlertAction.PositiveAction)
+                if (result == Services.Interfaces.AlertAction.Ok)
                 {
                     // Go back without updating the list information
                     await navigationService.Close(this, new WishListInformationViewModelResult());
@@ -359,7 +359,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
                     await navigationService.Close(this, new WishListInformationViewModelResult { UpdatedWishList = deserializedWishList.Model });
                 }
             }
-            else if (presentationType == WishListInformationPresentationType.WishListInformation)
+            else if (presentationType == WishListInformationPresentationType.Information)
             {
                 // With no edits, the update call is skipped and the screen just closes with the
                 // list unchanged.

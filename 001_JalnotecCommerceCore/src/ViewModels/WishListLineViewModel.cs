@@ -139,7 +139,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
                 {
                     AvailabilityValueText = SiteMessageConstants.ValueRealTimeInventoryLoadFail;
                 }
-                else if (availability.MessageType != SiteMessageType.Normal && !availability.RequiresRealTimeInventory)
+                else if (availability.MessageType != AvailabilityMessageType.None && !availability.RequiresRealTimeInventory)
                 {
                     AvailabilityValueText = Availability.Message;
                 }
@@ -258,7 +258,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
         {
             var result = await platformService.DisplayAlertAsync(LocalizationConstants.Keyword.RemoveItem.Localized(), LocalizationConstants.Keyword.RemoveItemInfoMessage.Localized(),
                 LocalizationConstants.Keyword.MaxCharacters.Localized(), LocalizationConstants.Keyword.Cancel.Localized());
-            if (result == Services.Interfaces.AlertAction.PositiveAction)
+            if (result == Services.Interfaces.AlertAction.Ok)
             {
                 WishListLine.QtyOrdered = 0;
 

@@ -212,7 +212,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Account
         {
             var desiredAccountState = await authenticationService.IsAuthenticatedAsync()
                                   ? AccountState.Autenticated
-                                  : AccountState.NotAutenticated;
+                                  : AccountState.NotAuthenticated;
 
             // Assigned only on change, to avoid redundant notifications.
             if (CurrentAccountState != desiredAccountState)

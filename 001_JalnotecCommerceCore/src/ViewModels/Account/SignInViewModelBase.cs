@@ -276,7 +276,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Account
 
 			// Texts set above apply at once. The prompt and link texts below follow once account
 			// settings arrive.
-			AccountSettings accountSettings = await this.agw.GetAccountSettingsAsync();
+			AccountSettings accountSettings = await this.settingsService.GetAccountSettingsAsync();
 			// The prompt reads "Email" only when UseEmailAsUserName is true. A null settings
 			// result falls back to "Username".
 			this.UserNamePromptText = accountSettings?.UseEmailAsUserName == true ? LocalizationConstants.Keyword.Email.Localized() : LocalizationConstants.Keyword.Username.Localized();

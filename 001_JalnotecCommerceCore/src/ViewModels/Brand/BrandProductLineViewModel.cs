@@ -119,7 +119,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Brand
             // The stored int is cast straight to the enum. NotSet means nothing was saved yet, and
             // the screen then defaults to grid.
             ListPresentationMode = (ListPresentationMode)localStorageService.LoadInt(ListPresentationModePreferenceKey);
-            if (ListPresentationMode == ListPresentationMode.NotSet)
+            if (ListPresentationMode == ListPresentationMode.None)
             {
                 ListPresentationMode = ListPresentationMode.GridView;
             }

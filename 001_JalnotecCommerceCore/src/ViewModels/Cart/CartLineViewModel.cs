@@ -370,7 +370,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Cart
                     Localized(Keyword.Cancel)
                 );
 
-            if (action == AlertAction.OK)
+            if (action == AlertAction.Ok)
             {
                 // Zero is written and the handler raised only after the user confirms.
                 cartLine.QtyOrdered = decimal.Zero;

@@ -220,7 +220,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Cart
 		{
 			try
 			{
-				var webCartSettings = await agw.GetCartSettingAsync();
+				var webCartSettings = await settingsService.GetCartSettingAsync();
 				
 				CartSettings = webCartSettings ?? new CartSettings();
 			}

@@ -8,6 +8,7 @@ using System.Linq.Expressions;
 namespace Jalnotec.Commerce.Core.ViewModels.Checkout
 {
     using Jalnotec.Commerce.Core.ViewModels.Account.BillToShipTo;
+    using Cart = Jalnotec.Commerce.API.Models.Cart;
 
     /// <summary>
     /// Base for one checkout section. Prepare must run before any member that reads the order,

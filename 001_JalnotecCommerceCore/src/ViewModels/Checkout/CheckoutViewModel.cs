@@ -681,7 +681,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Checkout
         {
             var alertResult = await platformService.DisplayAlertAsync(string.Empty, LocalizationConstants.Keyword.CancelCheckout.Localized(), LocalizationConstants.Keyword.OK.Localized(), LocalizationConstants.Keyword.Cancel.Localized());
 
-            if (alertResult == AlertResult.Positive)
+            if (alertResult == AlertAction.Ok)
             {
                 UnsubscribeFromEventHandlers();
                 await navigationService.Close(this);

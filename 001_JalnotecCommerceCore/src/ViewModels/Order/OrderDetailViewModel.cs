@@ -584,6 +584,9 @@ namespace Jalnotec.Commerce.Core.ViewModels.Order
 			this.currentOrder = parameter;
         }
 
+		// The order's lines come in one response, so there is no further page to load.
+		protected override Task LoadMore() => Task.CompletedTask;
+
 		/// <summary>
 		/// Initializes this instance.
 		/// </summary>
@@ -597,7 +600,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Order
 
 			// Settings must be loaded before LoadOrder. The reorder visibility check and the
 			// ShowWebOrderNumber, ShowPoNumber and ShowTermsCode flags read OrderSettings.
-			var settings = await this.agw.GetSettingsAsync();
+			var settings = await this.settingsService.GetSettingsAsync();
 			OrderSettings = settings?.SettingsCollection?.OrderSettings;
 
 			await this.LoadOrder();

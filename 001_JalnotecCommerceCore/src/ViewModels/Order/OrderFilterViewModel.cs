@@ -1,4 +1,3 @@
-using Jalnotec.Commerce.API.Constants;
 using Jalnotec.Commerce.API.Services.Interfaces;
 using Jalnotec.Commerce.Core.Services;
 using Jalnotec.Commerce.Core.Services.Constants;

@@ -1,4 +1,3 @@
-using Jalnotec.Commerce.API.Extensions;
 using Jalnotec.Commerce.API.Models;
 using Jalnotec.Commerce.API.Services.Interfaces;
 using Jalnotec.Commerce.Core.Services.Constants;

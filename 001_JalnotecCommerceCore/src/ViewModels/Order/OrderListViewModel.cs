@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Jalnotec.Commerce.API.Helpers;
 using Jalnotec.Commerce.API.Models;
 using Jalnotec.Commerce.API.Models.Parameters;
 using Jalnotec.Commerce.API.Models.Results;
@@ -231,7 +230,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Order
             await base.Initialize();
 
             // Loaded before the first page so the order display settings apply to it.
-            var settings = await settingsProvider.GetSettingsAsync();
+            var settings = await settingsService.GetSettingsAsync();
             OrderSettings = settings?.SettingsCollection?.OrderSettings;
 
             await LoadOrders();

@@ -42,7 +42,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Order
             trackingService.TrackEvent(analyticsEvent);
 
             var alertAction = await platformService.DisplayAlertAsync(string.Empty, LocalizationConstants.Keyword.AddOrderContentToCart.Localized(), LocalizationConstants.Keyword.OK.Localized(), LocalizationConstants.Keyword.Cancel.Localized());
-            if (alertAction == Services.Interfaces.AlertAction.OK)
+            if (alertAction == Services.Interfaces.AlertAction.Ok)
             {
                 await ReorderAllProducts();
             }

@@ -10,10 +10,8 @@ using Jalnotec.Commerce.Core.Extensions;
 using Jalnotec.Commerce.Core.Helpers;
 using Jalnotec.Commerce.Core.Services;
 using Jalnotec.Commerce.Core.Services.Constants;
-using Jalnotec.Commerce.Core.Services.Facades.Interfaces;
 using Jalnotec.Commerce.Core.Services.Interfaces;
 using Jalnotec.Commerce.Core.ViewModels.Account.BillToShipTo.Confirmation;
-using Jalnotec.Commerce.Core.ViewModels.Images;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
@@ -395,14 +393,14 @@ namespace Jalnotec.Commerce.Core.ViewModels.Products
 
             // Unspecified falls back to list view.
             ListPresentationMode = (ListPresentationMode) localStorageService.LoadInt(ListPresentationModePreferenceKey);
-            if (ListPresentationMode == ListPresentationMode.Unspecified)
+            if (ListPresentationMode == ListPresentationMode.None)
                 ListPresentationMode = ListPresentationMode.ListView;
 
             // Both settings are loaded before the first load, because GetProductsParameters reads
             // accountSettings and the pricing and inventory steps read productSettings without a
             // null check.
             productSettings = await GetProductSettings();
-            accountSettings = await agw.GetAccountSettingsAsync();
+            accountSettings = await settingsService.GetAccountSettingsAsync();
 
             // Search lists do not load here; they wait for a query from the search bar. Every
             // other list type loads page 1 straight away.
@@ -867,7 +865,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Products
             {
                 var productPricingEnabled = (await appConfigurationService.ProductPricingEnabled()) ?? false;
                 var productAvailabilityEnabled = this.productSettings.ShowInventoryAvailability;
-                var inventoryPerWarehouseButton = Utils.IsInventoryPerWarehouseButtonShownAsync(this.productSettings);
+                var inventoryPerWarehouseButton = Helpers.Utils.IsInventoryPerWarehouseButtonShownAsync(this.productSettings);
                 RealTimeSupport? realTimeSupport = await appConfigurationService.GetRealtimeSupportType();
 
                 foreach (var productListItemViewModel in productViewModels)
@@ -1102,7 +1100,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Products
         private void UpdateInventoryMessaging(ProductListItemViewModel productListItemViewModel)
         {
             var productAvailabilityEnabled = this.productSettings.ShowInventoryAvailability;
-            var inventoryPerWarehouseButton = Utils.IsInventoryPerWarehouseButtonShownAsync(this.productSettings);
+            var inventoryPerWarehouseButton = Helpers.Utils.IsInventoryPerWarehouseButtonShownAsync(this.productSettings);
 
             var showInventoryAvailability = false;
             var showWarehouseInventoryButton = false;

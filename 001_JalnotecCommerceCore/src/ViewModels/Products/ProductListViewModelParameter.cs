@@ -2,6 +2,8 @@ using Jalnotec.Commerce.API.Models;
 
 namespace Jalnotec.Commerce.Core.ViewModels.Products
 {
+    using Brand = Jalnotec.Commerce.API.Models.Brand;
+
     /// <summary>
     /// Says how a product list was reached; ListType chooses which of the other fields apply.
     /// </summary>

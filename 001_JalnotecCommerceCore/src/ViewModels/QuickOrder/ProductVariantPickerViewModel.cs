@@ -105,7 +105,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.QuickOrder
                     LocalizationConstants.Keyword.Cancel.Localized());
                 // Retry runs the reload again without awaiting it; any other answer than positive
                 // or cancel leaves the screen open with no data.
-                if (responseAction == AlertAction.PositiveAction)
+                if (responseAction == AlertAction.Ok)
                 {
                     ReloadData();
                 }

@@ -579,7 +579,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Quote
             {
                 // checkoutAttempt is false, and the prompt points at the cart tab with
                 // unrestricted bill-to/ship-to selection.
-                await DisplayNotSignedInAlert(LocalizationConstants.Keyword.SignInBeforeCheckout.Localized(), TabIndex.Cart, BillToShipToSelectionMode.UnrestrictedLoginBillToShipToSelection, checkoutAttempt: false);
+                await DisplayNotSignedInAlert(LocalizationConstants.Keyword.SignInBeforeCheckout.Localized(), TabIndex.Cart, BillToShipToSelectionMode.UnrestrictedLoginBillToShipToSelection, reloadMainView: false);
             }
         }
 

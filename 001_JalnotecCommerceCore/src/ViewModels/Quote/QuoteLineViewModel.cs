@@ -98,14 +98,14 @@ namespace Jalnotec.Commerce.Core.ViewModels.Quote
                             for (int i = 0; i < quoteLine.Pricing.UnitListBreakPrices.Count; i++)
                             {
 
-                                var value = new QuoteLinePricingCellViewModel
+                                var cell = new QuoteLinePricingCellViewModel
                                 {
                                     Qty = quoteLine.Pricing.UnitListBreakPrices[i].BreakQtyDisplay,
                                     Price = quoteLine.Pricing.UnitListBreakPrices[i].BreakPriceDisplay
                                 };
                                 if (i < quoteLine.Pricing.UnitListBreakPrices.Count - 1)
                                 {
-                                    value.Qty += " - " + quoteLine.Pricing.UnitListBreakPrices[i + 1].BreakQtyDisplay;
+                                    cell.Qty += " - " + quoteLine.Pricing.UnitListBreakPrices[i + 1].BreakQtyDisplay;
                                 }
                                 else
                                 {
@@ -115,14 +115,14 @@ namespace Jalnotec.Commerce.Core.ViewModels.Quote
                                     {
                                         // decimal.Round with no digits gives a whole number and
                                         // rounds halves to even, so 98.5 shows as 98.
-                                        value.Qty = string.Format("{0} - {1}", value.Qty, decimal.Round(quoteLine.PricingRfq.PriceBreaks[i].EndQty.Value));
+                                        cell.Qty = string.Format("{0} - {1}", cell.Qty, decimal.Round(quoteLine.PricingRfq.PriceBreaks[i].EndQty.Value));
                                     }
                                     else
                                     {
-                                        value.Qty += "+";
+                                        cell.Qty += "+";
                                     }
                                 }
-                                QuoteLinePricingViewModel.Pricing.Add(value);
+                                QuoteLinePricingViewModel.Pricing.Add(cell);
                             }
                         }
                     }

@@ -231,7 +231,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Quote
       SettupQuoteActionsViewModel();
       HasFiltered = false;
 
-      var quoteSettings = await GetQuoteSettingAsync();
+      var quoteSettings = await websiteService.GetQuoteSettingAsync();
       JobQuoteEnabled = quoteSettings != null && quoteSettings.JobQuoteEnabled;
       var session = await sessionService.GetCurrentSession();
       IsSalesPerson = session != null && session.IsSalesPerson;

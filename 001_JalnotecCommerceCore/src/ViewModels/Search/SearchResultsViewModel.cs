@@ -1,17 +1,9 @@
-using Jalnotec.Commerce.Core.Models;
 using Jalnotec.Commerce.Core.Services;
 using Jalnotec.Commerce.Core.Services.Constants;
-using Jalnotec.Commerce.Core.Services.Contracts;
-using Jalnotec.Commerce.Core.Services.Repositories;
 using Jalnotec.Commerce.Core.ViewModels.Base;
-using Jalnotec.Commerce.Core.ViewModels.Catalog;
-using Jalnotec.Commerce.Core.ViewModels.Common;
 using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
-using Jalnotec.Commerce.Core.Services.Models;
-using Jalnotec.Commerce.Core.Services.Messages;
-using Jalnotec.Commerce.Utils.Tools.Extensions.Services;
 
 namespace Jalnotec.Commerce.Core.ViewModels.Search
 {

@@ -453,7 +453,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Search
 
             // Shows the initial query without raising the change event, so no autocomplete request
             // starts for it.
-            SearchBarViewModel.UpdateSearchText(initialSearchQuery, raiseSearchQueryChanged: false);
+            SearchBarViewModel.UpdateSearchText(initialSearchQuery, shouldEmitEvent: false);
             SearchBarViewModel.OnSearchQueryChanged += OnSearchQueryChanged;
         }
 
@@ -679,7 +679,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Search
                         CellGroupViewModel productGroupViewModel = new CellGroupViewModel();
                         // This rewrites the product image URLs in place on the result object. The
                         // same result is later passed to analytics, which reads only the counts.
-                        result.Products.ForEach(x => x.Image = x.Image.MakeImageUrl(mobileCell: true));
+                        result.Products.ForEach(x => x.Image = x.Image.MakeImageUrl(true));
                         productGroupViewModel.Cells = new MvxObservableCollection<object>(result.Products);
                         sectionViewModels.Add(productGroupViewModel);
                     }
@@ -917,7 +917,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Search
 
             // Shows the barcode in the search bar without raising the change event, so no
             // autocomplete starts for it.
-            SearchBarViewModel.UpdateSearchText(scanResult.BarcodeData, raiseSearchQueryChanged: false);
+            SearchBarViewModel.UpdateSearchText(scanResult.BarcodeData, shouldEmitEvent: false);
             HideScanner();
             await OnSearch(scanResult.BarcodeData);
 

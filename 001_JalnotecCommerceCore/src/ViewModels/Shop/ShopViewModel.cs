@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Jalnotec.Commerce.API.Models.ContentManagement.Widgets;
 using Jalnotec.Commerce.API.Services.Interfaces;
-using Jalnotec.Commerce.Core.Models;
 using Jalnotec.Commerce.Core.Services;
 using Jalnotec.Commerce.Core.Services.Constants;
 using Jalnotec.Commerce.Core.Services.Interfaces;
@@ -42,7 +41,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Shop
 
         protected override string WebsitePath { get; } = "/";
         protected override bool ShouldHandlingQuickOrderQuickAction { get; } = true;
-        protected override ContentType? PageContentType { get; } = Models.ContentType.Shop;
+        protected override ContentType? PageContentType { get; } = ContentType.Shop;
 
         public ShopViewModel(IWebsiteService websiteService, IAppConfigurationService appConfigurationService, ITrackingService trackingService, IClientService clientService, IDeviceService deviceService, INetworkService networkService, IPlatformService platformService, IMvxNavigationService navigationService, ICartLineService cartLineService, ILocalStorageService localStorageService, IContentConfigurationService contentConfigurationService, ILocatorService locatorService, IAuthenticationService authenticationService, IAdminAuthenticationService adminAuthenticationService, INavigationState navigationState, IMvxMessenger messenger, ISettingsService settingsService, IBiometricAuthenticationService biometricAuthenticationService, ISessionService sessionService) : base(websiteService, appConfigurationService, trackingService, clientService, deviceService, networkService, platformService, navigationService, cartLineService, localStorageService, contentConfigurationService, locatorService, authenticationService, adminAuthenticationService, messenger, navigationState, settingsService, biometricAuthenticationService, sessionService)
         {

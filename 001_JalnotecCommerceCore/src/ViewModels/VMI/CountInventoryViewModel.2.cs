@@ -1,6 +1,5 @@
 using Jalnotec.Commerce.API.Models;
 using Jalnotec.Commerce.API.Services.Interfaces;
-using Jalnotec.Commerce.Core.Models;
 using Jalnotec.Commerce.Core.Services;
 using Jalnotec.Commerce.Core.Services.Constants;
 using Jalnotec.Commerce.Core.Services.Interfaces;

@@ -1,6 +1,5 @@
 using Jalnotec.Commerce.API.Models;
 using Jalnotec.Commerce.API.Models.ContentManagement.Widgets;
-using Jalnotec.Commerce.API.Services.Exceptions;
 using Jalnotec.Commerce.API.Services.Interfaces;
 using Jalnotec.Commerce.Core.Services;
 using Jalnotec.Commerce.Core.Services.Constants;

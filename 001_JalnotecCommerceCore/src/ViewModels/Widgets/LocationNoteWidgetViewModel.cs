@@ -1,7 +1,6 @@
 using Jalnotec.Commerce.API.Models;
 using Jalnotec.Commerce.API.Models.ContentManagement.Widgets;
 using Jalnotec.Commerce.API.Services.Interfaces;
-using Jalnotec.Commerce.Core.Model.Types;
 using Jalnotec.Commerce.Core.Services;
 using Jalnotec.Commerce.Core.Services.Constants;
 using Jalnotec.Commerce.Core.Services.Interfaces;

@@ -381,7 +381,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.QuickOrder
                 {
                     // Manual input mode uses a different row layout that carries the action button
                     // bound further down.
-                    int layout = hostingFragment.ViewModel.ScanningMode == ScanningMode.ManualInput ? Resource.Layout.listitem_quickorder_manulainput_productview : Resource.Layout.listitem_quickorder_productview;
+                    int layout = hostingFragment.ViewModel.ScanningMode == ScanningMode.Count ? Resource.Layout.listitem_quickorder_manulainput_productview : Resource.Layout.listitem_quickorder_productview;
                     result = (MvxFrameControl) base.GetBindableView(convertView, item, parent, layout);
                     result.DataContext = item;
 
@@ -420,7 +420,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.QuickOrder
 
                     //setup action button
                     
-                    if (hostingFragment.ViewModel.ScanningMode == ScanningMode.ManualInput)
+                    if (hostingFragment.ViewModel.ScanningMode == ScanningMode.Count)
                     {
                         var actionButton = result.FindViewById<SvgImageButton>(Resource.Id.quickscanner_manualinput_action);
                         var bindingSet = result.CreateBindingSet<MvxFrameControl, QuickScannerItemViewModel>();

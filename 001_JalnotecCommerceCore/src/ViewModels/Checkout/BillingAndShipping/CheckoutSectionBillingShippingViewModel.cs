@@ -242,7 +242,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Checkout.BillingAndShipping
             // reads hasWillCall, cartSettings and the information texts when it builds the cells.
             this.hasWillCall = await this.appConfigurationService.HasWillCall();
 
-            var settings = await this.agw.GetSettingsAsync();
+            var settings = await this.settingsService.GetSettingsAsync();
             this.cartSettings = settings?.SettingsCollection?.CartSettings;
 
             if (settings?.SettingsCollection?.CustomerSettings != null)

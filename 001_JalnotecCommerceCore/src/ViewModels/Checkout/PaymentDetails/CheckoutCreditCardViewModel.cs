@@ -2,6 +2,8 @@ using Jalnotec.Commerce.API.Models;
 
 namespace Jalnotec.Commerce.Core.ViewModels.Checkout.PaymentDetails
 {
+    using Cart = Jalnotec.Commerce.API.Models.Cart;
+
     /// <summary>
     /// Returned when the card entry screen closes; it says whether the user cancelled and whether
     /// the card was valid.

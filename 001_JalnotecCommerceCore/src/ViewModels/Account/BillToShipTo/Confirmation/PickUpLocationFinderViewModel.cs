@@ -12,7 +12,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Account.BillToShipTo.Confirmation
     using Jalnotec.Commerce.API.Services.Interfaces;
     using Jalnotec.Commerce.Core.Services;
     using Jalnotec.Commerce.Core.Services.Interfaces;
-    using Jalnotec.Commerce.Core.Utilities;
+    using Constants = Jalnotec.Commerce.Core.Services.Constants;
 
     using Logger = Jalnotec.Commerce.Utils.Logger.Logger;
     using MvvmCross.Commands;
@@ -509,8 +509,8 @@ namespace Jalnotec.Commerce.Core.ViewModels.Account.BillToShipTo.Confirmation
                     {
                         string messageText = Constants.LocalizationConstants.Keyword.TurnOnYourLocationSettingsFor.Localized() + " " + deviceService.ApplicationName;
 
-                        AlertActionResult result = await platformService.DisplayAlertAsync(string.Empty, messageText, Constants.LocalizationConstants.Keyword.GoToSettings.Localized(), Constants.LocalizationConstants.Keyword.Cancel.Localized()).ConfigureAwait(false);
-                        if (result == AlertActionResult.PositiveClick)
+                        AlertAction result = await platformService.DisplayAlertAsync(string.Empty, messageText, Constants.LocalizationConstants.Keyword.GoToSettings.Localized(), Constants.LocalizationConstants.Keyword.Cancel.Localized()).ConfigureAwait(false);
+                        if (result == AlertAction.Ok)
                         {
                             platformService.GoTo(AppGoToOptions.LocationSettings);
                         }

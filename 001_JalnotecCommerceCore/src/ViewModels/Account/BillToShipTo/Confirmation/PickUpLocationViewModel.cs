@@ -8,7 +8,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Account.BillToShipTo.Confirmation
     using Jalnotec.Commerce.API.Models;
     using Jalnotec.Commerce.Core.Services;
     using Jalnotec.Commerce.Core.Services.Interfaces;
-    using Jalnotec.Commerce.Core.Utilities;
+    using Constants = Jalnotec.Commerce.Core.Services.Constants;
 
     using MvvmCross.Commands;
 

@@ -1,0 +1,8 @@
+namespace Jalnotec.Commerce.API.Models.ContentManagement.Widgets
+{
+    public enum ActionsWidgetLayout
+    {
+        List,
+        Grid
+    }
+}

@@ -1,0 +1,10 @@
+namespace Jalnotec.Commerce.API.Models.ContentManagement.Widgets
+{
+    public enum ProductCarouselType
+    {
+        FeaturedCategory,
+        TopSellers,
+        RecentlyViewed,
+        WebsiteCrossSell
+    }
+}

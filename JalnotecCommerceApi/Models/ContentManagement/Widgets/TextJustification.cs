@@ -1,0 +1,9 @@
+namespace Jalnotec.Commerce.API.Models.ContentManagement.Widgets
+{
+    public enum TextJustification
+    {
+        Left,
+        Center,
+        Right
+    }
+}

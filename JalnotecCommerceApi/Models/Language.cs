@@ -1,0 +1,18 @@
+namespace Jalnotec.Commerce.API.Models
+{
+    using System;
+
+    /// <summary>
+    /// A language the website offers.
+    /// </summary>
+    public class Language : BaseModel
+    {
+        public Guid Id { get; set; }
+
+        public string LanguageCode { get; set; }
+
+        public string Description { get; set; }
+
+        public bool IsDefault { get; set; }
+    }
+}

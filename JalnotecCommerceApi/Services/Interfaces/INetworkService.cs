@@ -1,0 +1,10 @@
+namespace Jalnotec.Commerce.API.Services.Interfaces
+{
+    /// <summary>
+    /// Device service: whether the device has a network connection.
+    /// </summary>
+    public interface INetworkService
+    {
+        bool IsOnline();
+    }
+}

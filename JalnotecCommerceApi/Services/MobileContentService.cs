@@ -1,0 +1,37 @@
+namespace Jalnotec.Commerce.API.Services
+{
+    using System;
+    using System.Threading.Tasks;
+    using Jalnotec.Commerce.API.Services.Interfaces;
+    using Newtonsoft.Json;
+    using Newtonsoft.Json.Linq;
+
+    /// <summary>
+    /// Reads pages of the mobile content server: GET /api/v1/mobilecontent/pages/{pageKey}.
+    /// </summary>
+    public class MobileContentService : ServiceBase, IMobileContentService
+    {
+        private const string PageUriFormat = "/api/v1/mobilecontent/pages/{0}";
+
+        public MobileContentService(IClientService clientService, INetworkService networkService, ITrackingService trackingService, ICacheService cacheService)
+            : base(clientService, networkService, trackingService, cacheService)
+        {
+        }
+
+        public async Task<string> GetPageContenManagmentString(string pageKey, bool useCache)
+        {
+            if (string.IsNullOrEmpty(pageKey))
+            {
+                return null;
+            }
+
+            var url = string.Format(PageUriFormat, Uri.EscapeDataString(pageKey));
+            // Read as a JSON tree so the page text is handed over unchanged in content.
+            var page = useCache
+                ? await GetAsyncWithCachedResponse<JToken>(url).ConfigureAwait(false)
+                : await GetAsyncNoCache<JToken>(url).ConfigureAwait(false);
+
+            return page?.ToString(Formatting.None);
+        }
+    }
+}
