@@ -27,6 +27,7 @@ namespace JalnotecCommerce.Tests
     {
         private static readonly object ServerLock = new object();
         private static WebApplication server;
+        private static string signInRequiredUrl;
 
         public static string ServerUrl { get; private set; }
 
@@ -58,6 +59,27 @@ namespace JalnotecCommerce.Tests
             }
         }
 
+        /// <summary>A second store on its own port whose settings require sign-in to browse.</summary>
+        public static string StartSignInRequiredServer()
+        {
+            lock (ServerLock)
+            {
+                if (signInRequiredUrl == null)
+                {
+                    var listener = new TcpListener(IPAddress.Loopback, 0);
+                    listener.Start();
+                    var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                    listener.Stop();
+                    signInRequiredUrl = $"http://127.0.0.1:{port}";
+                    Environment.SetEnvironmentVariable("COMMERCESERVER_SIGNIN_REQUIRED", "1");
+                    var second = CommerceServer.Server.Build(signInRequiredUrl);
+                    Environment.SetEnvironmentVariable("COMMERCESERVER_SIGNIN_REQUIRED", null);
+                    second.StartAsync().GetAwaiter().GetResult();
+                }
+                return signInRequiredUrl;
+            }
+        }
+
         /// <summary>Registers everything as Setup and CoreApp do, then runs AppStart.</summary>
         public async Task<AppHarness> Start()
         {
@@ -84,6 +106,13 @@ namespace JalnotecCommerce.Tests
             app.Initialize();
             await ioc.Resolve<IMvxAppStart>().StartAsync();
             return this;
+        }
+
+        /// <summary>Signs in through the API as a job that needs a signed-in user would find it.</summary>
+        public async Task SignIn(string userName = "buyer1", string password = "Password1")
+        {
+            var (success, _) = await this.Resolve<IAuthenticationService>().LogInAsync(userName, password);
+            Assert.True(success, "sign-in failed");
         }
 
         public T Current<T>() where T : class => this.Navigation.CurrentViewModel as T;

@@ -1,6 +1,10 @@
 using System.Linq;
 using System.Threading.Tasks;
+using Jalnotec.Commerce.API.Models.ContentManagement.Widgets;
 using Jalnotec.Commerce.API.Services.Interfaces;
+using Jalnotec.Commerce.Core.ViewModels.Account;
+using Jalnotec.Commerce.Core.ViewModels.Categories;
+using Jalnotec.Commerce.Core.ViewModels.Widgets;
 using Jalnotec.Commerce.Core.ViewModels;
 using Jalnotec.Commerce.Core.ViewModels.Menu;
 using Jalnotec.Commerce.Core.ViewModels.Settings;
@@ -9,7 +13,7 @@ using Xunit;
 
 namespace JalnotecCommerce.Tests
 {
-    /// <summary>Jobs 1 and 2: picking the store domain, then preload and routing.</summary>
+    /// <summary>Jobs 1, 2, 3 and 10: the store domain, preload and routing, the landing page, the shop home.</summary>
     [Collection("App")]
     public class StartTests
     {
@@ -53,6 +57,43 @@ namespace JalnotecCommerce.Tests
 
             app.Current<MainViewModel>().ShowShop(1);
             await AppHarness.Until(() => app.Current<ShopViewModel>() != null);
+        }
+
+        [Fact]
+        public async Task SignInRequiredStoreShowsLandingPageThatLeadsToSignIn()
+        {
+            var app = new AppHarness();
+            app.LocalStorage["DomainKey"] = AppHarness.StartSignInRequiredServer();
+            await app.Start();
+            await AppHarness.Until(() => app.Current<LandingScreenViewModel>() != null);
+            Assert.DoesNotContain(app.Navigation.Requests, r => r.ViewModelType == typeof(MainViewModel));
+
+            var landing = app.Current<LandingScreenViewModel>();
+            await landing.SignInCommand.ExecuteAsync();
+            Assert.NotNull(app.Current<SignInViewModel>());
+        }
+
+        [Fact]
+        public async Task ShopShowsTheCmsWidgetsInOrderAndAnActionOpensItsScreen()
+        {
+            var app = new AppHarness();
+            app.LocalStorage["DomainKey"] = StartServer();
+            await app.Start();
+            await AppHarness.Until(() => app.Current<MainViewModel>() != null);
+            app.Current<MainViewModel>().ShowShop(1);
+            var shop = app.Current<ShopViewModel>();
+            await AppHarness.Until(() => shop.DataSource.Count > 0);
+
+            var kinds = shop.DataSource.Select(w => w.GetType()).ToList();
+            Assert.Equal(
+                new[] { typeof(HeaderWidgetViewModel), typeof(ImageCarouselWidgetViewModel), typeof(ProductCarouselWidgetViewModel), typeof(ProductCarouselWidgetViewModel), typeof(ActionsWidgetViewModel), typeof(SearchHistoryWidgetViewModel), typeof(SpacerWidgetViewModel) },
+                kinds);
+            Assert.Equal("Welcome", ((HeaderWidgetViewModel)shop.DataSource[0]).Title);
+
+            var actions = shop.DataSource.OfType<ActionsWidgetViewModel>().Single();
+            var categories = actions.ActionsSectionList.SelectMany(s => s.Actions).First(a => a.Type == ActionType.Categories);
+            await ((MvvmCross.Commands.IMvxAsyncCommand)categories.SelectCommand).ExecuteAsync();
+            await AppHarness.Until(() => app.Current<TopCategoryViewModel>() != null);
         }
 
         private static string StartServer()
