@@ -9,7 +9,6 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using MvvmCross.Binding.BindingContext;
-using MvvmCross.Core;
 using MvvmCross.DroidX.RecyclerView;
 using MvvmCross.IoC;
 

@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Jalnotec.Commerce.API.Services.Interfaces;
 using Jalnotec.Commerce.Core;
+using Jalnotec.Commerce.Core.Helpers;
 using Jalnotec.Commerce.Core.Services.Interfaces;
 using Microsoft.AspNetCore.Builder;
 using MvvmCross;
@@ -28,6 +29,7 @@ namespace JalnotecCommerce.Tests
         private static readonly object ServerLock = new object();
         private static WebApplication server;
         private static string signInRequiredUrl;
+        private static AppHarness previous;
 
         public static string ServerUrl { get; private set; }
 
@@ -38,6 +40,17 @@ namespace JalnotecCommerce.Tests
         public List<string> Alerts { get; } = new List<string>();
 
         public bool Online { get; set; } = true;
+
+        /// <summary>The answer the user gives to DisplayAlertAsync's confirmations.</summary>
+        public AlertAction AlertAnswer { get; set; } = AlertAction.Ok;
+
+        /// <summary>Overflow menus shown through DisplayToolMenu.</summary>
+        public List<IToolMenu> Menus { get; } = new List<IToolMenu>();
+
+        public DeviceAuthenticationOption AuthenticationOption { get; set; }
+
+        /// <summary>What the device's biometric check answers.</summary>
+        public bool BiometricAnswer { get; set; }
 
         public MvxNavigationService Navigation { get; private set; }
 
@@ -84,6 +97,13 @@ namespace JalnotecCommerce.Tests
         public async Task<AppHarness> Start()
         {
             EnsureServer();
+            // The previous test's screens may still be loading in the background; they resolve
+            // services through the shared container, so they finish before it is replaced.
+            for (var waited = 0; previous != null && !previous.Idle() && waited < 5000; waited += 20)
+            {
+                await Task.Delay(20);
+            }
+            previous = this;
             Mvx.IoCProvider = new MvxIoCContainer();
             var ioc = Mvx.IoCProvider;
             this.Navigation = new MvxNavigationService(null, null);
@@ -92,7 +112,7 @@ namespace JalnotecCommerce.Tests
             ioc.RegisterSingleton<ISecureStorageService>(new DictionaryStorage(this.SecureStorage));
             ioc.RegisterSingleton<INetworkService>(Fake<INetworkService>.Create((name, args) => this.Online));
             ioc.RegisterSingleton<ITrackingService>(Fake<ITrackingService>.Create(null));
-            ioc.RegisterSingleton<IDeviceService>(Fake<IDeviceService>.Create(null));
+            ioc.RegisterSingleton<IDeviceService>(Fake<IDeviceService>.Create(this.OnDeviceCall));
             ioc.RegisterSingleton<IPlatformService>(Fake<IPlatformService>.Create(this.OnPlatformCall));
             ioc.RegisterSingleton<IFlashlightService>(Fake<IFlashlightService>.Create(null));
             ioc.RegisterSingleton<IGeoLocationService>(Fake<IGeoLocationService>.Create(null));
@@ -115,12 +135,42 @@ namespace JalnotecCommerce.Tests
             Assert.True(success, "sign-in failed");
         }
 
+        private bool Idle()
+        {
+            return this.Navigation.OpenViewModels.All(vm => !Busy(vm)
+                && ((vm.GetType().GetProperty("DataSource")?.GetValue(vm) as System.Collections.IEnumerable)?.Cast<object>() ?? Enumerable.Empty<object>())
+                    .All(widget => !Busy(widget.GetType().GetProperty("ProductSelectionViewModel")?.GetValue(widget))));
+        }
+
+        private static bool Busy(object viewModel) => viewModel?.GetType().GetProperty("IsLoading")?.GetValue(viewModel) is true;
+
         public T Current<T>() where T : class => this.Navigation.CurrentViewModel as T;
 
         public T Resolve<T>() where T : class => Mvx.IoCProvider.Resolve<T>();
 
+        private object OnDeviceCall(string name, object[] args)
+        {
+            switch (name)
+            {
+                case "get_IsAndroid":
+                    return true;
+                case "get_AuthenticationOption":
+                    return this.AuthenticationOption;
+                case "BiometricAuthentication":
+                    ((Action<bool>)args[0])(this.BiometricAnswer);
+                    return null;
+                default:
+                    return null;
+            }
+        }
+
         private object OnPlatformCall(string name, object[] args)
         {
+            if (name == "DisplayToolMenu")
+            {
+                this.Menus.Add((IToolMenu)args[0]);
+                return null;
+            }
             if (name.StartsWith("Display") && args.Length > 1 && args[1] is string message)
             {
                 this.Alerts.Add(message);
@@ -129,7 +179,7 @@ namespace JalnotecCommerce.Tests
             {
                 this.Alerts.Add(toast);
             }
-            return null;
+            return name == "DisplayAlertAsync" ? this.AlertAnswer : null;
         }
 
         /// <summary>Waits until the condition holds, for screens that load in the background.</summary>

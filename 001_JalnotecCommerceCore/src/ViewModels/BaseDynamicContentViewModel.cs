@@ -738,6 +738,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
             IsAdminToolbarVisible = false;
             IsRefreshButtonDisabled = true;
             IsLoading = true;
+            SkipLoad = false;
             // After an admin signs out, preview is no longer allowed, so the screen is forced back
             // to live content.
             LoadData(forceLoadWidgetContent: false, useCacheForLiveData: true, ContentMode.Live);

@@ -50,7 +50,7 @@ namespace Jalnotec.Commerce.Droid.Activities
             {
                 // The confirmation message is only ever shown and never hidden again by this
                 // setter.
-                if (value == CheckoutViewModel.CheckoutState.Summary)
+                if (value == CheckoutViewModel.CheckoutState.OrderPlaced)
                 {
                     FindViewById(Resource.Id.confirmationMessageLayout).Visibility = ViewStates.Visible;
                 }

@@ -134,7 +134,7 @@ namespace Jalnotec.Commerce.Droid.Activities
             {
                 // A new fragment is built on each call, with the image view model at that position
                 // as its data context.
-                var fragment = (MvxFragment)Fragment.Instantiate(this.context, nameof(ProductImageFragment));
+                var fragment = (MvxFragment)Fragment.Instantiate(this.context, nameof(Fragments.Product.ProductImageFragment));
                 fragment.DataContext = this.fragmentViewModels[position];
                 // Replaces any earlier entry, so the map holds only the most recent fragment for a
                 // position.

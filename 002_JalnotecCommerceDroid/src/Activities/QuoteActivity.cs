@@ -177,7 +177,7 @@ namespace Jalnotec.Commerce.Droid.Activities
 
         public void EnterChildFullScreen()
         {
-            this.ViewModel.QuoteState = QuoteRequestViewModel.QuoteStateEnum.ChildFullScreen;
+            this.ViewModel.QuoteState = QuoteRequestViewModel.QuoteStateEnum.SelectUser;
         }
 
         private void CartLinesAdapterOnItemDeletedEventAsync(object sender, CartLineViewModel e)

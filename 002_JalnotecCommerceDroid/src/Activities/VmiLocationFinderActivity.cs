@@ -6,7 +6,6 @@ namespace Jalnotec.Commerce.Droid.Activities
 	using System.Threading.Tasks;
 	using Android.App;
 	using Android.Content;
-	using Android.Gms.Common;
 	using Android.Gms.Location;
 	using Android.Gms.Maps;
 	using Android.Gms.Maps.Model;

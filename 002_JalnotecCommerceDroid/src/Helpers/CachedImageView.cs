@@ -13,7 +13,6 @@ using Android.OS;
 using Android.Text;
 using Object = Java.Lang.Object;
 using FFImageLoading;
-using FFImageLoading.Extensions;
 
 namespace Jalnotec.Commerce.Droid.Helpers
 {

@@ -14,7 +14,6 @@ using MvvmCross.Platforms.Android.Binding.Views;
 using Android.OS;
 using Android.Views.InputMethods;
 using MvvmCross.Binding.BindingContext;
-using Jalnotec.Commerce.Core.Localization;
 
 namespace Jalnotec.Commerce.Droid.Helpers
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using Jalnotec.Commerce.API.Models;
-using Jalnotec.Commerce.API.Models.Interfaces;
 using Jalnotec.Commerce.Core;
-using Jalnotec.Commerce.Core.CrossCutting.Contracts.Containers;
 using Jalnotec.Commerce.Core.Services;
 using Jalnotec.Commerce.Core.Services.Constants;
 using Jalnotec.Commerce.Core.ViewModels.Products;
@@ -12,7 +10,6 @@ using Android.Content;
 using Android.Text;
 using Android.Util;
 using Android.Widget;
-using Jalnotec.Commerce.Core.CrossCutting.Contracts.Providers;
 using Object = Java.Lang.Object;
 
 namespace Jalnotec.Commerce.Droid.Helpers

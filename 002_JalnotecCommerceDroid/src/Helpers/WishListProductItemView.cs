@@ -6,7 +6,6 @@ using Android.Text;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Google.Android.Material.Internal;
 using Jalnotec.Commerce.Core;
 using Jalnotec.Commerce.Core.ViewModels;
 using MvvmCross.Binding.BindingContext;

@@ -7,7 +7,6 @@ using Jalnotec.Commerce.Core.ViewModels.Menu;
 using Jalnotec.Commerce.Core.ViewModels.QuickOrder;
 using Jalnotec.Commerce.Core.ViewModels.Search;
 using Jalnotec.Commerce.Droid.Fragments.QuickOrder;
-using Jalnotec.Commerce.Utils.Extensions;
 using MvvmCross;
 using MvvmCross.ViewModels;
 using MvvmCross.Platforms.Android.Presenters;

@@ -14,7 +14,6 @@ namespace Jalnotec.Commerce.Droid.Services
     using Jalnotec.Commerce.Core;
     using Jalnotec.Commerce.Core.Extensions;
     using Jalnotec.Commerce.Core.Helpers;
-    using Jalnotec.Commerce.Core.Managers;
     using Jalnotec.Commerce.Core.Services.Interfaces;
     using Jalnotec.Commerce.Core.Services.Interfaces.Enums;
     using Jalnotec.Commerce.Core.ViewModels;
@@ -109,7 +108,7 @@ namespace Jalnotec.Commerce.Droid.Services
                                     dialog.Dismiss();
                                 }
 
-                                taskCompletionSource.SetResult(AlertAction.OK);
+                                taskCompletionSource.SetResult(AlertAction.Ok);
                             });
                         if (cancel != null)
                         {
@@ -237,7 +236,7 @@ namespace Jalnotec.Commerce.Droid.Services
             }
             else if (viewModelType == typeof(AccountViewModel))
             {
-                tabIndex = TabIndex.MyAccount;
+                tabIndex = TabIndex.Account;
             }
             else if (viewModelType == typeof(CartViewModel))
             {
@@ -261,19 +260,19 @@ namespace Jalnotec.Commerce.Droid.Services
                     int index;
                     if (tabIndex == TabIndex.Shop)
                     {
-                        index = Resource.Id.navigation_shop;
+                        index = Resource.Id.bottom_nav_shop;
                     }
                     else if (tabIndex == TabIndex.Search)
                     {
-                        index = Resource.Id.navigation_search;
+                        index = Resource.Id.bottom_nav_search;
                     }
-                    else if (tabIndex == TabIndex.MyAccount)
+                    else if (tabIndex == TabIndex.Account)
                     {
-                        index = Resource.Id.navigation_my_account;
+                        index = Resource.Id.bottom_nav_account;
                     }
                     else if (tabIndex == TabIndex.Cart)
                     {
-                        index = Resource.Id.navigation_cart;
+                        index = Resource.Id.bottom_nav_cart;
                     }
                     else
                     {
@@ -282,7 +281,7 @@ namespace Jalnotec.Commerce.Droid.Services
 
                     if (activity is MainActivity)
                     {
-                        activity.FindViewById<BottomNavigationView>(Resource.Id.navigation).SelectedItemId = index;
+                        activity.FindViewById<BottomNavigationView>(Resource.Id.bottom_navigation).SelectedItemId = index;
                     }
                     else
                     {

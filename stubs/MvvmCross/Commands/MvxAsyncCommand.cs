@@ -119,7 +119,7 @@ namespace MvvmCross.Commands
             Forget(this.ExecuteAsync(parameter));
         }
 
-        void ICommand.Execute(object parameter)
+        public void Execute(object parameter)
         {
             this.Execute(Cast<T>(parameter));
         }

@@ -113,7 +113,7 @@ namespace MvvmCross.Commands
             }
         }
 
-        void ICommand.Execute(object parameter)
+        public void Execute(object parameter)
         {
             this.Execute(Cast<T>(parameter));
         }

@@ -366,7 +366,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Checkout
         /// <summary>
         /// Saves the cart, then copies only tax, shipping and grand-total fields back into
         /// TempCart, so other fields edited locally in TempCart are not overwritten by the server
-        /// copy. In accept-quote mode TempCart is replaced by the reloaded cart.
+        /// copy. In accept-quote mode those fields come from the quote's cart reloaded by id.
         /// </summary>
         public async Task PatchCart(Cart cart)
         {
@@ -386,8 +386,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Checkout
             else
             {
                 var currentCart = await ReloadCardData(cart?.Id);
-                TempCart = currentCart;
-                UpdatePaymentDetails(TempCart);
+                UpdatePaymentDetails(currentCart);
             }
             
             UpdateSummary();

@@ -256,6 +256,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Invoice
 
             try
             {
+                this.InvoiceParameters.Page = this.CurrentPage;
                 var result = await this.invoiceService.GetInvoices(this.InvoiceParameters);
                 // A null result or a null list counts as a failure. An empty list is a normal
                 // result.

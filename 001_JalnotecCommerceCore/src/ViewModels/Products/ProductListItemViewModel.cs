@@ -167,6 +167,8 @@ namespace Jalnotec.Commerce.Core.ViewModels.Products
             set
             {
                 productPricingEnabled = value;
+                UpdatePriceValueText();
+                UpdateUnitOfMeasure();
                 RaisePropertyChanged(() => ProductPricingEnabled);
             }
         }

@@ -146,6 +146,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Widgets
         {
             await base.Initialize();
             ReloadLocalization();
+            LoadDataInfos();
         }
 
         public override void ReloadLocalization()

@@ -1,13 +1,10 @@
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
-using Google.Android.Material.Badge;
 using Jalnotec.Commerce.API.Models;
 using Jalnotec.Commerce.Core.ViewModels;
 using Jalnotec.Commerce.Core.ViewModels.Account;
 using Jalnotec.Commerce.Core.ViewModels.Menu;
-using Jalnotec.Commerce.Droid.Applications;
-using Jalnotec.Commerce.Droid.Controls;
 using Jalnotec.Commerce.Droid.Converters;
 using Jalnotec.Commerce.Droid.Fragments.Base;
 using Jalnotec.Commerce.Droid.Helpers;
@@ -16,7 +13,6 @@ using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.Binding.BindingContext;
 using Jalnotec.Commerce.Droid.Presenters;
 using Jalnotec.Commerce.Core;
-using Jalnotec.Commerce.Core.Wrappers;
 
 namespace Jalnotec.Commerce.Droid.Fragments.Account
 {

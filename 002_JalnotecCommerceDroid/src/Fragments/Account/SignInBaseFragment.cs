@@ -13,8 +13,6 @@ using Jalnotec.Commerce.Core.ViewModels.Account;
 using Jalnotec.Commerce.Droid.Fragments.Base;
 using Jalnotec.Commerce.Droid.Helpers;
 using Java.Lang;
-using Java.Net;
-using Java.Util;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Plugin.Color.Platforms.Android;
 using System;

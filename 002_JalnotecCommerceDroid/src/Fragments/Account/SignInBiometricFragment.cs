@@ -12,8 +12,6 @@ using Jalnotec.Commerce.Core.ViewModels.Account.BillToShipTo;
 using Jalnotec.Commerce.Core.ViewModels.Account.BillToShipTo.Confirmation;
 using Jalnotec.Commerce.Core.ViewModels.Account.BillToShipTo.Selection;
 using Jalnotec.Commerce.Core.ViewModels.Menu;
-using Jalnotec.Commerce.Droid.Applications;
-using Jalnotec.Commerce.Droid.Controls;
 using Jalnotec.Commerce.Droid.Fragments.Base;
 using Jalnotec.Commerce.Droid.Helpers;
 using Jalnotec.Commerce.Droid.Presenters;

@@ -2,7 +2,6 @@ using Android.Runtime;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using Jalnotec.Commerce.Core.ViewModels.Brand;
 using Jalnotec.Commerce.Droid.Fragments.Base;
-using Jalnotec.Commerce.Core.Controllers.Brand;
 using Jalnotec.Commerce.Droid.Helpers;
 using Android.OS;
 using Android.Views;
@@ -12,7 +11,6 @@ using MvvmCross.Plugin.Color.Platforms.Android;
 using Android.Content;
 using Jalnotec.Commerce.Core;
 using MvvmCross.Platforms.Android.Binding.Views;
-using MvvmCross.Exceptions;
 using Jalnotec.Commerce.Core.ViewModels.Products;
 using Jalnotec.Commerce.Core.ViewModels;
 

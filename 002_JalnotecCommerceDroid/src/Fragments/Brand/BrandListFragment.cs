@@ -11,7 +11,6 @@ using Jalnotec.Commerce.Droid.Helpers;
 using Jalnotec.Commerce.Droid.Utilities;
 using MvvmCross.Platforms.Android.Presenters;
 using System;
-using Jalnotec.Commerce.Droid.Root;
 using Microsoft.AppCenter;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Commands;

@@ -2,7 +2,6 @@ using Android.App;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using AndroidX.DrawerLayout.Widget;
 using Jalnotec.Commerce.Core;
 using Jalnotec.Commerce.Core.ViewModels;
 using Jalnotec.Commerce.Core.ViewModels.Menu;

@@ -61,12 +61,12 @@ namespace Jalnotec.Commerce.Droid.Fragments.Category
             {
                 if (listView != null)
                 {
-                    listView.Visibility = value == ListPresentationMode.List ? ViewStates.Visible : ViewStates.Gone;
+                    listView.Visibility = value == ListPresentationMode.ListView ? ViewStates.Visible : ViewStates.Gone;
                 }
 
                 if (gridView != null)
                 {
-                    gridView.Visibility = value == ListPresentationMode.Grid ? ViewStates.Visible : ViewStates.Gone;
+                    gridView.Visibility = value == ListPresentationMode.GridView ? ViewStates.Visible : ViewStates.Gone;
                 }
             }
         }

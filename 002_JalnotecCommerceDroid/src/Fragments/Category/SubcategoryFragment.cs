@@ -75,11 +75,11 @@ namespace Jalnotec.Commerce.Droid.Fragments.Category
             {
                 if (listView != null)
                 {
-                    listView.Visibility = value == ListPresentationMode.List ? ViewStates.Visible : ViewStates.Gone;
+                    listView.Visibility = value == ListPresentationMode.ListView ? ViewStates.Visible : ViewStates.Gone;
                 }
                 if (gridView != null)
                 {
-                    gridView.Visibility = value == ListPresentationMode.Grid ? ViewStates.Visible : ViewStates.Gone;
+                    gridView.Visibility = value == ListPresentationMode.GridView ? ViewStates.Visible : ViewStates.Gone;
                 }
             }
         }
@@ -148,7 +148,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Category
                            (SubcategoriesCount % columnNumber == 0 ? 0 : 1);
             // Height covers every row plus a gap above, between and below. For 3 rows of 438px
             // with 48px spacing, that is 1314 + 192 = 1506px.
-            var height = (int)System.Math.Ceiling(rowCount * itemSize.Y + (rowCount + 1) * resultVerticalSpacing);
+            var height = (int)System.Math.Ceiling(rowCount * (double)itemSize.Y + (rowCount + 1) * resultVerticalSpacing);
             
             var layoutParams = gridView.LayoutParameters;
             layoutParams.Height = height;

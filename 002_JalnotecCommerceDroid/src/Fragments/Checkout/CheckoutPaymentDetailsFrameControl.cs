@@ -233,7 +233,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Checkout
                             {
                                 // Compact mode gets the larger height here: 280 for Compact and
                                 // 140 for every other mode. The values are raw pixels, not dp.
-                                if (trxCellViewModel.Mode != TokenExViewMode.Compact)
+                                if (trxCellViewModel.Mode != TokenExViewMode.Cvv)
                                     webViewItem.LayoutParameters.Height = 140;
                                 else
                                     webViewItem.LayoutParameters.Height = 280;

@@ -9,7 +9,6 @@ using Jalnotec.Commerce.Core.ViewModels.Menu;
 using Jalnotec.Commerce.Droid.Fragments.Base;
 using Jalnotec.Commerce.Droid.Helpers;
 using MvvmCross.Binding.BindingContext;
-using MvvmCross.Platforms.Android.Binding;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Binding.Views;
 using MvvmCross.Platforms.Android.Presenters.Attributes;

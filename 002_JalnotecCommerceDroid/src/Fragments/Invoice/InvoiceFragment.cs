@@ -11,13 +11,11 @@ using Jalnotec.Commerce.Droid.Helpers;
 using Jalnotec.Commerce.Droid.Presenters;
 using MvvmCross.Binding.Extensions;
 using MvvmCross.Commands;
-using MvvmCross.Platforms.Android.Binding;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Binding.Views;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.Platforms.Android.Views;
 using MvvmCross.Plugin.Color.Platforms.Android;
-using MvvmCross.Plugin.Visibility.Platforms.Android;
 
 namespace Jalnotec.Commerce.Droid.Fragments.Invoice
 {

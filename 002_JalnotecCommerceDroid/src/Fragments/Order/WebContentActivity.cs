@@ -2,7 +2,6 @@ using Android.App;
 using Android.OS;
 using Android.Webkit;
 using Jalnotec.Commerce.Core.ViewModels.Menu;
-using Jalnotec.Commerce.Core.Lifecycle;
 using Jalnotec.Commerce.Core.ViewModels.Order;
 using Jalnotec.Commerce.Droid.Activities;
 using Jalnotec.Commerce.Droid.Converters;

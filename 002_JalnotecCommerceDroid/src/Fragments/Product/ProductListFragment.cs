@@ -177,9 +177,9 @@ namespace Jalnotec.Commerce.Droid.Fragments.Product
             set
             {
                 if(listView != null)
-                    listView.Visibility = value == ListPresentationMode.List ? ViewStates.Visible : ViewStates.Gone;
+                    listView.Visibility = value == ListPresentationMode.ListView ? ViewStates.Visible : ViewStates.Gone;
                 if (recyclerView != null)
-                    recyclerView.Visibility = value == ListPresentationMode.Grid ? ViewStates.Visible : ViewStates.Gone;
+                    recyclerView.Visibility = value == ListPresentationMode.GridView ? ViewStates.Visible : ViewStates.Gone;
             }
         }
 

@@ -100,7 +100,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.SavedPayments
 						// other modes get 140.
 						if (webViewItem.LayoutParameters != null)
 						{
-							if (tokenExCellViewModel.Mode != TokenExViewMode.CreditCardNumberInput)
+							if (tokenExCellViewModel.Mode != TokenExViewMode.Number)
 							{
 								webViewItem.LayoutParameters.Height = 140;
 							}

@@ -1,0 +1,277 @@
+// Stands in for the Google Play Services Maps binding (Xamarin.GooglePlayServices.Maps): Android.Gms.Maps and Android.Gms.Maps.Model.
+using System;
+using Android.Gms.Maps.Model;
+using Android.Runtime;
+
+namespace Android.Gms.Maps
+{
+    public interface IOnMapReadyCallback
+    {
+        void OnMapReady(GoogleMap googleMap);
+    }
+
+    /// <summary>
+    /// A map; the stand-in draws nothing and keeps only the settings the code writes.
+    /// </summary>
+    public sealed class GoogleMap : Java.Lang.Object
+    {
+        public bool MyLocationEnabled { get; set; }
+
+        public UiSettings UiSettings { get; } = new UiSettings();
+
+        public CameraPosition CameraPosition { get; }
+
+        public Projection Projection { get; }
+
+        public void Clear()
+        {
+        }
+
+        public Marker AddMarker(MarkerOptions options)
+        {
+            return new Marker { Position = options.Position };
+        }
+
+        public void SetPadding(int left, int top, int right, int bottom)
+        {
+        }
+
+        public void MoveCamera(CameraUpdate update)
+        {
+        }
+
+        public void AnimateCamera(CameraUpdate update, int durationMs, ICancelableCallback callback)
+        {
+        }
+
+        public void SetOnMarkerClickListener(IOnMarkerClickListener listener)
+        {
+        }
+
+        public void SetOnCameraIdleListener(IOnCameraIdleListener listener)
+        {
+        }
+
+        public interface IOnMarkerClickListener
+        {
+            bool OnMarkerClick(Marker marker);
+        }
+
+        public interface IOnCameraIdleListener
+        {
+            void OnCameraIdle();
+        }
+
+        public interface ICancelableCallback
+        {
+        }
+    }
+
+    public sealed class UiSettings : Java.Lang.Object
+    {
+        public bool MyLocationButtonEnabled { get; set; }
+    }
+
+    public sealed class Projection : Java.Lang.Object
+    {
+        public VisibleRegion VisibleRegion { get; }
+    }
+
+    public sealed class CameraUpdate : Java.Lang.Object
+    {
+    }
+
+    public sealed class CameraUpdateFactory : Java.Lang.Object
+    {
+        public static CameraUpdate NewCameraPosition(CameraPosition cameraPosition)
+        {
+            return new CameraUpdate();
+        }
+
+        public static CameraUpdate NewLatLngBounds(LatLngBounds bounds, int padding)
+        {
+            return new CameraUpdate();
+        }
+    }
+
+    /// <summary>
+    /// The map fragment; GetMapAsync never calls back, since the stand-in has no map to give.
+    /// </summary>
+    public class SupportMapFragment : AndroidX.Fragment.App.Fragment
+    {
+        public SupportMapFragment()
+        {
+        }
+
+        protected SupportMapFragment(IntPtr javaReference, JniHandleOwnership transfer)
+            : base(javaReference, transfer)
+        {
+        }
+
+        public void GetMapAsync(IOnMapReadyCallback callback)
+        {
+        }
+    }
+}
+
+namespace Android.Gms.Maps.Model
+{
+    public sealed class LatLng : Java.Lang.Object
+    {
+        public LatLng(double latitude, double longitude)
+        {
+            this.Latitude = latitude;
+            this.Longitude = longitude;
+        }
+
+        public double Latitude { get; }
+
+        public double Longitude { get; }
+    }
+
+    /// <summary>
+    /// The box spanned by the points given to its builder.
+    /// </summary>
+    public sealed class LatLngBounds : Java.Lang.Object
+    {
+        private LatLngBounds(LatLng southwest, LatLng northeast)
+        {
+            this.Southwest = southwest;
+            this.Northeast = northeast;
+        }
+
+        public LatLng Southwest { get; }
+
+        public LatLng Northeast { get; }
+
+        public LatLng Center => new LatLng(
+            (this.Southwest.Latitude + this.Northeast.Latitude) / 2,
+            (this.Southwest.Longitude + this.Northeast.Longitude) / 2);
+
+        public sealed class Builder : Java.Lang.Object
+        {
+            private double south = double.MaxValue;
+            private double west = double.MaxValue;
+            private double north = double.MinValue;
+            private double east = double.MinValue;
+
+            public Builder Include(LatLng point)
+            {
+                this.south = Math.Min(this.south, point.Latitude);
+                this.north = Math.Max(this.north, point.Latitude);
+                this.west = Math.Min(this.west, point.Longitude);
+                this.east = Math.Max(this.east, point.Longitude);
+                return this;
+            }
+
+            public LatLngBounds Build()
+            {
+                return new LatLngBounds(new LatLng(this.south, this.west), new LatLng(this.north, this.east));
+            }
+        }
+    }
+
+    public sealed class VisibleRegion : Java.Lang.Object
+    {
+        public LatLngBounds LatLngBounds { get; }
+    }
+
+    public sealed class CameraPosition : Java.Lang.Object
+    {
+        private CameraPosition(LatLng target, float zoom)
+        {
+            this.Target = target;
+            this.Zoom = zoom;
+        }
+
+        public LatLng Target { get; }
+
+        public float Zoom { get; }
+
+        public sealed class Builder : Java.Lang.Object
+        {
+            private LatLng target;
+            private float zoom;
+
+            public Builder Target(LatLng location)
+            {
+                this.target = location;
+                return this;
+            }
+
+            public Builder Zoom(float zoom)
+            {
+                this.zoom = zoom;
+                return this;
+            }
+
+            public CameraPosition Build()
+            {
+                return new CameraPosition(this.target, this.zoom);
+            }
+        }
+    }
+
+    public sealed class Marker : Java.Lang.Object
+    {
+        public Java.Lang.Object Tag { get; set; }
+
+        public LatLng Position { get; internal set; }
+
+        public void ShowInfoWindow()
+        {
+        }
+    }
+
+    public sealed class MarkerOptions : Java.Lang.Object
+    {
+        public LatLng Position { get; private set; }
+
+        public MarkerOptions SetPosition(LatLng position)
+        {
+            this.Position = position;
+            return this;
+        }
+
+        public MarkerOptions SetIcon(BitmapDescriptor icon)
+        {
+            return this;
+        }
+    }
+
+    public sealed class BitmapDescriptor : Java.Lang.Object
+    {
+    }
+
+    public sealed class BitmapDescriptorFactory : Java.Lang.Object
+    {
+        public static BitmapDescriptor FromResource(int resourceId)
+        {
+            return new BitmapDescriptor();
+        }
+    }
+}
+
+namespace Com.Google.Maps.Android
+{
+    using global::Android.Gms.Maps.Model;
+
+    public class SphericalUtil : Java.Lang.Object
+    {
+        /// <summary>
+        /// The point reached by going distance metres from a start point on the given heading
+        /// (degrees clockwise from north), on a sphere of the earth's mean radius.
+        /// </summary>
+        public static LatLng ComputeOffset(LatLng from, double distance, double heading)
+        {
+            const double EarthRadius = 6371009;
+            var angle = distance / EarthRadius;
+            var bearing = heading * Math.PI / 180;
+            var lat1 = from.Latitude * Math.PI / 180;
+            var lng1 = from.Longitude * Math.PI / 180;
+            var lat2 = Math.Asin((Math.Sin(lat1) * Math.Cos(angle)) + (Math.Cos(lat1) * Math.Sin(angle) * Math.Cos(bearing)));
+            var lng2 = lng1 + Math.Atan2(Math.Sin(bearing) * Math.Sin(angle) * Math.Cos(lat1), Math.Cos(angle) - (Math.Sin(lat1) * Math.Sin(lat2)));
+            return new LatLng(lat2 * 180 / Math.PI, lng2 * 180 / Math.PI);
+        }
+    }
+}
