@@ -22,7 +22,7 @@ namespace Jalnotec.Commerce.Example
     /// runs its lifecycle as Android would (activities through StandInHost, fragments placed in a fragment manager
     /// through StandInFragmentHost). Everything runs on one thread, the stand-in's UI thread (UiLoop).
     /// </summary>
-    internal sealed class Device
+    public sealed class Device
     {
         private readonly List<Activity> activities = new List<Activity>();
         private readonly Dictionary<Activity, MvxPresentedView> activityRecords = new Dictionary<Activity, MvxPresentedView>();
@@ -35,9 +35,9 @@ namespace Jalnotec.Commerce.Example
         /// <summary>The activity on top of the back stack, or null.</summary>
         public Activity Top => this.activities.LastOrDefault();
 
-        /// <summary>The fragment placed last among those shown in the top activity, or null.</summary>
+        /// <summary>The view (MvvmCross) fragment placed last among those shown in the top activity, or null.</summary>
         public Fragment TopFragment =>
-            (this.Top as FragmentActivity)?.SupportFragmentManager.Fragments.LastOrDefault(fragment => this.shownFragments.ContainsKey(fragment));
+            (this.Top as FragmentActivity)?.SupportFragmentManager.Fragments.LastOrDefault(fragment => fragment is IMvxView && this.shownFragments.ContainsKey(fragment));
 
         /// <summary>What the user sees: the top fragment's view model, else the top activity's.</summary>
         public object CurrentViewModel => (this.TopFragment as IMvxView)?.ViewModel ?? (this.Top as IMvxView)?.ViewModel;

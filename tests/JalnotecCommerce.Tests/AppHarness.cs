@@ -1,45 +1,90 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using Android.Gms.Location;
+using Android.Hardware.Biometrics;
+using Android.Net;
 using Jalnotec.Commerce.API.Services.Interfaces;
 using Jalnotec.Commerce.Core;
 using Jalnotec.Commerce.Core.Helpers;
 using Jalnotec.Commerce.Core.Services.Interfaces;
+using Jalnotec.Commerce.Droid.Services;
+using Jalnotec.Commerce.Droid.Services.Interfaces;
 using Microsoft.AspNetCore.Builder;
 using MvvmCross;
 using MvvmCross.IoC;
 using MvvmCross.Navigation;
+using MvvmCross.Platforms.Android;
 using MvvmCross.ViewModels;
 using Xunit;
 
 namespace JalnotecCommerce.Tests
 {
     /// <summary>
-    /// Builds the app the way the Android Setup does until Setup compiles: the same device-service
-    /// registrations (small test-local implementations), navigation, then CoreApp.Initialize and
-    /// AppStart. The CommerceServer stand-in runs in the test process on a free loopback port.
+    /// Builds the app the way the Android Setup does until Setup compiles: the Droid device services
+    /// with Setup's registrations on the Android stand-in (the platform service is still a test-local
+    /// one), navigation, then CoreApp.Initialize and AppStart. Each new harness is a fresh install: its
+    /// own data folder, and the stand-in device's settings back at their defaults. The CommerceServer
+    /// stand-in runs in the test process on a free loopback port.
     /// </summary>
     public sealed class AppHarness : IDisposable
     {
         private static readonly object ServerLock = new object();
+        private static readonly string DataRoot = Path.Combine(AppContext.BaseDirectory, "android-standin-data", Environment.ProcessId.ToString());
+        private static int dataFolders;
         private static WebApplication server;
         private static string signInRequiredUrl;
         private static AppHarness previous;
 
+        static AppHarness()
+        {
+            AppDomain.CurrentDomain.ProcessExit += (sender, args) => DeleteFolder(DataRoot);
+        }
+
+        /// <summary>A fresh install on a stand-in device with its default settings.</summary>
+        public AppHarness()
+            : this(Path.Combine(DataRoot, Interlocked.Increment(ref dataFolders).ToString()))
+        {
+            ConnectivityManager.Connected = true;
+            BiometricManager.Enrolled = false;
+            BiometricPrompt.FingerMatches = false;
+            Context.PermissionsGranted = true;
+            FusedLocationProviderClient.DeviceLocation = null;
+            Intent.LastStarted = null;
+        }
+
+        private AppHarness(string dataFolder)
+        {
+            this.DataFolder = dataFolder;
+        }
+
         public static string ServerUrl { get; private set; }
 
-        public Dictionary<string, string> LocalStorage { get; } = new Dictionary<string, string>();
+        /// <summary>The app's data folder (Android.App.Application.DataDirectory while it runs).</summary>
+        public string DataFolder { get; }
 
-        public Dictionary<string, string> SecureStorage { get; } = new Dictionary<string, string>();
+        /// <summary>
+        /// Values the app finds in its local storage when it starts: Start saves them through the
+        /// app's LocalStorageService. Later reads go through that service.
+        /// </summary>
+        public Dictionary<string, string> LocalStorage { get; } = new Dictionary<string, string>();
 
         public List<string> Alerts { get; } = new List<string>();
 
-        public bool Online { get; set; } = true;
+        /// <summary>The stand-in device's network connection.</summary>
+        public bool Online
+        {
+            get => ConnectivityManager.Connected;
+            set => ConnectivityManager.Connected = value;
+        }
 
         /// <summary>The answer the user gives to DisplayAlertAsync's confirmations.</summary>
         public AlertAction AlertAnswer { get; set; } = AlertAction.Ok;
@@ -47,10 +92,22 @@ namespace JalnotecCommerce.Tests
         /// <summary>Overflow menus shown through DisplayToolMenu.</summary>
         public List<IToolMenu> Menus { get; } = new List<IToolMenu>();
 
-        public DeviceAuthenticationOption AuthenticationOption { get; set; }
+        /// <summary>
+        /// The stand-in device has a fingerprint sensor: any option but None enrols a fingerprint,
+        /// which the app offers as TouchID.
+        /// </summary>
+        public DeviceAuthenticationOption AuthenticationOption
+        {
+            get => BiometricManager.Enrolled ? DeviceAuthenticationOption.TouchID : DeviceAuthenticationOption.None;
+            set => BiometricManager.Enrolled = value != DeviceAuthenticationOption.None;
+        }
 
-        /// <summary>What the device's biometric check answers.</summary>
-        public bool BiometricAnswer { get; set; }
+        /// <summary>What the device's biometric prompt answers: whether the user's finger matches.</summary>
+        public bool BiometricAnswer
+        {
+            get => BiometricPrompt.FingerMatches;
+            set => BiometricPrompt.FingerMatches = value;
+        }
 
         public MvxNavigationService Navigation { get; private set; }
 
@@ -103,29 +160,54 @@ namespace JalnotecCommerce.Tests
             {
                 await Task.Delay(20);
             }
+            if (previous != null && previous.DataFolder != this.DataFolder)
+            {
+                DeleteFolder(previous.DataFolder);
+            }
             previous = this;
+            Application.DataDirectory = this.DataFolder;
             Mvx.IoCProvider = new MvxIoCContainer();
             var ioc = Mvx.IoCProvider;
             this.Navigation = new MvxNavigationService(null, null);
             ioc.RegisterSingleton<IMvxNavigationService>(this.Navigation);
-            ioc.RegisterSingleton<ILocalStorageService>(new DictionaryStorage(this.LocalStorage));
-            ioc.RegisterSingleton<ISecureStorageService>(new DictionaryStorage(this.SecureStorage));
-            ioc.RegisterSingleton<INetworkService>(Fake<INetworkService>.Create((name, args) => this.Online));
-            ioc.RegisterSingleton<ITrackingService>(Fake<ITrackingService>.Create(null));
-            ioc.RegisterSingleton<IDeviceService>(Fake<IDeviceService>.Create(this.OnDeviceCall));
+            // No views run here: a plain activity stands for the screen on top.
+            ioc.RegisterSingleton<IMvxAndroidCurrentTopActivity>(new MvxAndroidCurrentTopActivity { Activity = new Activity() });
+
+            // Setup.InitializeFirstChance; Droid's PlatformService comes with a later issue.
+            ioc.LazyConstructAndRegisterSingleton<IFlashlightService, FlashlightService>();
+            ioc.LazyConstructAndRegisterSingleton<IGeoLocationService, GeoLocationService>();
+            ioc.LazyConstructAndRegisterSingleton<IHapticFeedbackService, HapticFeedbackService>();
+            ioc.LazyConstructAndRegisterSingleton<IMapService, MapService>();
+            ioc.LazyConstructAndRegisterSingleton<IPermissionsService, PermissionsService>();
+            ioc.LazyConstructAndRegisterSingleton<IPhoneDialerService, PhoneDialerService>();
             ioc.RegisterSingleton<IPlatformService>(Fake<IPlatformService>.Create(this.OnPlatformCall));
-            ioc.RegisterSingleton<IFlashlightService>(Fake<IFlashlightService>.Create(null));
-            ioc.RegisterSingleton<IGeoLocationService>(Fake<IGeoLocationService>.Create(null));
-            ioc.RegisterSingleton<IHapticFeedbackService>(Fake<IHapticFeedbackService>.Create(null));
-            ioc.RegisterSingleton<IMapService>(Fake<IMapService>.Create(null));
-            ioc.RegisterSingleton<IPermissionsService>(Fake<IPermissionsService>.Create(null));
-            ioc.RegisterSingleton<IPhoneDialerService>(Fake<IPhoneDialerService>.Create(null));
-            ioc.RegisterSingleton<IKeyboardService>(Fake<IKeyboardService>.Create(null));
+            ioc.RegisterType<INetworkService, NetworkService>();
+            ioc.RegisterType<IDeviceService, DeviceService>();
+            ioc.RegisterType<ILocalStorageService, LocalStorageService>();
+            ioc.RegisterType<ITrackingService, TrackingService>();
+            ioc.RegisterType<ISecureStorageService, SecureStorageService>();
+            ioc.RegisterType<IKeyboardService, KeyboardService>();
+
+            var localStorage = ioc.Resolve<ILocalStorageService>();
+            foreach (var seed in this.LocalStorage)
+            {
+                localStorage.Save(seed.Key, seed.Value);
+            }
 
             var app = new CoreApp();
             app.Initialize();
+
+            // Setup.InitializeLastChance.
+            ioc.LazyConstructAndRegisterSingleton<IAppLifecycleService, AppLifecycleService>();
+
             await ioc.Resolve<IMvxAppStart>().StartAsync();
             return this;
+        }
+
+        /// <summary>Starts the app again on the same data folder, as the next launch on the same device does.</summary>
+        public Task<AppHarness> Restart()
+        {
+            return new AppHarness(this.DataFolder).Start();
         }
 
         /// <summary>Signs in through the API as a job that needs a signed-in user would find it.</summary>
@@ -133,6 +215,17 @@ namespace JalnotecCommerce.Tests
         {
             var (success, _) = await this.Resolve<IAuthenticationService>().LogInAsync(userName, password);
             Assert.True(success, "sign-in failed");
+        }
+
+        private static void DeleteFolder(string folder)
+        {
+            try
+            {
+                Directory.Delete(folder, true);
+            }
+            catch (IOException)
+            {
+            }
         }
 
         private bool Idle()
@@ -147,22 +240,6 @@ namespace JalnotecCommerce.Tests
         public T Current<T>() where T : class => this.Navigation.CurrentViewModel as T;
 
         public T Resolve<T>() where T : class => Mvx.IoCProvider.Resolve<T>();
-
-        private object OnDeviceCall(string name, object[] args)
-        {
-            switch (name)
-            {
-                case "get_IsAndroid":
-                    return true;
-                case "get_AuthenticationOption":
-                    return this.AuthenticationOption;
-                case "BiometricAuthentication":
-                    ((Action<bool>)args[0])(this.BiometricAnswer);
-                    return null;
-                default:
-                    return null;
-            }
-        }
 
         private object OnPlatformCall(string name, object[] args)
         {
@@ -196,38 +273,9 @@ namespace JalnotecCommerce.Tests
         public void Dispose()
         {
         }
-
-        private sealed class DictionaryStorage : ILocalStorageService, ISecureStorageService
-        {
-            private readonly Dictionary<string, string> values;
-
-            public DictionaryStorage(Dictionary<string, string> values) => this.values = values;
-
-            public void Save(string key, int value) => this.values[key] = value.ToString();
-
-            void ILocalStorageService.Save(string key, string value) => this.values[key] = value;
-
-            bool ISecureStorageService.Save(string key, string value)
-            {
-                this.values[key] = value;
-                return true;
-            }
-
-            public string Load(string key) => this.values.TryGetValue(key, out var value) ? value : null;
-
-            public int LoadInt(string key) => int.TryParse(this.Load(key), out var value) ? value : 0;
-
-            public bool Remove(string key) => this.values.Remove(key);
-
-            public bool ClearAll()
-            {
-                this.values.Clear();
-                return true;
-            }
-        }
     }
 
-    /// <summary>A test-local implementation of a device-service interface: each call goes to a handler, else returns a default.</summary>
+    /// <summary>A test-local implementation of a service interface (the platform service, until Droid's comes): each call goes to a handler, else returns a default.</summary>
     public class Fake<T> : DispatchProxy where T : class
     {
         private Func<string, object[], object> handler;

@@ -125,8 +125,9 @@ namespace JalnotecCommerce.Tests
 
             shopper.Main.ShowSearch((int)TabIndex.Search);
             var again = shopper.App.Current<SearchLandingViewModel>();
-            await AppHarness.Until(() => again.DataSource.OfType<SearchHistoryWidgetViewModel>().Any());
-            var history = again.DataSource.OfType<SearchHistoryWidgetViewModel>().Single();
+            // A carousel that finds no products leaves DataSource in the background, so read copies.
+            await AppHarness.Until(() => again.DataSource.ToArray().OfType<SearchHistoryWidgetViewModel>().Any());
+            var history = again.DataSource.ToArray().OfType<SearchHistoryWidgetViewModel>().Single();
             Assert.Equal(new object[] { "drill" }, history.SearchHistoryItems);
             await history.SelectSearchHistoryQueryCommand.ExecuteAsync("drill");
             Assert.Equal(2, shopper.App.Current<SearchViewModel>().ModelList.Count);

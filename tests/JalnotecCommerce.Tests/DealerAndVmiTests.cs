@@ -1,10 +1,12 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Android.Content;
+using Android.Gms.Location;
 using Jalnotec.Commerce.API.Models.ContentManagement.Widgets;
 using Jalnotec.Commerce.API.Models.Parameters;
 using Jalnotec.Commerce.API.Services.Interfaces;
+using Jalnotec.Commerce.Core;
 using Jalnotec.Commerce.Core.Services.Interfaces;
 using Jalnotec.Commerce.Core.ViewModels;
 using Jalnotec.Commerce.Core.ViewModels.Dealers;
@@ -12,7 +14,6 @@ using Jalnotec.Commerce.Core.ViewModels.Menu;
 using Jalnotec.Commerce.Core.ViewModels.Shop;
 using Jalnotec.Commerce.Core.ViewModels.VMI;
 using Jalnotec.Commerce.Core.ViewModels.Widgets;
-using MvvmCross;
 using Xamarin.Essentials;
 using Xunit;
 
@@ -26,12 +27,6 @@ namespace JalnotecCommerce.Tests
         public async Task DealerLocatorFindsAPlaceAndListsItsDealersNearestFirst()
         {
             var app = await AccountTests.StartAtMain();
-            var maps = new List<(double, double)>();
-            Mvx.IoCProvider.RegisterSingleton<IMapService>(Fake<IMapService>.Create((name, args) =>
-            {
-                maps.Add(((double)args[0], (double)args[1]));
-                return null;
-            }));
             await ShopAction(app, ActionType.Dealers);
             var finder = app.Current<DealerLocationFinderViewModel>();
             await AppHarness.Until(() => !finder.IsLoading);
@@ -52,7 +47,8 @@ namespace JalnotecCommerce.Tests
             Assert.True(dealer.IsVisibleHour);
             Assert.Contains("Mon-Fri 8am-5pm", dealer.HourTextHtml);
             dealer.DirectionsCommand.Execute(null);
-            Assert.Equal((dealer.Dealer.Latitude, dealer.Dealer.Longitude), maps.Single());
+            var position = FormattableString.Invariant($"{dealer.Dealer.Latitude},{dealer.Dealer.Longitude}");
+            Assert.Equal($"geo:{position}?q={position}", Intent.LastStarted?.Data?.ToString());
         }
 
         [Fact]
@@ -79,7 +75,7 @@ namespace JalnotecCommerce.Tests
             await choosing;
             Assert.Equal(Lakeside, current.LocationName);
             Assert.Equal(Lakeside, app.Resolve<IVmiService>().CurrentVmiLocation.Name);
-            Assert.Contains(app.LocalStorage.Values, v => v.Contains(Lakeside));
+            Assert.Contains(Lakeside, app.Resolve<ILocalStorageService>().Load(CoreConstants.Current_VMI_Location_Key));
         }
 
         [Fact]
@@ -180,12 +176,8 @@ namespace JalnotecCommerce.Tests
         /// </summary>
         private static async Task<VmiMainViewModel> OpenVmi(AppHarness app, Location device = null)
         {
-            Mvx.IoCProvider.RegisterSingleton<IPermissionsService>(Fake<IPermissionsService>.Create((name, args) =>
-                device == null ? PermissionStatus.Denied : PermissionStatus.Granted));
-            Mvx.IoCProvider.RegisterSingleton<IGeoLocationService>(Fake<IGeoLocationService>.Create((name, args) =>
-                name == nameof(IGeoLocationService.GetDistanceBetweenPoints)
-                    ? Location.CalculateDistance((Location)args[0], (Location)args[1], DistanceUnits.Kilometers) * 1000
-                    : device));
+            Context.PermissionsGranted = device != null;
+            FusedLocationProviderClient.DeviceLocation = device == null ? null : new Android.Locations.Location { Latitude = device.Latitude, Longitude = device.Longitude };
             await ShopAction(app, ActionType.Vmi);
             await AppHarness.Until(() => app.Current<VmiMainViewModel>()?.DataSource?.OfType<LocationNoteWidgetViewModel>().Any() == true);
             var vmi = app.Current<VmiMainViewModel>();

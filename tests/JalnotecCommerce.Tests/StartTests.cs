@@ -13,7 +13,7 @@ using Xunit;
 
 namespace JalnotecCommerce.Tests
 {
-    /// <summary>Jobs 1, 2, 3 and 10: the store domain, preload and routing, the landing page, the shop home.</summary>
+    /// <summary>Jobs 1, 2, 3 and 10: the store domain (kept from one start to the next), preload and routing, the landing page, the shop home.</summary>
     [Collection("App")]
     public class StartTests
     {
@@ -36,14 +36,30 @@ namespace JalnotecCommerce.Tests
             domainSelect.Domain = "http://127.0.0.1:1";
             await domainSelect.ValidateCommand.ExecuteAsync();
             Assert.Equal(2, app.Alerts.Count);
-            Assert.False(app.LocalStorage.ContainsKey("DomainKey"));
+            Assert.Null(app.Resolve<ILocalStorageService>().Load("DomainKey"));
 
             domainSelect.Domain = AppHarness.ServerUrl + "/";
             await domainSelect.ValidateCommand.ExecuteAsync();
-            Assert.Equal(AppHarness.ServerUrl, app.LocalStorage["DomainKey"]);
+            Assert.Equal(AppHarness.ServerUrl, app.Resolve<ILocalStorageService>().Load("DomainKey"));
             Assert.Equal(AppHarness.ServerUrl, app.Resolve<IClientService>().Host);
             Assert.Equal(AppHarness.ServerUrl, app.Resolve<IAdminClientService>().Host);
             await AppHarness.Until(() => app.Current<MainViewModel>() != null);
+        }
+
+        [Fact]
+        public async Task DomainPickedOnceIsFoundByTheNextStartWhichPreloads()
+        {
+            var app = await new AppHarness().Start();
+            await app.Current<LaunchViewModel>().SignInCommand.ExecuteAsync();
+            var domainSelect = app.Current<DomainSelectViewModel>();
+            domainSelect.Domain = AppHarness.ServerUrl;
+            await domainSelect.ValidateCommand.ExecuteAsync();
+            await AppHarness.Until(() => app.Current<MainViewModel>() != null);
+
+            var next = await app.Restart();
+            Assert.Contains(next.Navigation.Requests, r => r.ViewModelType == typeof(PreloadViewModel));
+            Assert.DoesNotContain(next.Navigation.Requests, r => r.ViewModelType == typeof(LaunchViewModel));
+            await AppHarness.Until(() => next.Current<MainViewModel>() != null);
         }
 
         [Fact]

@@ -2,7 +2,9 @@ namespace Jalnotec.Commerce.Droid.Services
 {
     using System;
     using Android.App;
+    using Android.Content;
     using Android.Content.PM;
+    using Android.Hardware.Biometrics;
     using Android.OS;
     using Jalnotec.Commerce.Core.Services.Interfaces;
 
@@ -79,16 +81,36 @@ namespace Jalnotec.Commerce.Droid.Services
         }
 
         /// <summary>
-        /// No biometric method is wired up on Android here, so none is offered.
+        /// An enrolled fingerprint is offered as TouchID, the app's name for a fingerprint sign-in;
+        /// without one, or without a sensor, none is offered.
         /// </summary>
-        public DeviceAuthenticationOption AuthenticationOption => DeviceAuthenticationOption.None;
+        public DeviceAuthenticationOption AuthenticationOption
+        {
+            get
+            {
+                var biometricManager = Application.Context.GetSystemService(Context.BiometricService) as BiometricManager;
+                return biometricManager?.CanAuthenticate() == BiometricCode.Success
+                    ? DeviceAuthenticationOption.TouchID
+                    : DeviceAuthenticationOption.None;
+            }
+        }
 
         /// <summary>
-        /// With no biometric method offered, the callback always gets false.
+        /// Shows the system's biometric prompt; the callback gets whether the finger was
+        /// recognised. With no biometric method offered, it gets false at once.
         /// </summary>
         public void BiometricAuthentication(Action<bool> callback)
         {
-            callback?.Invoke(false);
+            if (this.AuthenticationOption == DeviceAuthenticationOption.None)
+            {
+                callback?.Invoke(false);
+                return;
+            }
+
+            new BiometricPrompt.Builder(Application.Context)
+                .SetTitle(this.ApplicationName)
+                .Build()
+                .Authenticate(new PromptCallback(callback));
         }
 
         /// <summary>
@@ -116,6 +138,29 @@ namespace Jalnotec.Commerce.Droid.Services
             }
 
             return major > majorVersion || (major == majorVersion && minor >= minorVersion);
+        }
+
+        /// <summary>
+        /// Hands the prompt's outcome to the caller's callback.
+        /// </summary>
+        private sealed class PromptCallback : BiometricPrompt.AuthenticationCallback
+        {
+            private readonly Action<bool> callback;
+
+            public PromptCallback(Action<bool> callback)
+            {
+                this.callback = callback;
+            }
+
+            public override void OnAuthenticationSucceeded(BiometricPrompt.AuthenticationResult result)
+            {
+                this.callback?.Invoke(true);
+            }
+
+            public override void OnAuthenticationFailed()
+            {
+                this.callback?.Invoke(false);
+            }
         }
     }
 }

@@ -84,7 +84,7 @@ namespace Jalnotec.Commerce.Droid.Services
             var memoryStream = new MemoryStream(cipherTextBytes);
             var decrypt = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read);
             var plainTextBytes = new byte[cipherTextBytes.Length];
-            var decryptedByteCount = decrypt.Read(plainTextBytes, 0, plainTextBytes.Length);
+            var decryptedByteCount = decrypt.ReadAtLeast(plainTextBytes, plainTextBytes.Length, throwOnEndOfStream: false);
             memoryStream.Close();
             decrypt.Close();
 

@@ -1,4 +1,4 @@
-// Stands in for the AndroidX Fragment binding (Xamarin.AndroidX.Fragment): AndroidX.Fragment.App.
+// Stands in for the AndroidX Fragment binding (Xamarin.AndroidX.Fragment): AndroidX.Fragment.App, and the host's fragment view calls (StandInFragmentHost).
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Stands in for Mono.Android: Android.App (Activity, Application, dialogs, notifications, manifest attributes).
+// Stands in for Mono.Android: Android.App (Activity, Application, dialogs, notifications, manifest attributes) and the host's lifecycle calls (StandInHost).
 using System;
 using System.Collections.Generic;
 using System.IO;

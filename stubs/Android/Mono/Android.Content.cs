@@ -15,6 +15,7 @@ namespace Android.Content
     /// </summary>
     public abstract class Context : Java.Lang.Object
     {
+        public const string BiometricService = "biometric";
         public const string CameraService = "camera";
         public const string ConnectivityService = "connectivity";
         public const string InputMethodService = "input_method";
@@ -49,6 +50,8 @@ namespace Android.Content
         {
             switch (name)
             {
+                case BiometricService:
+                    return new Android.Hardware.Biometrics.BiometricManager();
                 case CameraService:
                     return new Android.Hardware.Camera2.CameraManager();
                 case ConnectivityService:
@@ -76,10 +79,15 @@ namespace Android.Content
             return new SharedPreferencesFile(name);
         }
 
-        /// <summary>Every permission is granted on the stand-in device.</summary>
+        /// <summary>
+        /// A setting of the stand-in device: whether the user grants the permissions the app asks for
+        /// (default true); when false every permission stays denied, also after a request.
+        /// </summary>
+        public static bool PermissionsGranted { get; set; } = true;
+
         public virtual Permission CheckSelfPermission(string permission)
         {
-            return Permission.Granted;
+            return PermissionsGranted ? Permission.Granted : Permission.Denied;
         }
 
         public virtual void StartActivity(Intent intent)
@@ -157,6 +165,9 @@ namespace Android.Content
             return this;
         }
 
+        /// <summary>The stand-in device's record of the last intent started that left the app.</summary>
+        public static Intent LastStarted { get; set; }
+
         /// <summary>An intent that leaves the app (browser, map, dialer, settings) prints where it goes.</summary>
         internal void Announce()
         {
@@ -164,6 +175,8 @@ namespace Android.Content
             {
                 return;
             }
+
+            LastStarted = this;
 
             var data = this.Data?.ToString();
             switch (this.Action)

@@ -49,15 +49,17 @@ namespace Android.Net
         }
     }
 
-    /// <summary>The stand-in device is always online.</summary>
     public class ConnectivityManager : Java.Lang.Object
     {
+        /// <summary>A setting of the stand-in device: whether its network is connected (default true).</summary>
+        public static bool Connected { get; set; } = true;
+
         public NetworkInfo ActiveNetworkInfo { get; } = new NetworkInfo();
     }
 
     public class NetworkInfo : Java.Lang.Object
     {
-        public bool IsConnected => true;
+        public bool IsConnected => ConnectivityManager.Connected;
     }
 }
 

@@ -1,4 +1,4 @@
-// Stands in for Mono.Android: Android.Views (View, ViewGroup, LayoutInflater, window, menus, input events).
+// Stands in for Mono.Android: Android.Views (View, ViewGroup, LayoutInflater building views from the app's layout XML, window, menus, input events).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -601,8 +601,8 @@ namespace Android.Views
     /// becomes the view type it names (Android widget names in Android.Widget, Android.Views or Android.Webkit,
     /// full names as they are) made with its (Context, IAttributeSet) constructor; @+id/@id names give view ids
     /// through Resource.Id; a child gets layout params of its parent's kind; OnFinishInflate runs once the children
-    /// are added. &lt;include&gt; inflates the named layout in place, &lt;merge&gt; adds its children to the root, and a
-    /// &lt;fragment&gt; element stands as an empty FrameLayout with its id.
+    /// are added; android:visibility gone/invisible is kept. A &lt;fragment&gt; element is an empty FrameLayout with its
+    /// id that, in an activity's layout, holds the fragment the element names.
     /// </summary>
     public abstract class LayoutInflater : Java.Lang.Object
     {
@@ -623,19 +623,7 @@ namespace Android.Views
         /// <summary>The layout's root view; with attachToRoot, it is added to root and root is returned.</summary>
         public virtual View Inflate(int resource, ViewGroup root, bool attachToRoot)
         {
-            var element = ResourceTable.LoadXml("Layout", "layout", resource);
-            if (element.Name.LocalName == "merge")
-            {
-                if (root == null || !attachToRoot)
-                {
-                    throw new InvalidOperationException("InflateException: <merge /> can be inflated only into a root view.");
-                }
-
-                this.AddChildren(element, root);
-                return root;
-            }
-
-            var view = this.CreateView(element, root);
+            var view = this.CreateView(ResourceTable.LoadXml("Layout", "layout", resource), root);
             if (root != null && attachToRoot)
             {
                 root.AddView(view);
@@ -653,21 +641,8 @@ namespace Android.Views
         private View CreateView(XElement element, ViewGroup parent)
         {
             var name = element.Name.LocalName;
-            if (name == "include")
-            {
-                var layout = ResourceTable.IdOf("Layout", Reference(Attribute(element, "layout")));
-                var included = this.Inflate(layout, parent, false);
-                var includedId = IdOf(element);
-                if (includedId != 0)
-                {
-                    included.Id = includedId;
-                }
-
-                return included;
-            }
-
             var attributes = new XmlAttributeSet(element);
-            var type = name == "fragment" ? typeof(FrameLayout) : ViewType(name == "view" ? Attribute(element, "class") : name);
+            var type = name == "fragment" ? typeof(FrameLayout) : ViewType(name);
             var constructor = type.GetConstructor(new[] { typeof(Context), typeof(IAttributeSet) });
             View view;
             try
@@ -688,6 +663,21 @@ namespace Android.Views
                 view.Id = id;
             }
 
+            switch (Attribute(element, "visibility"))
+            {
+                case "gone":
+                    view.Visibility = ViewStates.Gone;
+                    break;
+                case "invisible":
+                    view.Visibility = ViewStates.Invisible;
+                    break;
+            }
+
+            if (name == "fragment")
+            {
+                this.AddFragment(Attribute(element, "name") ?? Attribute(element, "class"), id);
+            }
+
             view.LayoutParameters = LayoutParamsFor(parent, element);
             if (view is ViewGroup group)
             {
@@ -698,15 +688,44 @@ namespace Android.Views
             return view;
         }
 
+        /// <summary>
+        /// A &lt;fragment&gt; in an activity's layout: the fragment class it names (matched by its simple name) is
+        /// added to the activity's fragment manager with the element's id.
+        /// </summary>
+        private void AddFragment(string className, int id)
+        {
+            if (!(this.Context is AndroidX.Fragment.App.FragmentActivity activity) || className == null)
+            {
+                return;
+            }
+
+            var simpleName = className.Substring(className.LastIndexOf('.') + 1);
+            var type = AppDomain.CurrentDomain.GetAssemblies()
+                .Where(assembly => !assembly.IsDynamic)
+                .SelectMany(LoadableTypes)
+                .FirstOrDefault(candidate => candidate.Name == simpleName && !candidate.IsAbstract && typeof(AndroidX.Fragment.App.Fragment).IsAssignableFrom(candidate));
+            if (type != null)
+            {
+                activity.SupportFragmentManager.Replace(id, (AndroidX.Fragment.App.Fragment)Activator.CreateInstance(type), null);
+            }
+        }
+
+        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(type => type != null);
+            }
+        }
+
         private void AddChildren(XElement element, ViewGroup group)
         {
             foreach (var child in element.Elements())
             {
-                if (child.Name.LocalName == "requestFocus")
-                {
-                    continue;
-                }
-
                 group.AddView(this.CreateView(child, group));
             }
         }
@@ -716,7 +735,7 @@ namespace Android.Views
             return element.Attributes().FirstOrDefault(attribute => attribute.Name.LocalName == name)?.Value;
         }
 
-        /// <summary>"@+id/name", "@id/name", "@layout/name" → name.</summary>
+        /// <summary>"@+id/name", "@id/name" → name.</summary>
         private static string Reference(string value)
         {
             return value == null ? null : value.Substring(value.IndexOf('/') + 1);
