@@ -11,7 +11,7 @@ namespace Jalnotec.Commerce.Droid.UserControls
     /// Swipe row that reveals an action area no wider than RightOption's measured width and snaps
     /// open or closed. A short tap raises OnItemClick.
     /// </summary>
-    public class ClickSwipeItemView : SwipeItemView
+    public class ClickSwipeItemView : Helpers.SwipeToListItemView
     {
         /// <summary>
         /// When false, dragging right is ignored and only a leftward reveal is possible.
