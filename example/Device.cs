@@ -281,7 +281,7 @@ namespace Jalnotec.Commerce.Example
     /// The stand-in's UI thread: a synchronization context whose work runs on the thread that pumps it, so the app's
     /// awaits come back to that thread as they would on Android's main looper.
     /// </summary>
-    internal sealed class UiLoop : SynchronizationContext
+    public sealed class UiLoop : SynchronizationContext
     {
         private readonly BlockingCollection<KeyValuePair<SendOrPostCallback, object>> queue =
             new BlockingCollection<KeyValuePair<SendOrPostCallback, object>>();

@@ -262,6 +262,7 @@ namespace JalnotecCommerce.Tests
             adminLogin.Password = "Password1";
             await adminLogin.SignInCommand.ExecuteAsync();
             Assert.Null(app.Current<AdminLoginViewModel>());
+            await app.Current<AdminLoginAdvertisingViewModel>().ViewStorefrontCommand.ExecuteAsync();
 
             var shop = await OpenShop(app);
             await AppHarness.Until(() => shop.IsAdminToolbarVisible);
@@ -283,6 +284,7 @@ namespace JalnotecCommerce.Tests
             adminLogin.UserName = "admin1";
             adminLogin.Password = "Password1";
             await adminLogin.SignInCommand.ExecuteAsync();
+            await app.Current<AdminLoginAdvertisingViewModel>().ViewStorefrontCommand.ExecuteAsync();
             var shop = await OpenShop(app);
             await AppHarness.Until(() => shop.IsAdminToolbarVisible);
             await shop.SwitchContentModeCommand.ExecuteAsync();
@@ -303,9 +305,9 @@ namespace JalnotecCommerce.Tests
             Assert.Equal(new[] { ActionType.Settings, ActionType.ViewOnWebsite }, Actions(account));
 
             account.FooterViewModel.PrivacyPolicyCommand.Execute();
-            Assert.Equal("http://www.example.com/privacy-policy", app.Alerts.Last());
+            Assert.Equal("http://www.example.com/privacy-policy", Android.Content.Intent.LastStarted.Data.ToString());
             account.FooterViewModel.TermsOfUseCommand.Execute();
-            Assert.Equal("http://www.example.com/terms-of-use", app.Alerts.Last());
+            Assert.Equal("http://www.example.com/terms-of-use", Android.Content.Intent.LastStarted.Data.ToString());
 
             for (var tap = 1; tap <= 4; tap++)
             {

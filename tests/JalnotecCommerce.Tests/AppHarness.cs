@@ -12,26 +12,26 @@ using Android.Content;
 using Android.Gms.Location;
 using Android.Hardware.Biometrics;
 using Android.Net;
+using Android.Widget;
 using Jalnotec.Commerce.API.Services.Interfaces;
-using Jalnotec.Commerce.Core;
 using Jalnotec.Commerce.Core.Helpers;
 using Jalnotec.Commerce.Core.Services.Interfaces;
+using Jalnotec.Commerce.Core.ViewModels.Menu;
 using Jalnotec.Commerce.Droid.Services;
-using Jalnotec.Commerce.Droid.Services.Interfaces;
+using Jalnotec.Commerce.Example;
 using Microsoft.AspNetCore.Builder;
 using MvvmCross;
-using MvvmCross.IoC;
 using MvvmCross.Navigation;
-using MvvmCross.Platforms.Android;
-using MvvmCross.ViewModels;
+using MvvmCross.Platforms.Android.Core;
+using MvvmCross.Platforms.Android.Presenters.Attributes;
+using MvvmCross.Views;
 using Xunit;
 
 namespace JalnotecCommerce.Tests
 {
     /// <summary>
-    /// Builds the app the way the Android Setup does until Setup compiles: the Droid device services
-    /// with Setup's registrations on the Android stand-in (the platform service is still a test-local
-    /// one), navigation, then CoreApp.Initialize and AppStart. Each new harness is a fresh install: its
+    /// Starts the app as Android does, through example/'s Device on the Android stand-in, with the
+    /// device services Setup registers. Each new harness is a fresh install: its
     /// own data folder, and the stand-in device's settings back at their defaults. The CommerceServer
     /// stand-in runs in the test process on a free loopback port.
     /// </summary>
@@ -44,8 +44,11 @@ namespace JalnotecCommerce.Tests
         private static string signInRequiredUrl;
         private static AppHarness previous;
 
+        private static readonly FieldInfo MenuField = typeof(PlatformService).GetField("sortMenuData", BindingFlags.NonPublic | BindingFlags.Instance);
+
         static AppHarness()
         {
+            WatchDevice();
             AppDomain.CurrentDomain.ProcessExit += (sender, args) => DeleteFolder(DataRoot);
         }
 
@@ -150,9 +153,36 @@ namespace JalnotecCommerce.Tests
             }
         }
 
-        /// <summary>Registers everything as Setup and CoreApp do, then runs AppStart.</summary>
-        public async Task<AppHarness> Start()
+        /// <summary>
+        /// Starts the app as Android does, through the start (example/'s Device): MainApplication, then the
+        /// launcher activity SplashScreen, whose setup runs Setup, CoreApp.Initialize and AppStart.
+        /// </summary>
+        public Task<AppHarness> Start()
         {
+            // Android's main looper: the app starts on a UI thread of its own, and the test goes on
+            // there from its next await, so the app's awaits come back to it as on a device.
+            UiLoop loop = null;
+            using (var ready = new ManualResetEventSlim())
+            {
+                new Thread(() =>
+                {
+                    loop = new UiLoop();
+                    SynchronizationContext.SetSynchronizationContext(loop);
+                    ready.Set();
+                    while (true)
+                    {
+                        loop.RunPending(Timeout.Infinite);
+                    }
+                }) { IsBackground = true }.Start();
+                ready.Wait();
+            }
+            SynchronizationContext.SetSynchronizationContext(loop);
+            return this.StartOnUiThread();
+        }
+
+        private async Task<AppHarness> StartOnUiThread()
+        {
+            await Task.Yield();
             EnsureServer();
             // The previous test's screens may still be loading in the background; they resolve
             // services through the shared container, so they finish before it is replaced.
@@ -166,41 +196,17 @@ namespace JalnotecCommerce.Tests
             }
             previous = this;
             Application.DataDirectory = this.DataFolder;
-            Mvx.IoCProvider = new MvxIoCContainer();
-            var ioc = Mvx.IoCProvider;
-            this.Navigation = new MvxNavigationService(null, null);
-            ioc.RegisterSingleton<IMvxNavigationService>(this.Navigation);
-            // No views run here: a plain activity stands for the screen on top.
-            ioc.RegisterSingleton<IMvxAndroidCurrentTopActivity>(new MvxAndroidCurrentTopActivity { Activity = new Activity() });
-
-            // Setup.InitializeFirstChance; Droid's PlatformService comes with a later issue.
-            ioc.LazyConstructAndRegisterSingleton<IFlashlightService, FlashlightService>();
-            ioc.LazyConstructAndRegisterSingleton<IGeoLocationService, GeoLocationService>();
-            ioc.LazyConstructAndRegisterSingleton<IHapticFeedbackService, HapticFeedbackService>();
-            ioc.LazyConstructAndRegisterSingleton<IMapService, MapService>();
-            ioc.LazyConstructAndRegisterSingleton<IPermissionsService, PermissionsService>();
-            ioc.LazyConstructAndRegisterSingleton<IPhoneDialerService, PhoneDialerService>();
-            ioc.RegisterSingleton<IPlatformService>(Fake<IPlatformService>.Create(this.OnPlatformCall));
-            ioc.RegisterType<INetworkService, NetworkService>();
-            ioc.RegisterType<IDeviceService, DeviceService>();
-            ioc.RegisterType<ILocalStorageService, LocalStorageService>();
-            ioc.RegisterType<ITrackingService, TrackingService>();
-            ioc.RegisterType<ISecureStorageService, SecureStorageService>();
-            ioc.RegisterType<IKeyboardService, KeyboardService>();
-
-            var localStorage = ioc.Resolve<ILocalStorageService>();
+            var localStorage = new LocalStorageService();
             foreach (var seed in this.LocalStorage)
             {
                 localStorage.Save(seed.Key, seed.Value);
             }
 
-            var app = new CoreApp();
-            app.Initialize();
-
-            // Setup.InitializeLastChance.
-            ioc.LazyConstructAndRegisterSingleton<IAppLifecycleService, AppLifecycleService>();
-
-            await ioc.Resolve<IMvxAppStart>().StartAsync();
+            // A new process: the setup runs again.
+            MvxAndroidSetup.Reset();
+            new Device().Start();
+            this.Navigation = (MvxNavigationService)Mvx.IoCProvider.Resolve<IMvxNavigationService>();
+            Mvx.IoCProvider.RegisterSingleton<IPlatformService>(new PlatformWithoutTabs());
             return this;
         }
 
@@ -237,26 +243,58 @@ namespace JalnotecCommerce.Tests
 
         private static bool Busy(object viewModel) => viewModel?.GetType().GetProperty("IsLoading")?.GetValue(viewModel) is true;
 
-        public T Current<T>() where T : class => this.Navigation.CurrentViewModel as T;
+        /// <summary>
+        /// The view model the user sees: the top one, or the one of the activity that hosts it (a tab fragment is
+        /// shown in MainActivity, as its view's presentation attribute says).
+        /// </summary>
+        public T Current<T>() where T : class
+        {
+            var top = this.Navigation.CurrentViewModel;
+            if (top is T current)
+            {
+                return current;
+            }
+            var host = top == null ? null : this.Resolve<IMvxViewsContainer>().GetViewType(top.GetType())
+                .GetCustomAttributes(true).OfType<MvxFragmentPresentationAttribute>().FirstOrDefault()?.ActivityHostViewModelType;
+            return host == null ? null : this.Navigation.OpenViewModels.LastOrDefault(viewModel => viewModel.GetType() == host) as T;
+        }
 
         public T Resolve<T>() where T : class => Mvx.IoCProvider.Resolve<T>();
 
-        private object OnPlatformCall(string name, object[] args)
+        /// <summary>
+        /// The app's platform service shows alerts as dialogs, toasts and popup menus on the stand-in device: the
+        /// started harness records their messages in Alerts and the tool menus in Menus, and answers a dialog
+        /// with buttons (DisplayAlertAsync's confirmation) as AlertAnswer says; a dialog with its own view (a
+        /// text field, the loading indicator) stays open.
+        /// </summary>
+        private static void WatchDevice()
         {
-            if (name == "DisplayToolMenu")
+            AlertDialog.Shown += dialog =>
             {
-                this.Menus.Add((IToolMenu)args[0]);
-                return null;
-            }
-            if (name.StartsWith("Display") && args.Length > 1 && args[1] is string message)
+                var app = previous;
+                if (app == null)
+                {
+                    return;
+                }
+                if (dialog.Message != null)
+                {
+                    app.Alerts.Add(dialog.Message);
+                }
+                if (dialog.View == null && dialog.ButtonTexts.ContainsKey(DialogButtonType.Positive))
+                {
+                    var cancel = app.AlertAnswer == AlertAction.Cancel && dialog.ButtonTexts.ContainsKey(DialogButtonType.Neutral);
+                    dialog.Press(cancel ? DialogButtonType.Neutral : DialogButtonType.Positive);
+                }
+            };
+            Toast.Shown += text => previous?.Alerts.Add(text);
+            PopupMenu.Shown += popup =>
             {
-                this.Alerts.Add(message);
-            }
-            else if (name.StartsWith("Display") && args.Length > 0 && args[0] is string toast)
-            {
-                this.Alerts.Add(toast);
-            }
-            return name == "DisplayAlertAsync" ? this.AlertAnswer : null;
+                // The platform service keeps the menu it shows until an item is tapped.
+                if (previous != null && Mvx.IoCProvider.Resolve<IPlatformService>() is PlatformService platform)
+                {
+                    previous.Menus.Add((IToolMenu)MenuField.GetValue(platform));
+                }
+            };
         }
 
         /// <summary>Waits until the condition holds, for screens that load in the background.</summary>
@@ -275,7 +313,24 @@ namespace JalnotecCommerce.Tests
         }
     }
 
-    /// <summary>A test-local implementation of a service interface (the platform service, until Droid's comes): each call goes to a handler, else returns a default.</summary>
+    /// <summary>
+    /// Droid's platform service, except ShowTab, which does nothing (as the test-local platform service did before).
+    /// The device creates views only during the start, so later screens have no activity: ShowTab, finding another
+    /// activity than MainActivity on top, starts MainActivity (which the stand-in does not bring up) and tries again
+    /// every 250 ms for ever, resolving through whatever container is current, also the next test's.
+    /// </summary>
+    internal sealed class PlatformWithoutTabs : PlatformService, IPlatformService
+    {
+        public new void ShowTab(Type viewModelType)
+        {
+        }
+
+        public new void ShowTab(TabIndex tabIndex)
+        {
+        }
+    }
+
+    /// <summary>A test-local implementation of a service interface, for tests that stand in for the platform service: each call goes to a handler, else returns a default.</summary>
     public class Fake<T> : DispatchProxy where T : class
     {
         private Func<string, object[], object> handler;

@@ -397,9 +397,15 @@ namespace Android.App
             }
         }
 
+        /// <summary>Raised by each Show, after the dialog is printed, for a driver that watches the screen.</summary>
+        public static event Action<AlertDialog> Shown;
+
         public string Title { get; private set; }
 
         public string Message { get; private set; }
+
+        /// <summary>The custom view set through the builder (a text field, a progress view), else null.</summary>
+        public View View => this.view;
 
         public string[] Items { get; private set; }
 
@@ -419,6 +425,7 @@ namespace Android.App
             }
 
             Console.WriteLine(this.Describe());
+            Shown?.Invoke(this);
         }
 
         public override void Dismiss()

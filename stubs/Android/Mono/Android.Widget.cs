@@ -884,6 +884,9 @@ namespace Android.Widget
         /// <summary>The popup menu shown last and not dismissed since.</summary>
         public static PopupMenu Current { get; private set; }
 
+        /// <summary>Raised by each Show, after the menu is printed, for a driver that watches the screen.</summary>
+        public static event Action<PopupMenu> Shown;
+
         public IMenu Menu => this.menu;
 
         public void Show()
@@ -900,6 +903,7 @@ namespace Android.Widget
             }
 
             Console.WriteLine(text.ToString());
+            Shown?.Invoke(this);
         }
 
         public void Dismiss()
@@ -961,9 +965,13 @@ namespace Android.Widget
             return new Toast(text);
         }
 
+        /// <summary>Raised by each Show with the toast's text, for a driver that watches the screen.</summary>
+        public static event Action<string> Shown;
+
         public void Show()
         {
             Console.WriteLine("[Toast] " + this.text);
+            Shown?.Invoke(this.text);
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Android.Content;
+using MvvmCross.IoC;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;
 using MvvmCross.Platforms.Android.Binding.Views;
@@ -72,6 +73,19 @@ namespace MvvmCross.Platforms.Android.Core
                 }
 
                 return Instance;
+            }
+        }
+
+        /// <summary>
+        /// Forgets the setup that ran and its registrations, as a new process would: the next
+        /// EnsureInitialized builds and runs the registered setup again in a fresh IoC container.
+        /// </summary>
+        public static void Reset()
+        {
+            lock (Gate)
+            {
+                Instance = null;
+                Mvx.IoCProvider = new MvxIoCContainer();
             }
         }
 
