@@ -29,6 +29,8 @@ namespace Jalnotec.Commerce.Example
         private readonly HashSet<MvxPresentedView> launchedRecords = new HashSet<MvxPresentedView>();
         private readonly Dictionary<Fragment, object> shownFragments = new Dictionary<Fragment, object>();
         private readonly HashSet<Fragment> createdFragments = new HashSet<Fragment>();
+        private MvxAndroidViewPresenter followed;
+        private bool syncing;
 
         public Application Application { get; private set; }
 
@@ -45,8 +47,21 @@ namespace Jalnotec.Commerce.Example
         public string CurrentViewName =>
             this.Top == null ? "(no activity)" : (this.TopFragment == null ? string.Empty : this.TopFragment.GetType().Name + " in ") + this.Top.GetType().Name;
 
-        private MvxAndroidViewPresenter Presenter =>
-            Mvx.IoCProvider != null && Mvx.IoCProvider.TryResolve<IMvxAndroidViewPresenter>(out var presenter) ? presenter as MvxAndroidViewPresenter : null;
+        /// <summary>The setup's presenter; from the first look on, each of its changes is synced on the UI thread.</summary>
+        private MvxAndroidViewPresenter Presenter
+        {
+            get
+            {
+                var presenter = Mvx.IoCProvider != null && Mvx.IoCProvider.TryResolve<IMvxAndroidViewPresenter>(out var found) ? found as MvxAndroidViewPresenter : null;
+                if (presenter != null && presenter != this.followed)
+                {
+                    this.followed = presenter;
+                    presenter.Changed += (sender, args) => Application.RunOnUiThread(() => this.Sync());
+                }
+
+                return presenter;
+            }
+        }
 
         /// <summary>Creates MainApplication (as Android does, through its JNI constructor) and the launcher activity.</summary>
         public void Start()
@@ -67,18 +82,32 @@ namespace Jalnotec.Commerce.Example
         /// </summary>
         public bool Sync()
         {
-            var changed = false;
-            for (var round = 0; round < 20; round++)
+            // A change made by a lifecycle call of this sync is taken up by its next round.
+            if (this.syncing)
             {
-                var step = this.SyncActivities() | this.SyncFragments();
-                changed |= step;
-                if (!step)
-                {
-                    break;
-                }
+                return false;
             }
 
-            return changed;
+            this.syncing = true;
+            try
+            {
+                var changed = false;
+                for (var round = 0; round < 20; round++)
+                {
+                    var step = this.SyncActivities() | this.SyncFragments();
+                    changed |= step;
+                    if (!step)
+                    {
+                        break;
+                    }
+                }
+
+                return changed;
+            }
+            finally
+            {
+                this.syncing = false;
+            }
         }
 
         private bool SyncActivities()

@@ -2,6 +2,9 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Android.App;
+using Android.Content;
+using Android.Widget;
 using Jalnotec.Commerce.API.Models;
 using Jalnotec.Commerce.API.Models.ContentManagement.Widgets;
 using Jalnotec.Commerce.API.Services.Interfaces;
@@ -15,7 +18,7 @@ using Jalnotec.Commerce.Core.ViewModels.Settings;
 using Jalnotec.Commerce.Core.ViewModels.Settings.AdminLogin;
 using Jalnotec.Commerce.Core.ViewModels.Shop;
 using Jalnotec.Commerce.Core.ViewModels.Widgets;
-using MvvmCross;
+using Jalnotec.Commerce.Droid;
 using MvvmCross.Commands;
 using Xunit;
 
@@ -45,7 +48,7 @@ namespace JalnotecCommerce.Tests
             Assert.Equal(session.ShipTo.Id, ((ShipTo)Addresses(billToShipTo).Last().Address).Id);
 
             await billToShipTo.ActionButtonCommand.ExecuteAsync();
-            Assert.IsType<MainViewModel>(app.Navigation.CurrentViewModel);
+            await AppHarness.Until(() => app.Navigation.CurrentViewModel is AccountViewModel);
             var account = await OpenAccount(app);
             Assert.True(account.HeaderViewModel.IsAuthenticated);
             Assert.Equal("Welcome, Bea", account.HeaderViewModel.GreetingText);
@@ -88,23 +91,20 @@ namespace JalnotecCommerce.Tests
             var app = await StartAtMain();
             app.AuthenticationOption = DeviceAuthenticationOption.TouchID;
             app.BiometricAnswer = true;
-            var passwordPrompt = PasswordPrompt.Use(app);
             await app.SignIn();
             await app.Resolve<ISessionService>().GetCurrentSession();
             var settings = await OpenSettings(app);
             var biometric = settings.DataSource.SectionViewModels.SelectMany(g => g.Cells).OfType<SettingsSwitchItemViewModel>().Single();
             Assert.False(biometric.IsEnabled);
 
-            passwordPrompt.Answer = "wrong";
             biometric.ActionLink.Execute(null);
-            await passwordPrompt.Work;
-            Assert.Equal("Incorrect Login or Password.", app.Alerts.Last());
+            AnswerPasswordPrompt("wrong");
+            await AppHarness.Until(() => app.Alerts.LastOrDefault() == "Incorrect Login or Password.");
             Assert.False(biometric.IsEnabled);
 
-            passwordPrompt.Answer = "Password1";
             biometric.ActionLink.Execute(null);
-            await passwordPrompt.Work;
-            Assert.True(biometric.IsEnabled);
+            AnswerPasswordPrompt("Password1");
+            await AppHarness.Until(() => biometric.IsEnabled);
             Assert.True(app.Resolve<IBiometricAuthenticationService>().HasStoredCredentialsForCurrentDomain());
 
             biometric.ActionLink.Execute(null);
@@ -398,7 +398,8 @@ namespace JalnotecCommerce.Tests
         private static async Task<BillToShipToViewModel> ChangeCustomer(AppHarness app, AccountViewModel account)
         {
             await Run(Action(account, ActionType.ChangeCustomer).SelectCommand);
-            await AppHarness.Until(() => app.Current<BillToShipToViewModel>()?.Sections != null);
+            // The view shows the sections at once; they are built again once the session's customer is loaded.
+            await AppHarness.Until(() => app.Current<BillToShipToViewModel>() is BillToShipToViewModel screen && screen.Sections != null && !screen.IsLoading);
             return app.Current<BillToShipToViewModel>();
         }
 
@@ -428,35 +429,12 @@ namespace JalnotecCommerce.Tests
             return Task.CompletedTask;
         }
 
-        /// <summary>
-        /// The Android host's password prompt (IPlatformService.DisplayTextFieldAlert) answered
-        /// with Answer, for the screens built from now on; other dialogs are recorded as the
-        /// harness does.
-        /// </summary>
-        private sealed class PasswordPrompt
+        /// <summary>Types the password into the prompt the platform service shows (a dialog with a text field) and presses its button.</summary>
+        private static void AnswerPasswordPrompt(string password)
         {
-            public string Answer { get; set; }
-
-            /// <summary>What the screen started with the typed password.</summary>
-            public Task Work { get; private set; } = Task.CompletedTask;
-
-            public static PasswordPrompt Use(AppHarness app)
-            {
-                var prompt = new PasswordPrompt();
-                Mvx.IoCProvider.RegisterSingleton<IPlatformService>(Fake<IPlatformService>.Create((name, args) =>
-                {
-                    if (name == nameof(IPlatformService.DisplayTextFieldAlert))
-                    {
-                        prompt.Work = ((Func<string, Task>)args[4])(prompt.Answer);
-                    }
-                    else if (name.StartsWith("Display") && args.Length > 1 && args[1] is string message)
-                    {
-                        app.Alerts.Add(message);
-                    }
-                    return null;
-                }));
-                return prompt;
-            }
+            var prompt = AlertDialog.Current;
+            prompt.View.FindViewById<EditText>(Resource.Id.editText).Text = password;
+            prompt.Press(DialogButtonType.Positive);
         }
     }
 }

@@ -26,6 +26,9 @@ using MvvmCross.Platforms.Android.Core;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.Views;
 using Xunit;
+using Xunit.Sdk;
+
+[assembly: JalnotecCommerce.Tests.OnUiThread]
 
 namespace JalnotecCommerce.Tests
 {
@@ -157,31 +160,9 @@ namespace JalnotecCommerce.Tests
         /// Starts the app as Android does, through the start (example/'s Device): MainApplication, then the
         /// launcher activity SplashScreen, whose setup runs Setup, CoreApp.Initialize and AppStart.
         /// </summary>
-        public Task<AppHarness> Start()
+        public async Task<AppHarness> Start()
         {
-            // Android's main looper: the app starts on a UI thread of its own, and the test goes on
-            // there from its next await, so the app's awaits come back to it as on a device.
-            UiLoop loop = null;
-            using (var ready = new ManualResetEventSlim())
-            {
-                new Thread(() =>
-                {
-                    loop = new UiLoop();
-                    SynchronizationContext.SetSynchronizationContext(loop);
-                    ready.Set();
-                    while (true)
-                    {
-                        loop.RunPending(Timeout.Infinite);
-                    }
-                }) { IsBackground = true }.Start();
-                ready.Wait();
-            }
-            SynchronizationContext.SetSynchronizationContext(loop);
-            return this.StartOnUiThread();
-        }
-
-        private async Task<AppHarness> StartOnUiThread()
-        {
+            // On to the UI thread, where the device creates the Application.
             await Task.Yield();
             EnsureServer();
             // The previous test's screens may still be loading in the background; they resolve
@@ -206,7 +187,6 @@ namespace JalnotecCommerce.Tests
             MvxAndroidSetup.Reset();
             new Device().Start();
             this.Navigation = (MvxNavigationService)Mvx.IoCProvider.Resolve<IMvxNavigationService>();
-            Mvx.IoCProvider.RegisterSingleton<IPlatformService>(new PlatformWithoutTabs());
             return this;
         }
 
@@ -244,8 +224,8 @@ namespace JalnotecCommerce.Tests
         private static bool Busy(object viewModel) => viewModel?.GetType().GetProperty("IsLoading")?.GetValue(viewModel) is true;
 
         /// <summary>
-        /// The view model the user sees: the top one, or the one of the activity that hosts it (a tab fragment is
-        /// shown in MainActivity, as its view's presentation attribute says).
+        /// The view model navigated to last, or the one of the activity that hosts it (a tab fragment is shown in
+        /// MainActivity, as its view's presentation attribute says).
         /// </summary>
         public T Current<T>() where T : class
         {
@@ -313,63 +293,47 @@ namespace JalnotecCommerce.Tests
         }
     }
 
-    /// <summary>
-    /// Droid's platform service, except ShowTab, which does nothing (as the test-local platform service did before).
-    /// The device creates views only during the start, so later screens have no activity: ShowTab, finding another
-    /// activity than MainActivity on top, starts MainActivity (which the stand-in does not bring up) and tries again
-    /// every 250 ms for ever, resolving through whatever container is current, also the next test's.
-    /// </summary>
-    internal sealed class PlatformWithoutTabs : PlatformService, IPlatformService
-    {
-        public new void ShowTab(Type viewModelType)
-        {
-        }
-
-        public new void ShowTab(TabIndex tabIndex)
-        {
-        }
-    }
-
-    /// <summary>A test-local implementation of a service interface, for tests that stand in for the platform service: each call goes to a handler, else returns a default.</summary>
-    public class Fake<T> : DispatchProxy where T : class
-    {
-        private Func<string, object[], object> handler;
-
-        public static T Create(Func<string, object[], object> handler)
-        {
-            var proxy = DispatchProxy.Create<T, Fake<T>>();
-            ((Fake<T>)(object)proxy).handler = handler;
-            return proxy;
-        }
-
-        protected override object Invoke(MethodInfo targetMethod, object[] args)
-        {
-            var value = this.handler?.Invoke(targetMethod.Name, args ?? Array.Empty<object>());
-            var type = targetMethod.ReturnType;
-            if (type == typeof(void))
-            {
-                return null;
-            }
-            if (type == typeof(Task))
-            {
-                return Task.CompletedTask;
-            }
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Task<>))
-            {
-                var inner = type.GetGenericArguments()[0];
-                var result = value != null && inner.IsInstanceOfType(value) ? value : (inner.IsValueType ? Activator.CreateInstance(inner) : null);
-                return typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(inner).Invoke(null, new[] { result });
-            }
-            if (value != null && type.IsInstanceOfType(value))
-            {
-                return value;
-            }
-            return type.IsValueType ? Activator.CreateInstance(type) : null;
-        }
-    }
-
     [CollectionDefinition("App", DisableParallelization = true)]
     public class AppCollection
     {
+    }
+
+    /// <summary>
+    /// Every test goes on, from its first await, on the app's UI thread (Android's main looper): one thread for
+    /// all tests that runs what is posted to it in turn, so the app's awaits come back to it as on a device.
+    /// </summary>
+    public sealed class OnUiThreadAttribute : BeforeAfterTestAttribute
+    {
+        private static readonly UiLoop UiThread = StartUiThread();
+
+        public override void Before(MethodInfo methodUnderTest)
+        {
+            SynchronizationContext.SetSynchronizationContext(UiThread);
+        }
+
+        public override void After(MethodInfo methodUnderTest)
+        {
+            SynchronizationContext.SetSynchronizationContext(null);
+        }
+
+        private static UiLoop StartUiThread()
+        {
+            UiLoop loop = null;
+            using (var ready = new ManualResetEventSlim())
+            {
+                new Thread(() =>
+                {
+                    loop = new UiLoop();
+                    SynchronizationContext.SetSynchronizationContext(loop);
+                    ready.Set();
+                    while (true)
+                    {
+                        loop.RunPending(Timeout.Infinite);
+                    }
+                }) { IsBackground = true, Name = "UI thread" }.Start();
+                ready.Wait();
+            }
+            return loop;
+        }
     }
 }

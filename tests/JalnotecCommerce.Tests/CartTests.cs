@@ -16,6 +16,7 @@ using Jalnotec.Commerce.Core.ViewModels.Checkout.PaymentDetails;
 using Jalnotec.Commerce.Core.ViewModels.Products;
 using Jalnotec.Commerce.Core.ViewModels.QuickOrder;
 using Jalnotec.Commerce.Core.ViewModels.Quote;
+using Jalnotec.Commerce.Core.ViewModels.Shop;
 using MvvmCross.Commands;
 using Xunit;
 
@@ -178,7 +179,8 @@ namespace JalnotecCommerce.Tests
             await cart.CheckoutCommand.ExecuteAsync();
             await shopper.App.Current<RequisitionConfirmationViewModel>().ContinueCommand.ExecuteAsync();
 
-            Assert.Same(cart, shopper.App.Current<CartViewModel>());
+            // Continue shopping: the shop tab, with the cart emptied.
+            Assert.NotNull(shopper.App.Current<ShopViewModel>());
             Assert.Empty(cart.Cart.CartLines);
             var requisitions = await shopper.App.Resolve<ICartService>().GetCarts(new CartQueryParameters { Status = "Requisition" });
             Assert.Contains(requisitions.Carts, c => c.OrderSubTotal == 24.50m);
@@ -235,7 +237,7 @@ namespace JalnotecCommerce.Tests
             Assert.Equal(new[] { "BL-SD10 x3" }, detail.Cart.CartLines.Select(l => $"{l.ErpNumber} x{l.QtyOrdered:0}"));
 
             await ((IMvxAsyncCommand)((SavedOrdersDetailFooterViewModel)detail.DataSource.FooterViewModel).PlaceSavedOrderCommand).ExecuteAsync();
-            Assert.Same(savedOrders, shopper.App.Current<SavedOrdersViewModel>());
+            Assert.NotNull(shopper.App.Current<CartViewModel>());
             await cart.LoadCartAsync();
             Assert.Equal(new[] { "BL-SD10 x3" }, cart.Cart.CartLines.Select(l => $"{l.ErpNumber} x{l.QtyOrdered:0}"));
         }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Jalnotec.Commerce.API.Models.ContentManagement.Widgets;
 using Jalnotec.Commerce.Core.Helpers;
@@ -13,7 +14,8 @@ using Jalnotec.Commerce.Core.ViewModels.Products;
 using Jalnotec.Commerce.Core.ViewModels.Search;
 using Jalnotec.Commerce.Core.ViewModels.Shop;
 using Jalnotec.Commerce.Core.ViewModels.Widgets;
-using MvvmCross;
+using Jalnotec.Commerce.Droid.Helpers;
+using Jalnotec.Commerce.Droid.Services;
 using MvvmCross.Commands;
 using Xunit;
 
@@ -218,14 +220,14 @@ namespace JalnotecCommerce.Tests
             await AppHarness.Until(() => drillRow.ParentPresentWarehouseInventoryCommand != null);
             Assert.True(drillRow.ShouldShowWarehouseInventoryButton);
             drillRow.PresentWarehouseInventoryCommand.Execute();
-            await AppHarness.Until(() => shopper.WarehousePopups.Count == 1 && shopper.WarehousePopups[0].Warehouses.All(w => w.Warehouse != null));
-            Assert.Equal(new[] { "MAIN 40", "WEST 12" }, shopper.WarehousePopups[0].Warehouses.Select(w => w.Warehouse.Name + " " + w.Warehouse.Qty.ToString("0")));
+            await AppHarness.Until(() => shopper.WarehousePanel?.Warehouses.All(w => w.Warehouse != null) == true);
+            Assert.Equal(new[] { "MAIN 40", "WEST 12" }, shopper.WarehousePanel.Warehouses.Select(w => w.Warehouse.Name + " " + w.Warehouse.Qty.ToString("0")));
 
             await list.SelectProductCommand.ExecuteAsync(drillRow);
             var drill = shopper.App.Current<ProductDetailViewModel>();
             await drill.DetailItems.OfType<ProductDetailPriceViewModel>().Single().ViewInventoryByWarehouseCommand.ExecuteAsync();
-            Assert.Same(drill.ProductWarehouseInventoryViewModel, shopper.WarehousePopups[1]);
-            Assert.Equal(2, shopper.WarehousePopups[1].Warehouses.Count);
+            Assert.Same(drill.ProductWarehouseInventoryViewModel, shopper.WarehousePanel);
+            Assert.Equal(2, shopper.WarehousePanel.Warehouses.Count);
 
             // The made-to-order vest keeps no stock, so its row offers no stock button.
             shopper.Main.ShowSearch((int)TabIndex.Search);
@@ -244,9 +246,8 @@ namespace JalnotecCommerce.Tests
     }
 
     /// <summary>
-    /// The app started past the domain pick onto the main screen (signed in when a user is given), with a
-    /// platform stand-in that, besides recording alerts and toasts in App.Alerts, keeps the tool menus and
-    /// warehouse popups the screens show. Steps shared by the catalog and cart tests.
+    /// The app started past the domain pick onto the main screen (signed in when a user is given), and what its
+    /// platform service shows: the tool menus and the warehouse stock panel. Steps shared by the catalog and cart tests.
     /// </summary>
     internal sealed class Shopper
     {
@@ -254,9 +255,15 @@ namespace JalnotecCommerce.Tests
 
         public MainViewModel Main { get; private set; }
 
-        public List<IToolMenu> Menus { get; } = new List<IToolMenu>();
+        private static readonly FieldInfo WarehousePanelField = typeof(PlatformService).GetField("productWarehouseInventoryView", BindingFlags.NonPublic | BindingFlags.Instance);
 
-        public List<ProductWarehouseInventoryViewModel> WarehousePopups { get; } = new List<ProductWarehouseInventoryViewModel>();
+        public List<IToolMenu> Menus => this.App.Menus;
+
+        /// <summary>The stock per warehouse the platform service's panel shows now, or null when it is hidden.</summary>
+        public ProductWarehouseInventoryViewModel WarehousePanel =>
+            WarehousePanelField.GetValue(this.App.Resolve<IPlatformService>()) is ProductWarehouseInventoryView panel && panel.Parent != null
+                ? panel.DataContext as ProductWarehouseInventoryViewModel
+                : null;
 
         public static async Task<Shopper> Start(string userName = null)
         {
@@ -264,7 +271,6 @@ namespace JalnotecCommerce.Tests
             var shopper = new Shopper { App = new AppHarness() };
             shopper.App.LocalStorage["DomainKey"] = AppHarness.ServerUrl;
             await shopper.App.Start();
-            Mvx.IoCProvider.RegisterSingleton<IPlatformService>(Fake<IPlatformService>.Create(shopper.OnPlatformCall));
             await AppHarness.Until(() => shopper.App.Current<MainViewModel>() != null);
             shopper.Main = shopper.App.Current<MainViewModel>();
             if (userName != null)
@@ -315,27 +321,6 @@ namespace JalnotecCommerce.Tests
             var cart = this.App.Current<CartViewModel>();
             await AppHarness.Until(() => cart.Cart != null && !cart.IsLoading);
             return cart;
-        }
-
-        private object OnPlatformCall(string name, object[] args)
-        {
-            if (name == nameof(IPlatformService.DisplayToolMenu))
-            {
-                this.Menus.Add((IToolMenu)args[0]);
-            }
-            else if (name == nameof(IPlatformService.DisplayWarehouseInventory) && (bool)args[0])
-            {
-                this.WarehousePopups.Add((ProductWarehouseInventoryViewModel)args[1]);
-            }
-            else if (name.StartsWith("Display") && args.Length > 1 && args[1] is string message)
-            {
-                this.App.Alerts.Add(message);
-            }
-            else if (name.StartsWith("Display") && args.Length > 0 && args[0] is string toast)
-            {
-                this.App.Alerts.Add(toast);
-            }
-            return null;
         }
     }
 }

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Threading;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
@@ -20,15 +21,42 @@ namespace Android.App
 
         private readonly List<IActivityLifecycleCallbacks> lifecycleCallbacks = new List<IActivityLifecycleCallbacks>();
 
+        private static SynchronizationContext uiThread;
+        private static int uiThreadId;
+
         public Application()
         {
             current = this;
+            FollowUiThread();
         }
 
         protected Application(IntPtr javaReference, JniHandleOwnership transfer)
             : base(javaReference, transfer)
         {
             current = this;
+            FollowUiThread();
+        }
+
+        /// <summary>
+        /// Runs the action at once on the UI thread (the thread that created the Application, as Android's main
+        /// looper), else posts it there through that thread's synchronization context; at once when it has none.
+        /// </summary>
+        public static void RunOnUiThread(Action action)
+        {
+            if (uiThread == null || Environment.CurrentManagedThreadId == uiThreadId)
+            {
+                action();
+            }
+            else
+            {
+                uiThread.Post(_ => action(), null);
+            }
+        }
+
+        private static void FollowUiThread()
+        {
+            uiThread = SynchronizationContext.Current;
+            uiThreadId = Environment.CurrentManagedThreadId;
         }
 
         public interface IActivityLifecycleCallbacks : IJavaObject
@@ -157,10 +185,10 @@ namespace Android.App
             return this.Window.DecorView.FindViewById<T>(id);
         }
 
-        /// <summary>The stand-in's UI thread is the caller's thread: the action runs at once.</summary>
+        /// <summary>Runs at once on the UI thread (the thread that created the Application), else is posted to it.</summary>
         public void RunOnUiThread(Action action)
         {
-            action?.Invoke();
+            Application.RunOnUiThread(() => action?.Invoke());
         }
 
         public void StartActivityForResult(Intent intent, int requestCode)

@@ -156,16 +156,23 @@ namespace MvvmCross.Platforms.Android.Presenters
                 });
         }
 
-        public virtual Task<bool> Show(MvxViewModelRequest request)
+        /// <summary>Raised after each Show and Close, for whoever drives the views.</summary>
+        public event EventHandler Changed;
+
+        public virtual async Task<bool> Show(MvxViewModelRequest request)
         {
             var attribute = this.GetPresentationAttribute(request.ViewModelType);
-            return this.GetPresentationAttributeAction(attribute).ShowAction(attribute.ViewType, attribute, request);
+            var shown = await this.GetPresentationAttributeAction(attribute).ShowAction(attribute.ViewType, attribute, request);
+            this.Changed?.Invoke(this, EventArgs.Empty);
+            return shown;
         }
 
-        public virtual Task<bool> Close(IMvxViewModel viewModel)
+        public virtual async Task<bool> Close(IMvxViewModel viewModel)
         {
             var attribute = this.GetPresentationAttribute(viewModel.GetType());
-            return this.GetPresentationAttributeAction(attribute).CloseAction(viewModel, attribute);
+            var closed = await this.GetPresentationAttributeAction(attribute).CloseAction(viewModel, attribute);
+            this.Changed?.Invoke(this, EventArgs.Empty);
+            return closed;
         }
 
         /// <summary>
