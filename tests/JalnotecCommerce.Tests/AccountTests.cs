@@ -79,8 +79,8 @@ namespace JalnotecCommerce.Tests
             Assert.NotNull(afterOptIn);
 
             await app.Resolve<IAuthenticationService>().LogoutAsync(false);
-            signIn = await OpenSignIn(app);
-            signIn.BiometricAuthenticationCommand.Execute();
+            // With credentials stored, the sign-in screen asks for the finger as soon as it appears.
+            await OpenSignIn(app);
             await AppHarness.Until(() => app.Current<BillToShipToViewModel>() is var next && next != null && next != afterOptIn);
             Assert.True(await app.Resolve<IAuthenticationService>().IsAuthenticatedAsync());
         }
