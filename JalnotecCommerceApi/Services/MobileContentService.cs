@@ -11,11 +11,18 @@ namespace Jalnotec.Commerce.API.Services
     /// </summary>
     public class MobileContentService : ServiceBase, IMobileContentService
     {
-        private const string PageUriFormat = "/api/v1/mobilecontent/pages/{0}";
+        private readonly string pageUriFormat;
 
         public MobileContentService(IClientService clientService, INetworkService networkService, ITrackingService trackingService, ICacheService cacheService)
+            : this(clientService, networkService, trackingService, cacheService, "/api/v1/mobilecontent/pages/{0}")
+        {
+        }
+
+        /// <summary>For a content server whose pages stand under another route ({0} is the page key).</summary>
+        protected MobileContentService(IClientService clientService, INetworkService networkService, ITrackingService trackingService, ICacheService cacheService, string pageUriFormat)
             : base(clientService, networkService, trackingService, cacheService)
         {
+            this.pageUriFormat = pageUriFormat;
         }
 
         public async Task<string> GetPageContenManagmentString(string pageKey, bool useCache)
@@ -25,7 +32,7 @@ namespace Jalnotec.Commerce.API.Services
                 return null;
             }
 
-            var url = string.Format(PageUriFormat, Uri.EscapeDataString(pageKey));
+            var url = string.Format(this.pageUriFormat, Uri.EscapeDataString(pageKey));
             // Read as a JSON tree so the page text is handed over unchanged in content.
             var page = useCache
                 ? await GetAsyncWithCachedResponse<JToken>(url).ConfigureAwait(false)
