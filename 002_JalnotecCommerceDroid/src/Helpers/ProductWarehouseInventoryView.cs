@@ -1,43 +1,16 @@
-using System;
 using Android.Content;
 using Android.Util;
-using Android.Views;
-using MvvmCross.Platforms.Android.Binding.Views;
 
 namespace Jalnotec.Commerce.Droid.Helpers
 {
     /// <summary>
-    /// Pop-up panel over the current screen showing the stock of one product per warehouse; its
-    /// layout binds to the DataContext. A tap on the panel closes it.
+    /// Pop-up panel over the current screen showing the stock of one product per warehouse.
     /// </summary>
-    public class ProductWarehouseInventoryView : MvxFrameControl
+    public class ProductWarehouseInventoryView : PopupPanelView
     {
         public ProductWarehouseInventoryView(Context context, IAttributeSet attrs)
             : base(context, attrs)
         {
-            this.Click += this.PanelClick;
-        }
-
-        /// <summary>
-        /// Lays the panel over rootView, which must be a view group.
-        /// </summary>
-        public void Show(View rootView)
-        {
-            ((ViewGroup)rootView).AddView(this);
-            this.Visibility = ViewStates.Visible;
-        }
-
-        public void Hide()
-        {
-            if (this.Parent is ViewGroup parent)
-            {
-                parent.RemoveView(this);
-            }
-        }
-
-        private void PanelClick(object sender, EventArgs e)
-        {
-            this.Hide();
         }
     }
 }
