@@ -25,7 +25,6 @@ namespace Jalnotec.Commerce.Core.ViewModels.SavedPayments
     public class CreditCardViewModel : ViewModelBase<CreditCardParameter, CreditCardResult>
     {
         private const int CardNumberMaxLength = 19;
-        private const int ExpirationYearsOffered = 15;
 
         private readonly IPaymentProfileService paymentProfileService;
         private readonly ISessionService sessionService;
@@ -40,8 +39,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.SavedPayments
         private DefaultTextCellViewModel cardHolderNameCell;
         private TokenExCellViewModel tokenExCell;
         private DefaultTextCellViewModel cardNumberCell;
-        private DefaultPickerTextCellViewModel expirationMonthCell;
-        private DefaultPickerTextCellViewModel expirationYearCell;
+        private CardExpirationCells expiration;
         private DefaultSwitchCellViewModel defaultCardSwitchCell;
         private DefaultSwitchCellViewModel saveCardSwitchCell;
         private DefaultSwitchCellViewModel useBillingAddressSwitchCell;
@@ -267,14 +265,10 @@ namespace Jalnotec.Commerce.Core.ViewModels.SavedPayments
         }
 
         /// <summary>
-        /// Months 01 to 12 and the next years, preselected from the card's "MM/YYYY" expiry.
+        /// The expiry pickers, preselected from the card's "MM/YYYY" expiry.
         /// </summary>
         private void CreateExpirationCells()
         {
-            var months = Enumerable.Range(1, 12).ToList();
-            var firstYear = DateTime.Today.Year;
-            var years = Enumerable.Range(firstYear, ExpirationYearsOffered).ToList();
-
             int? selectedMonth = null;
             int? selectedYear = null;
             var expirationParts = this.paymentProfile?.ExpirationDate?.Split('/');
@@ -284,57 +278,17 @@ namespace Jalnotec.Commerce.Core.ViewModels.SavedPayments
             {
                 selectedMonth = month;
                 selectedYear = year;
-                // An expired card still shows its own year.
-                if (!years.Contains(year))
-                {
-                    years.Insert(0, year);
-                }
             }
 
-            this.expirationMonthCell = new DefaultPickerTextCellViewModel
+            this.expiration = new CardExpirationCells(selectedYear);
+            if (selectedMonth.HasValue && this.expiration.Month.AvailableValues.Contains(selectedMonth.Value))
             {
-                TestLabel = "ExpirationMonth",
-                Hint = LocalizationConstants.Keyword.Month.Localized(),
-                IsHalfScreen = true,
-                HasAction = true,
-                Value = LocalizationConstants.Keyword.SelectMonth.Localized(),
-                AvailableValues = new MvxObservableCollection<object>(months.Cast<object>()),
-                AvailableValueDescriptions = new MvxObservableCollection<string>(months.Select(o => o.ToString("00", CultureInfo.InvariantCulture)))
-            };
-            this.expirationMonthCell.OnValueSelected += this.ExpirationValueSelected;
-
-            this.expirationYearCell = new DefaultPickerTextCellViewModel
-            {
-                TestLabel = "ExpirationYear",
-                Hint = LocalizationConstants.Keyword.Year.Localized(),
-                IsHalfScreen = true,
-                HasAction = true,
-                Value = LocalizationConstants.Keyword.SelectYear.Localized(),
-                AvailableValues = new MvxObservableCollection<object>(years.Cast<object>()),
-                AvailableValueDescriptions = new MvxObservableCollection<string>(years.Select(o => o.ToString(CultureInfo.InvariantCulture)))
-            };
-            this.expirationYearCell.OnValueSelected += this.ExpirationValueSelected;
-
-            if (selectedMonth.HasValue && months.Contains(selectedMonth.Value))
-            {
-                this.expirationMonthCell.SelectedValue = selectedMonth.Value;
+                this.expiration.Month.SelectedValue = selectedMonth.Value;
             }
 
             if (selectedYear.HasValue)
             {
-                this.expirationYearCell.SelectedValue = selectedYear.Value;
-            }
-        }
-
-        /// <summary>
-        /// The picked value is shown as its description, e.g. month 3 as "03".
-        /// </summary>
-        private void ExpirationValueSelected(object sender, object value)
-        {
-            if (sender is DefaultPickerTextCellViewModel cell && value != null)
-            {
-                var index = cell.AvailableValues.IndexOf(value);
-                cell.Value = index >= 0 ? cell.AvailableValueDescriptions[index] : value.ToString();
+                this.expiration.Year.SelectedValue = selectedYear.Value;
             }
         }
 
@@ -395,8 +349,8 @@ namespace Jalnotec.Commerce.Core.ViewModels.SavedPayments
         {
             var cardCells = new MvxObservableCollection<object> { this.cardHolderNameCell };
             cardCells.Add((object)this.tokenExCell ?? this.cardNumberCell);
-            cardCells.Add(this.expirationMonthCell);
-            cardCells.Add(this.expirationYearCell);
+            cardCells.Add(this.expiration.Month);
+            cardCells.Add(this.expiration.Year);
             cardCells.Add(this.defaultCardSwitchCell);
             if (this.saveCardSwitchCell != null)
             {
@@ -453,23 +407,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.SavedPayments
                 isValid &= this.cardNumberCell.IsValid;
             }
 
-            this.expirationMonthCell.ValidateRequiredValue(SiteMessageConstants.DefaultValueCreditCardInfoExpirationMonthRequired.Localized());
-            this.expirationYearCell.ValidateRequiredValue(SiteMessageConstants.DefaultValueCreditCardInfoExpirationYearRequired.Localized());
-            isValid &= this.expirationMonthCell.IsValid && this.expirationYearCell.IsValid;
-
-            // A card stays valid through the last day of its expiry month.
-            if (this.expirationMonthCell.IsValid && this.expirationYearCell.IsValid)
-            {
-                var month = (int)this.expirationMonthCell.SelectedValue;
-                var year = (int)this.expirationYearCell.SelectedValue;
-                var lastValidDay = new DateTime(year, month, DateTime.DaysInMonth(year, month)).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-                if (!new ExpDateValidator().IsValid(lastValidDay))
-                {
-                    this.expirationMonthCell.ErrorMessage = SiteMessageConstants.DefaultValueCreditCardInfoExpirationDateInvalid.Localized();
-                    this.expirationMonthCell.IsValid = false;
-                    isValid = false;
-                }
-            }
+            isValid &= this.expiration.Validate();
 
             if (!this.UsesBillingAddress)
             {
@@ -598,8 +536,8 @@ namespace Jalnotec.Commerce.Core.ViewModels.SavedPayments
 
         private AccountPaymentProfile BuildPaymentProfile(string cardNumber, string cardType)
         {
-            var month = (int)this.expirationMonthCell.SelectedValue;
-            var year = (int)this.expirationYearCell.SelectedValue;
+            var month = (int)this.expiration.Month.SelectedValue;
+            var year = (int)this.expiration.Year.SelectedValue;
 
             var profile = new AccountPaymentProfile
             {

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Jalnotec.Commerce.API.Models;
@@ -9,6 +8,7 @@ using Jalnotec.Commerce.Core.Services.Constants;
 using Jalnotec.Commerce.Core.Services.Interfaces;
 using Jalnotec.Commerce.Core.ViewModels.Account.BillToShipTo.Selection;
 using Jalnotec.Commerce.Core.ViewModels.Checkout.Validators;
+using Jalnotec.Commerce.Core.ViewModels.SavedPayments;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
@@ -25,7 +25,6 @@ namespace Jalnotec.Commerce.Core.ViewModels.Checkout.PaymentDetails
     {
         private const int CardNumberMaxLength = 19;
         private const int SecurityCodeLength = 3;
-        private const int ExpirationYearsOffered = 15;
 
         private CheckoutCreditCardParameter parameter;
         private ListViewGroupViewModel sections;
@@ -35,8 +34,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Checkout.PaymentDetails
         private TokenExCellViewModel tokenExCell;
         private DefaultTextCellViewModel cardNumberCell;
         private DefaultTextCellViewModel securityCodeCell;
-        private DefaultPickerTextCellViewModel expirationMonthCell;
-        private DefaultPickerTextCellViewModel expirationYearCell;
+        private CardExpirationCells expiration;
         private DefaultSwitchCellViewModel saveCardSwitchCell;
         private DefaultSwitchCellViewModel useBillingAddressSwitchCell;
         private OneTimeAddressForm billingAddressForm;
@@ -238,53 +236,15 @@ namespace Jalnotec.Commerce.Core.ViewModels.Checkout.PaymentDetails
         }
 
         /// <summary>
-        /// Months 01 to 12 and the next years, preselected from a card entered before.
+        /// The expiry pickers, preselected from a card entered before.
         /// </summary>
         private void CreateExpirationCells(CreditCardDto creditCard)
         {
-            var months = Enumerable.Range(1, 12).ToList();
-            var years = Enumerable.Range(DateTime.Today.Year, ExpirationYearsOffered).ToList();
-
-            this.expirationMonthCell = new DefaultPickerTextCellViewModel
+            this.expiration = new CardExpirationCells();
+            if (creditCard != null && this.expiration.Month.AvailableValues.Contains(creditCard.ExpirationMonth) && this.expiration.Year.AvailableValues.Contains(creditCard.ExpirationYear))
             {
-                TestLabel = "ExpirationMonth",
-                Hint = LocalizationConstants.Keyword.Month.Localized(),
-                IsHalfScreen = true,
-                HasAction = true,
-                Value = LocalizationConstants.Keyword.SelectMonth.Localized(),
-                AvailableValues = new MvxObservableCollection<object>(months.Cast<object>()),
-                AvailableValueDescriptions = new MvxObservableCollection<string>(months.Select(o => o.ToString("00", CultureInfo.InvariantCulture)))
-            };
-            this.expirationMonthCell.OnValueSelected += this.ExpirationValueSelected;
-
-            this.expirationYearCell = new DefaultPickerTextCellViewModel
-            {
-                TestLabel = "ExpirationYear",
-                Hint = LocalizationConstants.Keyword.Year.Localized(),
-                IsHalfScreen = true,
-                HasAction = true,
-                Value = LocalizationConstants.Keyword.SelectYear.Localized(),
-                AvailableValues = new MvxObservableCollection<object>(years.Cast<object>()),
-                AvailableValueDescriptions = new MvxObservableCollection<string>(years.Select(o => o.ToString(CultureInfo.InvariantCulture)))
-            };
-            this.expirationYearCell.OnValueSelected += this.ExpirationValueSelected;
-
-            if (creditCard != null && months.Contains(creditCard.ExpirationMonth) && years.Contains(creditCard.ExpirationYear))
-            {
-                this.expirationMonthCell.SelectedValue = creditCard.ExpirationMonth;
-                this.expirationYearCell.SelectedValue = creditCard.ExpirationYear;
-            }
-        }
-
-        /// <summary>
-        /// The picked value is shown as its description, e.g. month 3 as "03".
-        /// </summary>
-        private void ExpirationValueSelected(object sender, object value)
-        {
-            if (sender is DefaultPickerTextCellViewModel cell && value != null)
-            {
-                var index = cell.AvailableValues.IndexOf(value);
-                cell.Value = index >= 0 ? cell.AvailableValueDescriptions[index] : value.ToString();
+                this.expiration.Month.SelectedValue = creditCard.ExpirationMonth;
+                this.expiration.Year.SelectedValue = creditCard.ExpirationYear;
             }
         }
 
@@ -301,8 +261,8 @@ namespace Jalnotec.Commerce.Core.ViewModels.Checkout.PaymentDetails
                 cardCells.Add(this.securityCodeCell);
             }
 
-            cardCells.Add(this.expirationMonthCell);
-            cardCells.Add(this.expirationYearCell);
+            cardCells.Add(this.expiration.Month);
+            cardCells.Add(this.expiration.Year);
             if (this.saveCardSwitchCell != null)
             {
                 cardCells.Add(this.saveCardSwitchCell);
@@ -352,23 +312,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Checkout.PaymentDetails
                 isValid &= this.cardNumberCell.IsValid && this.securityCodeCell.IsValid;
             }
 
-            this.expirationMonthCell.ValidateRequiredValue(SiteMessageConstants.DefaultValueCreditCardInfoExpirationMonthRequired.Localized());
-            this.expirationYearCell.ValidateRequiredValue(SiteMessageConstants.DefaultValueCreditCardInfoExpirationYearRequired.Localized());
-            isValid &= this.expirationMonthCell.IsValid && this.expirationYearCell.IsValid;
-
-            // A card stays valid through the last day of its expiry month.
-            if (this.expirationMonthCell.IsValid && this.expirationYearCell.IsValid)
-            {
-                var month = (int)this.expirationMonthCell.SelectedValue;
-                var year = (int)this.expirationYearCell.SelectedValue;
-                var lastValidDay = new DateTime(year, month, DateTime.DaysInMonth(year, month)).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-                if (!new ExpDateValidator().IsValid(lastValidDay))
-                {
-                    this.expirationMonthCell.ErrorMessage = SiteMessageConstants.DefaultValueCreditCardInfoExpirationDateInvalid.Localized();
-                    this.expirationMonthCell.IsValid = false;
-                    isValid = false;
-                }
-            }
+            isValid &= this.expiration.Validate();
 
             if (!this.UsesBillingAddress)
             {
@@ -450,8 +394,8 @@ namespace Jalnotec.Commerce.Core.ViewModels.Checkout.PaymentDetails
                     CardHolderName = this.cardHolderNameCell.Value?.Trim(),
                     CardNumber = cardNumber,
                     SecurityCode = securityCode,
-                    ExpirationMonth = (int)this.expirationMonthCell.SelectedValue,
-                    ExpirationYear = (int)this.expirationYearCell.SelectedValue
+                    ExpirationMonth = (int)this.expiration.Month.SelectedValue,
+                    ExpirationYear = (int)this.expiration.Year.SelectedValue
                 };
                 cart.PaymentOptions.StorePaymentProfile = this.saveCardSwitchCell?.IsEnabled ?? false;
             }
