@@ -12,6 +12,10 @@ namespace Jalnotec.Commerce.Example
     using System.Threading.Tasks;
     using System.Windows.Input;
     using Android.App;
+    using Android.Gms.Vision;
+    using Android.Gms.Vision.Barcodes;
+    using Android.Hardware.Biometrics;
+    using Android.Views;
     using Android.Widget;
     using Google.Android.Material.BottomNavigation;
     using Jalnotec.Commerce.Droid;
@@ -25,6 +29,10 @@ namespace Jalnotec.Commerce.Example
     ///   press positive|negative|neutral|N    presses a button or list item N of the dialog shown (or item N of a popup menu)
     ///   back                presses Back on the top activity
     ///   tab shop|search|account|cart         taps a tab of MainActivity's bottom navigation
+    ///   type ID TEXT        types into the text field with that id (or the first one inside it); a closing \n presses the keyboard's action key
+    ///   tap ID              taps the view with that id
+    ///   scan VALUE          holds a barcode with that value in front of the camera
+    ///   finger match|nomatch|none            a finger that is enrolled and matches, one that does not match, or none enrolled
     ///   show [PATH]         shows the screen, or the object at PATH with all its values
     ///   quit
     /// The app keeps its preferences under ANDROID_STANDIN_DATA (default: android-standin in the temp folder).
@@ -113,11 +121,28 @@ namespace Jalnotec.Commerce.Example
                 case "tab" when parts.Length == 2:
                     Tab(parts[1]);
                     return null;
+                case "type" when parts.Length == 3:
+                    Type(parts[1], parts[2]);
+                    return null;
+                case "tap" when parts.Length == 2:
+                    FindView(parts[1]).PerformClick();
+                    return null;
+                case "scan" when parts.Length == 2:
+                    if (!CameraSource.See(new Barcode { RawValue = parts[1] }))
+                    {
+                        Console.WriteLine("[no camera is scanning]");
+                    }
+
+                    return null;
+                case "finger" when parts.Length == 2 && (parts[1] == "match" || parts[1] == "nomatch" || parts[1] == "none"):
+                    BiometricManager.Enrolled = parts[1] != "none";
+                    BiometricPrompt.FingerMatches = parts[1] == "match";
+                    return null;
                 case "show":
                     Console.WriteLine(parts.Length == 1 ? Render(screen, true) : Render(Resolve(screen, parts[1]), false, parts[1]));
                     return null;
                 default:
-                    Console.WriteLine("commands: set PATH VALUE | run PATH [ARG] | press positive|negative|neutral|N | back | tab shop|search|account|cart | show [PATH] | quit");
+                    Console.WriteLine("commands: set PATH VALUE | run PATH [ARG] | press positive|negative|neutral|N | back | tab shop|search|account|cart | type ID TEXT | tap ID | scan VALUE | finger match|nomatch|none | show [PATH] | quit");
                     return null;
             }
         }
@@ -223,6 +248,47 @@ namespace Jalnotec.Commerce.Example
             }
 
             navigation.SelectedItemId = id;
+        }
+
+        /// <summary>The view with that id name (Resource.Id) on the current screen: in the top fragment, else in the top activity.</summary>
+        private static View FindView(string idName)
+        {
+            var id = typeof(Resource.Id).GetField(idName)?.GetValue(null) as int?
+                ?? throw new ArgumentException("no view id " + idName);
+            return device.TopFragment?.View?.FindViewById(id) ?? device.Top?.FindViewById(id)
+                ?? throw new ArgumentException("no view " + idName + " on this screen");
+        }
+
+        /// <summary>Types the text into the field (a view that is not one: the first field inside it); a closing \n is the action key.</summary>
+        private static void Type(string idName, string text)
+        {
+            var field = FirstField(FindView(idName))
+                ?? throw new ArgumentException(idName + " is no text field and holds none");
+            var enter = text.EndsWith("\\n", StringComparison.Ordinal);
+            field.Text = enter ? text.Substring(0, text.Length - 2) : text;
+            if (enter)
+            {
+                field.OnEditorAction(field.ImeOptions);
+            }
+        }
+
+        private static EditText FirstField(View view)
+        {
+            if (view is EditText field)
+            {
+                return field;
+            }
+
+            var group = view as ViewGroup;
+            for (var index = 0; group != null && index < group.ChildCount; index++)
+            {
+                if (FirstField(group.GetChildAt(index)) is EditText found)
+                {
+                    return found;
+                }
+            }
+
+            return null;
         }
 
         /// <summary>

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Android.Gms.Vision;
+using Android.Gms.Vision.Barcodes;
 using Jalnotec.Commerce.API.Models;
 using Jalnotec.Commerce.API.Models.ContentManagement.Widgets;
 using Jalnotec.Commerce.API.Models.Parameters;
@@ -196,7 +198,10 @@ namespace JalnotecCommerce.Tests
             await quickOrder.SearchBarViewModel.SearchCommand.ExecuteAsync("NOPE-123");
             Assert.Equal("Not found for NOPE-123", shopper.App.Alerts.Single());
 
-            await quickOrder.SearchBarViewModel.SearchCommand.ExecuteAsync("CW-HM16");
+            // A barcode in front of the camera, once the scanner is open.
+            quickOrder.ShowScanViewCommand.Execute();
+            Assert.True(CameraSource.See(new Barcode { RawValue = "CW-HM16" }));
+            await AppHarness.Until(() => quickOrder.QuickScanList.Count == 1);
             var picking = quickOrder.SearchBarViewModel.SearchCommand.ExecuteAsync("SW-NG100");
             await AppHarness.Until(() => shopper.App.Current<ProductVariantPickerViewModel>()?.DataSource != null);
             var picker = shopper.App.Current<ProductVariantPickerViewModel>();

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using Android.Widget;
+using AndroidX.Fragment.App;
 using Jalnotec.Commerce.API.Models.ContentManagement.Widgets;
 using Jalnotec.Commerce.Core.Helpers;
 using Jalnotec.Commerce.Core.Services.Interfaces;
@@ -14,9 +16,12 @@ using Jalnotec.Commerce.Core.ViewModels.Products;
 using Jalnotec.Commerce.Core.ViewModels.Search;
 using Jalnotec.Commerce.Core.ViewModels.Shop;
 using Jalnotec.Commerce.Core.ViewModels.Widgets;
+using Jalnotec.Commerce.Droid;
+using Jalnotec.Commerce.Droid.Fragments.Search;
 using Jalnotec.Commerce.Droid.Helpers;
 using Jalnotec.Commerce.Droid.Services;
 using MvvmCross.Commands;
+using MvvmCross.Platforms.Android;
 using Xunit;
 
 namespace JalnotecCommerce.Tests
@@ -97,7 +102,8 @@ namespace JalnotecCommerce.Tests
             filter.ClearCommand.Execute();
             await AppHarness.Until(() => !filter.IsLoading && filter.SelectedFilterCount == 0);
             await Tick(filter, "Brand", "Castor Works");
-            filter.SaveCommand.Execute();
+            // Done, as the user taps it: the filter screen bound its button to SaveCommand.
+            shopper.App.Resolve<IMvxAndroidCurrentTopActivity>().Activity.FindViewById<Button>(Resource.Id.filterDoneButton).PerformClick();
 
             await AppHarness.Until(() => list.ModelList.Count == 1 && !list.IsLoading);
             Assert.Equal("CW-ID12", list.ModelList.Single().ProductNumber);
@@ -116,7 +122,9 @@ namespace JalnotecCommerce.Tests
             var search = shopper.App.Current<SearchViewModel>();
             Assert.Null(search.ModelList);
 
-            search.SearchBarViewModel.UpdateSearchText("Cas", true);
+            // Typed into the search screen's field, which hands each change to the search bar.
+            var searchFragment = ((FragmentActivity)shopper.App.Resolve<IMvxAndroidCurrentTopActivity>().Activity).SupportFragmentManager.Fragments.OfType<SearchFragment>().Last();
+            ((EditText)searchFragment.View.FindViewById<SearchHeaderView>(Resource.Id.searchHeaderView).GetChildAt(0)).Text = "Cas";
             await AppHarness.Until(() => search.AutocompleteResults != null && !search.IsAutocompleteLoading);
             var brandCells = search.AutocompleteResults.SectionViewModels.SelectMany(s => s.Cells).OfType<SearchAutocompleteBrandCellViewModel>();
             Assert.Equal("Castor Works", brandCells.Single().AutocompleteBrand.Title);

@@ -1,21 +1,33 @@
 // Stands in for the Google Play Services Vision binding (Xamarin.GooglePlayServices.Vision): Android.Gms.Vision and Android.Gms.Vision.Barcodes.
+using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 
 namespace Android.Gms.Vision
 {
     /// <summary>
-    /// A detector; the stand-in has no camera frames, so it never reports anything.
+    /// A detector; it reports what a started camera source sees (CameraSource.See) to its
+    /// processor.
     /// </summary>
     public abstract class Detector : Java.Lang.Object
     {
+        private IProcessor processor;
+
         public bool IsOperational => false;
 
         public void SetProcessor(IProcessor processor)
         {
+            this.processor = processor;
+        }
+
+        internal void Detect(Java.Lang.Object item)
+        {
+            this.processor?.ReceiveDetection(item);
         }
 
         public interface IProcessor
         {
+            void ReceiveDetection(Java.Lang.Object item);
         }
 
         public class Detections : Java.Lang.Object
@@ -37,22 +49,41 @@ namespace Android.Gms.Vision
         }
     }
 
+    /// <summary>
+    /// Gives each new item a tracker of its own from the factory and tells it of the item.
+    /// </summary>
     public class MultiProcessor : Java.Lang.Object, Detector.IProcessor
     {
+        private readonly IFactory factory;
+        private int lastId;
+
+        private MultiProcessor(IFactory factory)
+        {
+            this.factory = factory;
+        }
+
         public interface IFactory
         {
             Tracker Create(Java.Lang.Object item);
         }
 
+        void Detector.IProcessor.ReceiveDetection(Java.Lang.Object item)
+        {
+            this.factory?.Create(item)?.OnNewItem(++this.lastId, item);
+        }
+
         public class Builder : Java.Lang.Object
         {
+            private readonly IFactory factory;
+
             public Builder(IFactory factory)
             {
+                this.factory = factory;
             }
 
             public MultiProcessor Build()
             {
-                return new MultiProcessor();
+                return new MultiProcessor(this.factory);
             }
         }
     }
@@ -63,21 +94,57 @@ namespace Android.Gms.Vision
         Front = 1,
     }
 
+    /// <summary>
+    /// The camera feeding a detector while started. The stand-in has no camera frames: See is what
+    /// the camera is pointed at.
+    /// </summary>
     public class CameraSource : Java.Lang.Object
     {
+        private static readonly List<CameraSource> Started = new List<CameraSource>();
+        private readonly Detector detector;
+
+        private CameraSource(Detector detector)
+        {
+            this.detector = detector;
+        }
+
+        /// <summary>
+        /// A barcode in front of the camera: each started camera source hands it to its detector.
+        /// False when no camera is started.
+        /// </summary>
+        public static bool See(Barcodes.Barcode barcode)
+        {
+            var started = Started.ToList();
+            foreach (var source in started)
+            {
+                source.detector?.Detect(barcode);
+            }
+
+            return started.Count > 0;
+        }
+
         public CameraSource Start()
         {
+            if (!Started.Contains(this))
+            {
+                Started.Add(this);
+            }
+
             return this;
         }
 
         public void Stop()
         {
+            Started.Remove(this);
         }
 
         public class Builder : Java.Lang.Object
         {
+            private readonly Detector detector;
+
             public Builder(Context context, Detector detector)
             {
+                this.detector = detector;
             }
 
             public Builder SetRequestedPreviewSize(int width, int height)
@@ -102,7 +169,7 @@ namespace Android.Gms.Vision
 
             public CameraSource Build()
             {
-                return new CameraSource();
+                return new CameraSource(this.detector);
             }
         }
     }

@@ -93,6 +93,7 @@ namespace Android.Views
     {
         private Dictionary<int, Java.Lang.Object> keyedTags;
         private ViewTreeObserver viewTreeObserver;
+        private IOnClickListener clickListener;
         private bool enabled = true;
 
         public View(Context context)
@@ -253,6 +254,17 @@ namespace Android.Views
 
         public void SetOnClickListener(IOnClickListener listener)
         {
+            this.clickListener = listener;
+        }
+
+        /// <summary>
+        /// A tap: calls the click listener and the Click handlers; true when there was one.
+        /// </summary>
+        public bool PerformClick()
+        {
+            this.clickListener?.OnClick(this);
+            this.Click?.Invoke(this, EventArgs.Empty);
+            return this.clickListener != null || this.Click != null;
         }
 
         public bool Post(IRunnable action)

@@ -105,6 +105,9 @@ namespace Android.Widget
 
     public class TextView : View
     {
+        private string text;
+        private IOnEditorActionListener editorActionListener;
+
         public TextView(Context context)
             : base(context)
         {
@@ -159,7 +162,24 @@ namespace Android.Widget
             Editable = 2,
         }
 
-        public string Text { get; set; }
+        /// <summary>
+        /// A new text raises TextChanged and then AfterTextChanged, as a text watcher hears it.
+        /// </summary>
+        public string Text
+        {
+            get => this.text;
+            set
+            {
+                if (this.text == value)
+                {
+                    return;
+                }
+
+                this.text = value;
+                this.TextChanged?.Invoke(this, new TextChangedEventArgs());
+                this.AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs());
+            }
+        }
 
         public string Hint { get; set; }
 
@@ -192,6 +212,17 @@ namespace Android.Widget
 
         public void SetOnEditorActionListener(IOnEditorActionListener l)
         {
+            this.editorActionListener = l;
+        }
+
+        /// <summary>
+        /// The keyboard's action key (search, go, done): tells the editor action listener and the
+        /// EditorAction handlers.
+        /// </summary>
+        public void OnEditorAction(ImeAction actionCode)
+        {
+            this.editorActionListener?.OnEditorAction(this, actionCode, null);
+            this.EditorAction?.Invoke(this, new EditorActionEventArgs(false, actionCode, null));
         }
     }
 

@@ -215,6 +215,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.QuickOrder
             bindingSet.Bind(this).For(nameof(ShouldShowScanView)).To(vm => vm.ShouldShowScanView);
             bindingSet.Bind(quickOrderListAdapter).For(o => o.ItemsSource).To(vm => vm.QuickScanList);
             bindingSet.Bind(this).For(nameof(ShouldScrollToTop)).To(vm => vm.ShouldScrollToTop);
+            bindingSet.Bind(searchBarView).For(v => v.DataContext).To(vm => vm.SearchBarViewModel);
             bindingSet.Apply();
         }
 

@@ -120,6 +120,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Search
             set.Bind(this)
                 .For(v => v.HideScannerInteraction)
                 .To(vm => vm.HideScannerInteraction);
+            set.Bind(View?.FindViewById<SearchHeaderView>(Resource.Id.searchHeaderView)).For(v => v.DataContext).To(vm => vm.SearchBarViewModel);
             set.Apply();
         }
 

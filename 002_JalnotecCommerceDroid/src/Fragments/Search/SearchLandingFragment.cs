@@ -2,6 +2,7 @@ using Android.Runtime;
 using Android.Views;
 using Jalnotec.Commerce.Core.ViewModels.Search;
 using Jalnotec.Commerce.Droid.Fragments.Base;
+using Jalnotec.Commerce.Droid.Helpers;
 using Jalnotec.Commerce.Droid.Presenters;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.Binding.BindingContext;
@@ -33,6 +34,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Search
 
             var bindingSet = this.CreateBindingSet<SearchLandingFragment, SearchLandingViewModel>();
             bindingSet.Bind(adapater).For(o => o.ItemsSource).To(vm => vm.DataSource);
+            bindingSet.Bind(view.FindViewById<SearchHeaderView>(Resource.Id.searchHeaderView)).For(v => v.DataContext).To(vm => vm.SearchBarViewModel);
             bindingSet.Apply();
         }
     }

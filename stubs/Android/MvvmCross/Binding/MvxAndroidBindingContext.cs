@@ -1,4 +1,4 @@
-// Stands in for MvvmCross's Android binding context (MvvmCross.Platforms.Android.Binding.BindingContext): BindingInflate inflates a layout; nothing is bound.
+// Stands in for MvvmCross's Android binding context (MvvmCross.Platforms.Android.Binding.BindingContext): BindingInflate inflates a layout; bindings apply as in MvxBindingContext.
 using Android.Content;
 using Android.Views;
 using MvvmCross.Binding.BindingContext;

@@ -1,4 +1,4 @@
-// Stands in for MvvmCross's Android bindable views (MvvmCross.Platforms.Android.Binding.Views): MvxAdapter, MvxListView, MvxGridView, MvxFrameControl keep their items and data context; no binding engine.
+// Stands in for MvvmCross's Android bindable views (MvvmCross.Platforms.Android.Binding.Views): MvxAdapter, MvxListView, MvxGridView, MvxFrameControl keep their items and data context.
 using System;
 using System.Collections;
 using System.Collections.Specialized;

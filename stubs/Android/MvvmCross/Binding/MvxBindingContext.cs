@@ -1,18 +1,21 @@
-// Stands in for MvvmCross's binding context (MvvmCross.Binding.BindingContext): holds a data context, runs delayed binds and records applied bindings; there is no binding engine.
+// Stands in for MvvmCross's binding context (MvvmCross.Binding.BindingContext): holds a data context, runs delayed binds and keeps the applied bindings in step with the data context.
 using System;
 using System.Collections.Generic;
 
 namespace MvvmCross.Binding.BindingContext
 {
     /// <summary>
-    /// The data context a view binds to. Bindings applied to it are only recorded (Bindings);
-    /// nothing copies values between the view and the data context.
+    /// The data context a view binds to, and the bindings applied against it: each follows the
+    /// data context as it changes (MvxBinding).
     /// </summary>
     public interface IMvxBindingContext
     {
         object DataContext { get; set; }
 
-        IList<MvxBindingDescription> Bindings { get; }
+        /// <summary>
+        /// Applies the binding against the data context from now on.
+        /// </summary>
+        void AddBinding(MvxBindingDescription description);
 
         /// <summary>
         /// Runs the action once there is a data context: at once when one is set, otherwise when
@@ -21,7 +24,7 @@ namespace MvvmCross.Binding.BindingContext
         void DelayBind(Action action);
 
         /// <summary>
-        /// Forgets the recorded bindings and the delayed binds not run yet.
+        /// Ends the applied bindings and forgets the delayed binds not run yet.
         /// </summary>
         void ClearAllBindings();
     }
@@ -34,6 +37,7 @@ namespace MvvmCross.Binding.BindingContext
     public class MvxBindingContext : IMvxBindingContext
     {
         private readonly List<Action> delayedActions = new List<Action>();
+        private readonly List<MvxBinding> bindings = new List<MvxBinding>();
         private object dataContext;
 
         public MvxBindingContext()
@@ -52,6 +56,11 @@ namespace MvvmCross.Binding.BindingContext
             set
             {
                 this.dataContext = value;
+                foreach (var binding in this.bindings.ToArray())
+                {
+                    binding.DataContext = value;
+                }
+
                 if (value != null)
                 {
                     this.RunDelayedActions();
@@ -59,7 +68,10 @@ namespace MvvmCross.Binding.BindingContext
             }
         }
 
-        public IList<MvxBindingDescription> Bindings { get; } = new List<MvxBindingDescription>();
+        public void AddBinding(MvxBindingDescription description)
+        {
+            this.bindings.Add(new MvxBinding(description, this.dataContext));
+        }
 
         public void DelayBind(Action action)
         {
@@ -74,7 +86,12 @@ namespace MvvmCross.Binding.BindingContext
 
         public void ClearAllBindings()
         {
-            this.Bindings.Clear();
+            foreach (var binding in this.bindings)
+            {
+                binding.Dispose();
+            }
+
+            this.bindings.Clear();
             this.delayedActions.Clear();
         }
 
@@ -90,7 +107,7 @@ namespace MvvmCross.Binding.BindingContext
     }
 
     /// <summary>
-    /// Binds like MvxBindingContext, on the calling thread; Dispose forgets the bindings.
+    /// Binds like MvxBindingContext; Dispose ends the bindings.
     /// </summary>
     public class MvxTaskBasedBindingContext : MvxBindingContext, IDisposable
     {

@@ -1,4 +1,4 @@
-// Stands in for MvvmCross's fluent bindings (MvvmCross.Binding.BindingContext): CreateBindingSet().Bind(view).For(..).To(..).Apply() records what is bound to what.
+// Stands in for MvvmCross's fluent bindings (MvvmCross.Binding.BindingContext): CreateBindingSet().Bind(view).For(..).To(..).Apply() describes what is bound to what and applies it to the owner's binding context.
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
@@ -16,8 +16,8 @@ namespace MvvmCross.Binding
 namespace MvvmCross.Binding.BindingContext
 {
     /// <summary>
-    /// One recorded binding: which property of which target shows which path of the data
-    /// context, through which converter.
+    /// One binding: which property of which target shows which path of the data context, through
+    /// which converter.
     /// </summary>
     public class MvxBindingDescription
     {
@@ -32,6 +32,11 @@ namespace MvvmCross.Binding.BindingContext
         /// Dotted path into the data context; empty for the data context itself.
         /// </summary>
         public string SourcePath { get; set; }
+
+        /// <summary>
+        /// The declared type of the source path's value.
+        /// </summary>
+        public Type SourceType { get; set; }
 
         /// <summary>
         /// A converter name (string) or an IMvxValueConverter, or null.
@@ -64,13 +69,13 @@ namespace MvvmCross.Binding.BindingContext
         }
 
         /// <summary>
-        /// Records the bindings in the owner's binding context.
+        /// Applies the bindings in the owner's binding context.
         /// </summary>
         public void Apply()
         {
             foreach (var description in this.descriptions)
             {
-                this.owner.BindingContext.Bindings.Add(description);
+                this.owner.BindingContext.AddBinding(description);
             }
 
             this.descriptions.Clear();
@@ -101,6 +106,7 @@ namespace MvvmCross.Binding.BindingContext
         public MvxFluentBindingDescription<TTarget, TSource> To<TProperty>(Expression<Func<TSource, TProperty>> sourceProperty)
         {
             this.description.SourcePath = PathOf(sourceProperty.Body);
+            this.description.SourceType = typeof(TProperty);
             return this;
         }
 

@@ -4,12 +4,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Android.Content;
+using MvvmCross.Binding.ValueConverters;
+using MvvmCross.Converters;
 using MvvmCross.IoC;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;
 using MvvmCross.Platforms.Android.Binding.Views;
 using MvvmCross.Platforms.Android.Presenters;
 using MvvmCross.Plugin.Messenger;
+using MvvmCross.Plugin.Visibility;
 using MvvmCross.ViewModels;
 using MvvmCross.Views;
 
@@ -19,7 +22,8 @@ namespace MvvmCross.Platforms.Android.Core
     /// One setup per process. MvxAndroidApplication registers the app's setup type;
     /// EnsureInitialized builds it and runs, in this order: InitializeFirstChance,
     /// InitializeInpcInterception, the app (built through IoC, registered as IMvxApplication,
-    /// then its Initialize), the view lookup (InitializeViewLookup, registered as
+    /// then its Initialize), the value converters of the app's, the setup's and MvvmCross's
+    /// assemblies (registered as IMvxValueConverterLookup), the view lookup (InitializeViewLookup, registered as
     /// IMvxViewsContainer), CreateViewPresenter (registered as IMvxViewPresenter and
     /// IMvxAndroidViewPresenter), InitializeLastChance. StartApp then starts IMvxAppStart.
     /// </summary>
@@ -212,6 +216,14 @@ namespace MvvmCross.Platforms.Android.Core
             var app = this.CreateApp();
             Mvx.IoCProvider.RegisterSingleton<IMvxApplication>(app);
             app.Initialize();
+
+            var converters = new MvxValueConverterRegistry();
+            foreach (var assembly in new[] { typeof(MvxVisibilityValueConverter).Assembly, typeof(MvxCommandParameterValueConverter).Assembly, app.GetType().Assembly, this.GetType().Assembly }.Distinct())
+            {
+                converters.AddOrOverwriteFrom(assembly);
+            }
+
+            Mvx.IoCProvider.RegisterSingleton<IMvxValueConverterLookup>(converters);
 
             Mvx.IoCProvider.RegisterSingleton<IMvxViewsContainer>(this.InitializeViewLookup(new Dictionary<Type, Type>()));
 

@@ -96,6 +96,15 @@ namespace MvvmCross.Platforms.Android.Views.Fragments
             this.ViewModel?.ViewDisappeared();
             base.OnStop();
         }
+
+        /// <summary>
+        /// The bindings made on the view end with it; a new view binds again.
+        /// </summary>
+        public override void OnDestroyView()
+        {
+            base.OnDestroyView();
+            this.BindingContext.ClearAllBindings();
+        }
     }
 
     public static class MvxFragmentExtensions
