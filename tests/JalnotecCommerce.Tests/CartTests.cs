@@ -201,7 +201,7 @@ namespace JalnotecCommerce.Tests
             // A barcode in front of the camera, once the scanner is open.
             quickOrder.ShowScanViewCommand.Execute();
             Assert.True(CameraSource.See(new Barcode { RawValue = "CW-HM16" }));
-            await AppHarness.Until(() => quickOrder.QuickScanList.Count == 1);
+            await AppHarness.Until(() => quickOrder.ScanState == ScanState.Success);
             var picking = quickOrder.SearchBarViewModel.SearchCommand.ExecuteAsync("SW-NG100");
             await AppHarness.Until(() => shopper.App.Current<ProductVariantPickerViewModel>()?.DataSource != null);
             var picker = shopper.App.Current<ProductVariantPickerViewModel>();

@@ -151,7 +151,8 @@ namespace JalnotecCommerce.Tests
             await AppHarness.Until(() => details.DataSource != null);
 
             var line = details.DataSource.SectionViewModels.SelectMany(s => s.Cells).OfType<QuoteLineViewModel>().Single(l => l.QuoteLine.ErpNumber == "BL-DR200");
-            line.QuoteLineAction.Execute(null);
+            // The line offers Quote to a sales rep once it has read the session.
+            await AppHarness.Until(() => { line.QuoteLineAction.Execute(null); return app.Menus.Last().Items.Any(i => i.Title == "Quote"); });
             var lineMenu = app.Menus.Last();
             lineMenu.Selected = lineMenu.Items.Single(i => i.Title == "Quote");
             await AppHarness.Until(() => app.Current<QuotePricingViewModel>()?.Sections != null);
