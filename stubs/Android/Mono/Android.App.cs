@@ -53,6 +53,22 @@ namespace Android.App
             }
         }
 
+        /// <summary>
+        /// Queues the action on the UI thread, to run after what is running there now (at once when there is no
+        /// UI thread), as a message posted to Android's main looper.
+        /// </summary>
+        internal static void PostToUiThread(Action action)
+        {
+            if (uiThread == null)
+            {
+                action();
+            }
+            else
+            {
+                uiThread.Post(_ => action(), null);
+            }
+        }
+
         private static void FollowUiThread()
         {
             uiThread = SynchronizationContext.Current;

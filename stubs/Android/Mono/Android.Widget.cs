@@ -683,9 +683,33 @@ namespace Android.Widget
         {
         }
 
+        private IListAdapter adapter;
+        private bool layoutRequested;
+
         public event EventHandler<ScrollStateChangedEventArgs> ScrollStateChanged;
 
-        public IListAdapter Adapter { get; set; }
+        /// <summary>
+        /// The rows come from the adapter: laid out after it is set and after each change of its data set.
+        /// </summary>
+        public IListAdapter Adapter
+        {
+            get => this.adapter;
+            set
+            {
+                if (this.adapter is BaseAdapter old)
+                {
+                    old.Changed -= this.RequestLayout;
+                }
+
+                this.adapter = value;
+                if (value is BaseAdapter added)
+                {
+                    added.Changed += this.RequestLayout;
+                }
+
+                this.RequestLayout();
+            }
+        }
 
         public void SmoothScrollToPosition(int position)
         {
@@ -693,6 +717,40 @@ namespace Android.Widget
 
         public void InvalidateViews()
         {
+        }
+
+        /// <summary>
+        /// Lays out the rows on the UI thread once what runs there now is done: a row for each of the adapter's
+        /// items (the stand-in has no screen, so every row and not just the visible ones), the old rows handed
+        /// back to the adapter to reuse.
+        /// </summary>
+        private void RequestLayout()
+        {
+            if (this.layoutRequested)
+            {
+                return;
+            }
+
+            this.layoutRequested = true;
+            Android.App.Application.PostToUiThread(() =>
+            {
+                this.layoutRequested = false;
+                var old = new List<View>();
+                for (var index = 0; index < this.ChildCount; index++)
+                {
+                    old.Add(this.GetChildAt(index));
+                }
+
+                this.RemoveAllViews();
+                for (var position = 0; position < (this.adapter?.Count ?? 0); position++)
+                {
+                    var row = this.adapter.GetView(position, position < old.Count ? old[position] : null, this);
+                    if (row != null)
+                    {
+                        this.AddView(row);
+                    }
+                }
+            });
         }
 
         public class ScrollStateChangedEventArgs : EventArgs
@@ -859,9 +917,13 @@ namespace Android.Widget
 
         public abstract View GetView(int position, View convertView, ViewGroup parent);
 
+        /// <summary>Tells the list views showing this adapter to lay out their rows again.</summary>
         public virtual void NotifyDataSetChanged()
         {
+            this.Changed?.Invoke();
         }
+
+        internal event Action Changed;
     }
 
     public class ArrayAdapter<T> : BaseAdapter

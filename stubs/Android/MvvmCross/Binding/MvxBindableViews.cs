@@ -36,8 +36,8 @@ namespace MvvmCross.Platforms.Android.Binding.Views
 
     /// <summary>
     /// A list adapter over ItemsSource. Each row is an MvxFrameControl made from the row template
-    /// whose DataContext is the row's item; a row view of the same template is reused. A source
-    /// that raises CollectionChanged refreshes the adapter.
+    /// (the template's own root when that is one) whose DataContext is the row's item; a row view
+    /// of the same template is reused. A source that raises CollectionChanged refreshes the adapter.
     /// </summary>
     public class MvxAdapter : BaseAdapter, IMvxAdapterWithChangedEvent
     {
@@ -135,7 +135,15 @@ namespace MvvmCross.Platforms.Android.Binding.Views
                 return reusable;
             }
 
-            return new MvxFrameControl(templateId, this.Context, null) { DataContext = dataContext };
+            var row = new MvxFrameControl(templateId, this.Context, null);
+            if (row.ChildCount == 1 && row.GetChildAt(0) is MvxFrameControl root)
+            {
+                row.RemoveView(root);
+                row = root;
+            }
+
+            row.DataContext = dataContext;
+            return row;
         }
 
         private void OnItemsSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)

@@ -5,8 +5,16 @@ namespace MvvmCross.Binding.Extensions
 {
     public static class MvxEnumerableExtensions
     {
+        /// <summary>
+        /// 0 for no items (null).
+        /// </summary>
         public static int Count(this IEnumerable items)
         {
+            if (items == null)
+            {
+                return 0;
+            }
+
             if (items is ICollection collection)
             {
                 return collection.Count;
