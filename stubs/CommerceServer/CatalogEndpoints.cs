@@ -319,6 +319,7 @@ namespace CommerceServer
                     var scope = search.TopSellersCategoryIds.Count == 0 ? null : search.TopSellersCategoryIds;
                     var sellers = Listable()
                         .Where(o => scope == null || scope.Any(c => InCategory(o, c)))
+                        .Where(o => search.BrandIds.Count == 0 || (o.BrandId.HasValue && search.BrandIds.Contains(o.BrandId.Value)))
                         .OrderByDescending(o => o.UnitsSold)
                         .ThenBy(o => o.Name)
                         .Take(search.TopSellersMaxResults ?? search.PageSize ?? DefaultPageSize)

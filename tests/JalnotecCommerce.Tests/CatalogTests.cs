@@ -67,7 +67,9 @@ namespace JalnotecCommerce.Tests
             var cells = shopper.App.Current<BrandDetailViewModel>().DataSource.SectionViewModels.SelectMany(s => s.Cells).ToList();
             var categories = cells.OfType<BrandCategorySelectionViewModel>().Single();
             var productLines = cells.OfType<BrandProductLineSelectionViewModel>().Single();
-            await AppHarness.Until(() => !categories.IsLoading && !productLines.IsLoading);
+            var topSellers = cells.OfType<ProductSelectionViewModel>().Single();
+            await AppHarness.Until(() => !categories.IsLoading && !productLines.IsLoading && !topSellers.IsLoading);
+            Assert.Equal(new[] { "BL-DR200", "BL-SD10", "BL-CS725", "BL-CK20" }, topSellers.Products.Select(p => p.ProductNumber));
 
             await categories.SelectBrandCommand.ExecuteAsync(categories.BrandCategories.Single(c => c.CategoryName == "Tools"));
             var brandTools = shopper.App.Current<BrandCategoryViewModel>();
