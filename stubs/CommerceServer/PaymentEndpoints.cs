@@ -1,7 +1,7 @@
 // Payment area of the CommerceServer stand-in: the store's payment methods, each user's saved
-// cards, the tokenising card service (its configuration and card entry form), and card payment,
-// which is a billing stand-in: a card is declined unless the environment variable
-// COMMERCESERVER_CARD_ACCEPT is "1" (a test's own switch). On-account/PO payment works.
+// cards, the tokenising card service's configuration, and card payment, which is a billing
+// stand-in: a card is declined unless a test's own call in its process sets
+// PaymentStore.CardPaymentsAccepted; no setting of a run does. On-account/PO payment works.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -39,9 +39,6 @@ namespace CommerceServer
     /// </summary>
     public class PaymentStore
     {
-        /// <summary>Set to "1" to have card payments accepted; anything else declines them.</summary>
-        public const string CardAcceptVariable = "COMMERCESERVER_CARD_ACCEPT";
-
         private readonly object sync = new object();
 
         public PaymentStore(PaymentSeed seed)
@@ -59,8 +56,8 @@ namespace CommerceServer
 
         public List<StoredPaymentProfile> Profiles { get; }
 
-        /// <summary>Whether the card payment stand-in accepts cards right now.</summary>
-        public static bool CardPaymentsAccepted => Environment.GetEnvironmentVariable(CardAcceptVariable) == "1";
+        /// <summary>Whether the card payment stand-in accepts cards (false: declined); only a test's call sets it.</summary>
+        public static bool CardPaymentsAccepted { get; set; }
 
         public List<AccountPaymentProfile> ForUser(string userName)
         {
@@ -316,44 +313,6 @@ namespace CommerceServer
         private const int DefaultPageSize = 16;
         private const string TokenizerId = "commerce-standin-tokenizer";
 
-        /// <summary>
-        /// Card entry form driven by the app: setUpTokenExGateway(config, style, mode, cardType)
-        /// (mode 0 number and CVV, 1 number, 2 CVV), validate() and getToken(); it answers by
-        /// navigating to ".../loaded" or "...?valid=..&amp;cardNumber=..&amp;securityCode=..&amp;type=..".
-        /// </summary>
-        private const string CardEntryPage = @"<!DOCTYPE html>
-<html><head><meta name=""viewport"" content=""width=device-width, initial-scale=1"">
-<style>body{margin:0;font-family:sans-serif}input{box-sizing:border-box;width:100%;padding:10px;margin:4px 0;font-size:16px}</style></head>
-<body>
-<input id=""number"" inputmode=""numeric"" autocomplete=""cc-number"" placeholder=""Card number"">
-<input id=""cvv"" inputmode=""numeric"" autocomplete=""cc-csc"" placeholder=""Security code"">
-<script>
-var tokenExMobile = (function () {
-  var mode = 0, cardType = '';
-  function go(q) { window.location.href = 'mobilecreditcard/callback' + q; }
-  function digits(id) { return (document.getElementById(id).value || '').replace(/\D/g, ''); }
-  function luhn(n) { var sum = 0; for (var i = 0; i < n.length; i++) { var d = +n[n.length - 1 - i]; if (i % 2) { d *= 2; if (d > 9) d -= 9; } sum += d; } return sum % 10 === 0; }
-  function typeOf(n) { return /^4/.test(n) ? 'Visa' : /^3[47]/.test(n) ? 'American Express' : /^[25]/.test(n) ? 'MasterCard' : /^6/.test(n) ? 'Discover' : ''; }
-  function isValid() { var n = digits('number'), c = digits('cvv'); return (mode === 2 || (n.length >= 12 && luhn(n))) && (mode === 1 || (c.length >= 3 && c.length <= 4)); }
-  function token(v) { var t = 'tok_'; for (var i = 0; i < 12; i++) t += String.fromCharCode(97 + Math.floor(Math.random() * 26)); return t + '_' + v.slice(-4); }
-  return {
-    setUpTokenExGateway: function (config, style, m, type) {
-      mode = m; cardType = type || '';
-      document.getElementById('number').style.display = m === 2 ? 'none' : '';
-      document.getElementById('cvv').style.display = m === 1 ? 'none' : '';
-      go('/loaded');
-    },
-    validate: function () { go('?valid=' + isValid()); },
-    getToken: function () {
-      if (!isValid()) { go('?valid=false'); return; }
-      var n = digits('number'), c = digits('cvv');
-      go('?valid=true&cardNumber=' + encodeURIComponent(mode === 2 ? '' : token(n)) + '&securityCode=' + encodeURIComponent(mode === 1 ? '' : token(c)) + '&type=' + encodeURIComponent(cardType || typeOf(n)));
-    }
-  };
-})();
-</script>
-</body></html>";
-
         public static void Register(IServiceCollection services, string seedDirectory)
         {
             services.AddSingleton(new PaymentStore(Json.Load<PaymentSeed>(seedDirectory, "payments.json")));
@@ -361,9 +320,8 @@ var tokenExMobile = (function () {
 
         public static void Map(WebApplication app)
         {
-            // The tokenising card service: its configuration and the card entry form the app shows
-            // in a web view. The form hands back tokens ("tok_<letters>_<last four>"), never the
-            // card number itself.
+            // The tokenising card service's configuration; its card entry form, which hands back
+            // tokens ("tok_<letters>_<last four>"), is stood in for on the device (CardEntryForm).
             app.MapGet("/api/v1/tokenexconfig", (HttpContext context) =>
             {
                 var origin = $"{context.Request.Scheme}://{context.Request.Host}";
@@ -377,8 +335,6 @@ var tokenExMobile = (function () {
                     AuthenticationKey = Convert.ToBase64String(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes($"{TokenizerId}|{origin}|{timestamp}")))
                 });
             });
-            app.MapGet("/mobilecreditcard", () => Results.Content(CardEntryPage, "text/html"));
-            app.MapGet("/mobilecreditcard/callback/{*rest}", () => Results.NoContent());
 
             app.MapGet(ProfilesUrl, (HttpContext context, PaymentStore store) =>
             {
