@@ -97,6 +97,7 @@ namespace Jalnotec.Commerce.Droid.Activities
 			set.Bind(this).For("ShouldShowUserLocation").To(vm => vm.ShouldShowUserLocation);
 			set.Bind(this).For("IsUserLocationEnabled").To(vm => vm.IsUserLocationEnabled);
 			set.Bind(this).For("SearchBarPlaceholder").To(vm => vm.SearchBarPlaceholder);
+			set.Bind(this).For("SearchPlace").To(vm => vm.SearchPlace);
 			set.Bind(this).For(x => x.SearchLocationCommand).To(vm => vm.SearchLocationCommand);
 			set.Bind(searchHistoryAdapter).For(o => o.ItemsSource).To(vm => vm.SearchHistoryItems);
 			set.Bind(this).For(o => o.SelectLocationOnMapCommand).To(vm => vm.SelectLocationCommand);

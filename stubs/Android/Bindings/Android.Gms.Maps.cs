@@ -1,5 +1,6 @@
 // Stands in for the Google Play Services Maps binding (Xamarin.GooglePlayServices.Maps): Android.Gms.Maps and Android.Gms.Maps.Model.
 using System;
+using System.Threading;
 using Android.Gms.Maps.Model;
 using Android.Runtime;
 
@@ -11,17 +12,22 @@ namespace Android.Gms.Maps
     }
 
     /// <summary>
-    /// A map; the stand-in draws nothing and keeps only the settings the code writes.
+    /// A map; the stand-in draws nothing and keeps the settings the code writes. A camera move
+    /// goes to its position at once, and then, as on a device once the map has settled, the
+    /// camera-idle listener is called on the UI thread. The visible region spans the camera's
+    /// target at its zoom.
     /// </summary>
     public sealed class GoogleMap : Java.Lang.Object
     {
+        private IOnCameraIdleListener cameraIdleListener;
+
         public bool MyLocationEnabled { get; set; }
 
         public UiSettings UiSettings { get; } = new UiSettings();
 
-        public CameraPosition CameraPosition { get; }
+        public CameraPosition CameraPosition { get; private set; }
 
-        public Projection Projection { get; }
+        public Projection Projection => new Projection(this.CameraPosition);
 
         public void Clear()
         {
@@ -38,10 +44,13 @@ namespace Android.Gms.Maps
 
         public void MoveCamera(CameraUpdate update)
         {
+            this.CameraPosition = update.Position;
+            Later(() => this.cameraIdleListener?.OnCameraIdle());
         }
 
         public void AnimateCamera(CameraUpdate update, int durationMs, ICancelableCallback callback)
         {
+            this.MoveCamera(update);
         }
 
         public void SetOnMarkerClickListener(IOnMarkerClickListener listener)
@@ -50,6 +59,21 @@ namespace Android.Gms.Maps
 
         public void SetOnCameraIdleListener(IOnCameraIdleListener listener)
         {
+            this.cameraIdleListener = listener;
+        }
+
+        /// <summary>Posts the action to the UI thread (at once when there is none), as the map's callbacks come.</summary>
+        internal static void Later(Action action)
+        {
+            var uiThread = SynchronizationContext.Current;
+            if (uiThread == null)
+            {
+                action();
+            }
+            else
+            {
+                uiThread.Post(_ => action(), null);
+            }
         }
 
         public interface IOnMarkerClickListener
@@ -72,33 +96,61 @@ namespace Android.Gms.Maps
         public bool MyLocationButtonEnabled { get; set; }
     }
 
+    /// <summary>
+    /// The stand-in map view shows 360 / 2^zoom degrees of latitude and of longitude around the
+    /// camera's target, as a square view 256 pixels wide would.
+    /// </summary>
     public sealed class Projection : Java.Lang.Object
     {
+        internal Projection(CameraPosition camera)
+        {
+            var half = 180 / Math.Pow(2, camera.Zoom);
+            var target = camera.Target;
+            this.VisibleRegion = new VisibleRegion(new LatLngBounds.Builder()
+                .Include(new LatLng(target.Latitude - half, target.Longitude - half))
+                .Include(new LatLng(target.Latitude + half, target.Longitude + half))
+                .Build());
+        }
+
         public VisibleRegion VisibleRegion { get; }
     }
 
+    /// <summary>The camera position a move goes to.</summary>
     public sealed class CameraUpdate : Java.Lang.Object
     {
+        internal CameraUpdate(CameraPosition position)
+        {
+            this.Position = position;
+        }
+
+        internal CameraPosition Position { get; }
     }
 
     public sealed class CameraUpdateFactory : Java.Lang.Object
     {
+        private const float MaxZoom = 21;
+
         public static CameraUpdate NewCameraPosition(CameraPosition cameraPosition)
         {
-            return new CameraUpdate();
+            return new CameraUpdate(cameraPosition);
         }
 
+        /// <summary>The bounds' centre at the closest zoom that shows them whole (the stand-in's view has no padding).</summary>
         public static CameraUpdate NewLatLngBounds(LatLngBounds bounds, int padding)
         {
-            return new CameraUpdate();
+            var span = Math.Max(bounds.Northeast.Latitude - bounds.Southwest.Latitude, bounds.Northeast.Longitude - bounds.Southwest.Longitude);
+            var zoom = span <= 0 ? MaxZoom : (float)Math.Min(MaxZoom, Math.Log(360 / span, 2));
+            return new CameraUpdate(new CameraPosition.Builder().Target(bounds.Center).Zoom(zoom).Build());
         }
     }
 
     /// <summary>
-    /// The map fragment; GetMapAsync never calls back, since the stand-in has no map to give.
+    /// The map fragment; GetMapAsync calls back on the UI thread with the fragment's one map.
     /// </summary>
     public class SupportMapFragment : AndroidX.Fragment.App.Fragment
     {
+        private GoogleMap map;
+
         public SupportMapFragment()
         {
         }
@@ -110,6 +162,8 @@ namespace Android.Gms.Maps
 
         public void GetMapAsync(IOnMapReadyCallback callback)
         {
+            this.map = this.map ?? new GoogleMap();
+            GoogleMap.Later(() => callback.OnMapReady(this.map));
         }
     }
 }
@@ -173,6 +227,11 @@ namespace Android.Gms.Maps.Model
 
     public sealed class VisibleRegion : Java.Lang.Object
     {
+        internal VisibleRegion(LatLngBounds latLngBounds)
+        {
+            this.LatLngBounds = latLngBounds;
+        }
+
         public LatLngBounds LatLngBounds { get; }
     }
 
