@@ -113,6 +113,9 @@ namespace Jalnotec.Commerce.Example
                 case "tab" when parts.Length == 2:
                     Tab(parts[1]);
                     return null;
+                case "pick" when parts.Length == 3:
+                    Pick(Resolve(screen, parts[1]), parts[2]);
+                    return null;
                 case "show":
                     Console.WriteLine(parts.Length == 1 ? Render(screen, true) : Render(Resolve(screen, parts[1]), false, parts[1]));
                     return null;
@@ -204,6 +207,30 @@ namespace Jalnotec.Commerce.Example
             }
 
             Console.WriteLine("[no dialog or menu to press " + which + "]");
+        }
+
+        /// <summary>
+        /// Picks a choice of a picker cell (AvailableValues) as its spinner does: the choice whose value or shown
+        /// text is CHOICE, else the choice at index CHOICE.
+        /// </summary>
+        private static void Pick(object picker, string choice)
+        {
+            var type = picker.GetType();
+            var values = (IList)type.GetProperty("AvailableValues").GetValue(picker);
+            var descriptions = type.GetProperty("AvailableValueDescriptions")?.GetValue(picker) as IList;
+            var index = Enumerable.Range(0, values.Count).FirstOrDefault(
+                i => Convert.ToString(values[i], CultureInfo.InvariantCulture) == choice || (descriptions?[i] as string) == choice, -1);
+            if (index < 0 && !(int.TryParse(choice, out index) && index >= 0 && index < values.Count))
+            {
+                Console.WriteLine("[no choice " + choice + " among: " + string.Join(", ", (descriptions ?? values).Cast<object>()) + "]");
+                return;
+            }
+
+            type.GetProperty("SelectedValue").SetValue(picker, values[index]);
+            if (descriptions != null)
+            {
+                type.GetProperty("Value").SetValue(picker, descriptions[index]);
+            }
         }
 
         private static void Tab(string name)

@@ -45,7 +45,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.SavedPayments
         {
             this.Month.ValidateRequiredValue(SiteMessageConstants.DefaultValueCreditCardInfoExpirationMonthRequired.Localized());
             this.Year.ValidateRequiredValue(SiteMessageConstants.DefaultValueCreditCardInfoExpirationYearRequired.Localized());
-            if (!this.Month.IsValid || !this.Year.IsValid)
+            if (this.Month.SelectedValue == null || this.Year.SelectedValue == null)
             {
                 return false;
             }
@@ -61,6 +61,8 @@ namespace Jalnotec.Commerce.Core.ViewModels.SavedPayments
                 return false;
             }
 
+            // A past expiry marked on the month is cleared once the date picked is good.
+            this.Month.IsValid = true;
             return true;
         }
 
