@@ -27,6 +27,7 @@ namespace Jalnotec.Commerce.Droid.Activities
             var bindingSet = this.CreateBindingSet<CheckoutCreditCardActivity, CheckoutCreditCardViewModel>();
 
             bindingSet.Bind(this).For("ShouldClearFocus").To(vm => vm.ShouldClearFocus);
+            bindingSet.Bind(adapter).For(o => o.ItemsSource).To(vm => vm.Sections).WithConversion("ListViewGroup");
             bindingSet.Apply();
         }
 

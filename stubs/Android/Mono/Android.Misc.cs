@@ -156,9 +156,16 @@ namespace Android.Webkit
         public bool JavaScriptEnabled { get; set; }
     }
 
-    /// <summary>A web view; it loads nothing on the stand-in.</summary>
+    /// <summary>
+    /// A web view; it loads nothing on the stand-in but the store's card entry form, which CardEntryForm stands
+    /// in for: the scripts the app runs go to the form, and the addresses the form goes to are offered to the
+    /// client (ShouldOverrideUrlLoading).
+    /// </summary>
     public class WebView : ViewGroup
     {
+        private WebViewClient client;
+        private CardEntryForm cardEntryForm;
+
         public WebView(Context context)
             : base(context)
         {
@@ -183,14 +190,21 @@ namespace Android.Webkit
 
         public void SetWebViewClient(WebViewClient client)
         {
+            this.client = client;
         }
 
         public void EvaluateJavascript(string script, IValueCallback resultCallback)
         {
+            this.cardEntryForm?.Run(script);
         }
 
         public void LoadUrl(string url)
         {
+            this.cardEntryForm = CardEntryForm.IsAt(url) ? new CardEntryForm(url, address => this.client?.ShouldOverrideUrlLoading(this, address)) : null;
+            if (this.cardEntryForm != null)
+            {
+                this.client?.OnPageFinished(this, url);
+            }
         }
 
         public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl)

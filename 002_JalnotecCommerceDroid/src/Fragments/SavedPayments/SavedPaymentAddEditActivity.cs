@@ -37,6 +37,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.SavedPayments
 
 			var set = this.CreateBindingSet<SavedPaymentAddEditActivity, CreditCardViewModel>();
 			set.Bind(this).For("ShouldClearFocus").To(vm => vm.ShouldClearFocus);
+			set.Bind(adapter).For(o => o.ItemsSource).To(vm => vm.Sections).WithConversion("ListViewGroup");
 			set.Apply();
 		}
 
