@@ -33,6 +33,7 @@ namespace Jalnotec.Commerce.Example
     ///   tap ID              taps the view with that id
     ///   scan VALUE          holds a barcode with that value in front of the camera
     ///   finger match|nomatch|none            a finger that is enrolled and matches, one that does not match, or none enrolled
+    ///   pick PATH CHOICE    picks a choice of a picker (by its value or shown text, else by index)
     ///   show [PATH]         shows the screen, or the object at PATH with all its values
     ///   quit
     /// The app keeps its preferences under ANDROID_STANDIN_DATA (default: android-standin in the temp folder).
@@ -138,11 +139,14 @@ namespace Jalnotec.Commerce.Example
                     BiometricManager.Enrolled = parts[1] != "none";
                     BiometricPrompt.FingerMatches = parts[1] == "match";
                     return null;
+                case "pick" when parts.Length == 3:
+                    Pick(Resolve(screen, parts[1]), parts[2]);
+                    return null;
                 case "show":
                     Console.WriteLine(parts.Length == 1 ? Render(screen, true) : Render(Resolve(screen, parts[1]), false, parts[1]));
                     return null;
                 default:
-                    Console.WriteLine("commands: set PATH VALUE | run PATH [ARG] | press positive|negative|neutral|N | back | tab shop|search|account|cart | type ID TEXT | tap ID | scan VALUE | finger match|nomatch|none | show [PATH] | quit");
+                    Console.WriteLine("commands: set PATH VALUE | run PATH [ARG] | press positive|negative|neutral|N | back | tab shop|search|account|cart | type ID TEXT | tap ID | scan VALUE | finger match|nomatch|none | pick PATH CHOICE | show [PATH] | quit");
                     return null;
             }
         }
@@ -229,6 +233,30 @@ namespace Jalnotec.Commerce.Example
             }
 
             Console.WriteLine("[no dialog or menu to press " + which + "]");
+        }
+
+        /// <summary>
+        /// Picks a choice of a picker cell (AvailableValues) as its spinner does: the choice whose value or shown
+        /// text is CHOICE, else the choice at index CHOICE.
+        /// </summary>
+        private static void Pick(object picker, string choice)
+        {
+            var type = picker.GetType();
+            var values = (IList)type.GetProperty("AvailableValues").GetValue(picker);
+            var descriptions = type.GetProperty("AvailableValueDescriptions")?.GetValue(picker) as IList;
+            var index = Enumerable.Range(0, values.Count).FirstOrDefault(
+                i => Convert.ToString(values[i], CultureInfo.InvariantCulture) == choice || (descriptions?[i] as string) == choice, -1);
+            if (index < 0 && !(int.TryParse(choice, out index) && index >= 0 && index < values.Count))
+            {
+                Console.WriteLine("[no choice " + choice + " among: " + string.Join(", ", (descriptions ?? values).Cast<object>()) + "]");
+                return;
+            }
+
+            type.GetProperty("SelectedValue").SetValue(picker, values[index]);
+            if (descriptions != null)
+            {
+                type.GetProperty("Value").SetValue(picker, descriptions[index]);
+            }
         }
 
         private static void Tab(string name)
