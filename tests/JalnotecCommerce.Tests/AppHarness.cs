@@ -12,6 +12,8 @@ using Android.Content;
 using Android.Gms.Location;
 using Android.Hardware.Biometrics;
 using Android.Net;
+using Android.Views;
+using Android.Webkit;
 using Android.Widget;
 using Jalnotec.Commerce.API.Services.Interfaces;
 using Jalnotec.Commerce.Core.Helpers;
@@ -22,6 +24,7 @@ using Jalnotec.Commerce.Example;
 using Microsoft.AspNetCore.Builder;
 using MvvmCross;
 using MvvmCross.Navigation;
+using MvvmCross.Platforms.Android;
 using MvvmCross.Platforms.Android.Core;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.Views;
@@ -65,6 +68,8 @@ namespace JalnotecCommerce.Tests
             Context.PermissionsGranted = true;
             FusedLocationProviderClient.DeviceLocation = null;
             Intent.LastStarted = null;
+            CardEntryForm.AcceptedCardNumber = null;
+            CardEntryForm.AcceptedSecurityCode = null;
         }
 
         private AppHarness(string dataFolder)
@@ -240,6 +245,15 @@ namespace JalnotecCommerce.Tests
         }
 
         public T Resolve<T>() where T : class => Mvx.IoCProvider.Resolve<T>();
+
+        /// <summary>Whether the activity on top shows a view of that type (a list's laid-out rows included).</summary>
+        public bool Shows<TView>() where TView : View => Shows<TView>(this.Resolve<IMvxAndroidCurrentTopActivity>().Activity?.Window.DecorView);
+
+        private static bool Shows<TView>(View view) where TView : View
+        {
+            var group = view as ViewGroup;
+            return view is TView || Enumerable.Range(0, group?.ChildCount ?? 0).Any(index => Shows<TView>(group.GetChildAt(index)));
+        }
 
         /// <summary>
         /// The app's platform service shows alerts as dialogs, toasts and popup menus on the stand-in device: the

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Android.Gms.Vision;
 using Android.Gms.Vision.Barcodes;
+using Android.Webkit;
 using Jalnotec.Commerce.API.Models;
 using Jalnotec.Commerce.API.Models.ContentManagement.Widgets;
 using Jalnotec.Commerce.API.Models.Parameters;
@@ -19,6 +20,7 @@ using Jalnotec.Commerce.Core.ViewModels.Products;
 using Jalnotec.Commerce.Core.ViewModels.QuickOrder;
 using Jalnotec.Commerce.Core.ViewModels.Quote;
 using Jalnotec.Commerce.Core.ViewModels.Shop;
+using Jalnotec.Commerce.Droid.Helpers;
 using MvvmCross.Commands;
 using Xunit;
 
@@ -147,14 +149,14 @@ namespace JalnotecCommerce.Tests
 
             var payment = (CheckoutSectionPaymentDetailsViewModel)checkout.Sections[1];
             payment.SelectedPaymentMethod = payment.PaymentMethods.Single(m => m.Name == "CC");
-            await AppHarness.Until(() => shopper.App.Current<CheckoutCreditCardViewModel>()?.Sections != null);
+            await AppHarness.Until(() => shopper.App.Current<CheckoutCreditCardViewModel>()?.Sections != null && shopper.App.Shows<TokenExWebViewItem>());
             var cells = shopper.App.Current<CheckoutCreditCardViewModel>().Sections.SectionViewModels.SelectMany(s => s.Cells).ToList();
             cells.OfType<DefaultTextCellViewModel>().Single(c => c.TestLabel == "CardHolderName").Value = "Shay Shopper";
             cells.OfType<DefaultPickerTextCellViewModel>().Single(c => c.TestLabel == "ExpirationMonth").SelectedValue = 12;
             cells.OfType<DefaultPickerTextCellViewModel>().Single(c => c.TestLabel == "ExpirationYear").SelectedValue = DateTime.Today.Year + 2;
+            CardEntryForm.AcceptedCardNumber = "4111111111111111";
+            CardEntryForm.AcceptedSecurityCode = "123";
             await ((IMvxAsyncCommand)cells.OfType<ListViewButtonViewModel>().Single().ButtonCommand).ExecuteAsync();
-            // The card form's page answers with the tokens of the typed card.
-            cells.OfType<TokenExCellViewModel>().Single().HandleWebViewRequest(AppHarness.ServerUrl + "/mobilecreditcard?valid=true&cardNumber=tok_411111111111_1111&securityCode=tok_123_123&type=Visa");
             await AppHarness.Until(() => shopper.App.Current<CheckoutViewModel>() == checkout && checkout.IsContinueEnabled);
 
             await checkout.ContinueCommand.ExecuteAsync();

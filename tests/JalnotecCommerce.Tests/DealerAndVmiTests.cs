@@ -79,6 +79,26 @@ namespace JalnotecCommerce.Tests
         }
 
         [Fact]
+        public async Task VmiLocationFinderGoesToATypedPlaceAndListsTheLocationsInItsArea()
+        {
+            var app = await AccountTests.StartAtMain();
+            await app.SignIn();
+            var vmi = await OpenVmi(app, new Location(44.98, -93.27));
+            _ = vmi.DataSource.OfType<CurrentLocationWidgetViewModel>().Single().ChangeLocationCommand.ExecuteAsync();
+            await AppHarness.Until(() => app.Current<VmiLocationFinderViewModel>()?.ModelList?.Count == 2 && !app.Current<VmiLocationFinderViewModel>().IsLoading);
+            var finder = app.Current<VmiLocationFinderViewModel>();
+
+            await finder.SearchLocationCommand.ExecuteAsync("Atlantis");
+            Assert.Equal("Unable to find location. Check your search location and try again.", app.Alerts.Last());
+
+            // The map goes to the place found; searching the area it shows lists what is there.
+            await finder.SearchLocationCommand.ExecuteAsync("Saint Paul");
+            await AppHarness.Until(() => finder.SearchThisAreaButtonEnable);
+            await finder.SearchThisAreaCommand.ExecuteAsync();
+            Assert.Equal(Lakeside, finder.ModelList.Single().LocationName);
+        }
+
+        [Fact]
         public async Task VmiHomePicksTheNearestLocationWhoseNoteIsEditedFromTheNoteWidget()
         {
             var app = await AccountTests.StartAtMain();

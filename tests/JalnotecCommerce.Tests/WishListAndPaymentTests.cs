@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Android.Webkit;
 using Jalnotec.Commerce.API.Models;
 using Jalnotec.Commerce.API.Models.ContentManagement.Widgets;
 using Jalnotec.Commerce.API.Services.Interfaces;
@@ -11,6 +12,7 @@ using Jalnotec.Commerce.Core.ViewModels.Menu;
 using Jalnotec.Commerce.Core.ViewModels.Products;
 using Jalnotec.Commerce.Core.ViewModels.SavedPayments;
 using Jalnotec.Commerce.Core.ViewModels.Search;
+using Jalnotec.Commerce.Droid.Helpers;
 using Xunit;
 using static JalnotecCommerce.Tests.AccountTests;
 
@@ -97,7 +99,7 @@ namespace JalnotecCommerce.Tests
         }
 
         [Fact]
-        public async Task SavedCardIsRefusedWithBadNumberThenAddedEditedMadeDefaultAndDeleted()
+        public async Task SavedCardIsRefusedByTheCardFormThenAddedEditedMadeDefaultAndDeleted()
         {
             var app = await StartAtMain();
             await app.SignIn();
@@ -109,19 +111,21 @@ namespace JalnotecCommerce.Tests
 
             payments.AddCreditCardCommand.Execute();
             var card = await CardScreen(app);
+            // The card form is there once the screen's list has laid out its row.
+            await AppHarness.Until(() => app.Shows<TokenExWebViewItem>());
             Field<DefaultTextCellViewModel>(card, "CardHolderName").Value = holder;
             Field<DefaultPickerTextCellViewModel>(card, "ExpirationMonth").SelectedValue = 12;
             Field<DefaultPickerTextCellViewModel>(card, "ExpirationYear").SelectedValue = DateTime.Today.Year + 2;
             var cardForm = Field<TokenExCellViewModel>(card, "CardNumber");
             await Run(Field<ListViewButtonViewModel>(card, "Save").ButtonCommand);
-            cardForm.HandleWebViewRequest(AppHarness.ServerUrl + "/mobilecreditcard/callback?valid=false");
-            Assert.False(string.IsNullOrEmpty(cardForm.ErrorMessage));
+            await AppHarness.Until(() => cardForm.ErrorMessage == "Credit card number is invalid.");
             Assert.Same(card, app.Current<CreditCardViewModel>());
 
+            CardEntryForm.AcceptedCardNumber = "4111 1111 1111 1111";
+            CardEntryForm.AcceptedSecurityCode = "123";
             await Run(Field<ListViewButtonViewModel>(card, "Save").ButtonCommand);
-            cardForm.HandleWebViewRequest(AppHarness.ServerUrl + "/mobilecreditcard/callback?valid=true&cardNumber=tok_abcdefghijkl_1111&securityCode=tok_mnopqrstuvwx_123&type=Visa");
             var saved = await Listed(app, payments, holder);
-            Assert.Equal("1111", saved.AccountPaymentProfile.CardNumberEnding);
+            Assert.Equal("Visa ending in 1111", saved.AccountPaymentProfile.Description);
             Assert.Equal("12/" + (DateTime.Today.Year + 2), saved.AccountPaymentProfile.ExpirationDate);
 
             payments.SelectSavedPaymentsCommand.Execute(saved);
