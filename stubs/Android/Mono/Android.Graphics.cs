@@ -118,4 +118,9 @@ namespace Android.Graphics.Drawables
         {
         }
     }
+
+    /// <summary>A drawable a layout names as a view's background; nothing is drawn.</summary>
+    internal sealed class PlainDrawable : Drawable
+    {
+    }
 }
