@@ -63,8 +63,8 @@ namespace Jalnotec.Commerce.Droid.Activities
 
             protected override View GetBindableView(View convertView, object dataContext, ViewGroup parent, int templateId)
             {
-                var view = base.GetBindableView(convertView, dataContext, parent, Resource.Layout.filter_list_item);
-                if (view is FilterListItemView filterView && dataContext is FilterValueViewModelCollection collection)
+                var view = (MvxFrameControl)base.GetBindableView(convertView, dataContext, parent, Resource.Layout.filter_list_item);
+                if (view.GetChildAt(0) is FilterListItemView filterView && dataContext is FilterValueViewModelCollection collection)
                 {
                     if (filterView.FindViewById(Resource.Id.filterTitle) is TextView title)
                     {
