@@ -614,8 +614,9 @@ namespace Android.Views
     /// becomes the view type it names (Android widget names in Android.Widget, Android.Views or Android.Webkit,
     /// full names as they are) made with its (Context, IAttributeSet) constructor; @+id/@id names give view ids
     /// through Resource.Id; a child gets layout params of its parent's kind; OnFinishInflate runs once the children
-    /// are added; android:visibility gone/invisible is kept, android:background gives a drawable. A &lt;fragment&gt; element is an empty FrameLayout with its
-    /// id that, in an activity's layout, holds the fragment the element names.
+    /// are added; android:visibility gone/invisible is kept; android:background gives the view a drawable. A
+    /// &lt;fragment&gt; element is an empty FrameLayout with its id that, in an activity's layout, holds the fragment
+    /// the element names.
     /// </summary>
     public abstract class LayoutInflater : Java.Lang.Object
     {
