@@ -257,7 +257,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
         private async Task DisplayChangeQuantityToZeroAlert()
         {
             var result = await platformService.DisplayAlertAsync(LocalizationConstants.Keyword.RemoveItem.Localized(), LocalizationConstants.Keyword.RemoveItemInfoMessage.Localized(),
-                LocalizationConstants.Keyword.MaxCharacters.Localized(), LocalizationConstants.Keyword.Cancel.Localized());
+                LocalizationConstants.Keyword.OK.Localized(), LocalizationConstants.Keyword.Cancel.Localized());
             if (result == Services.Interfaces.AlertAction.Ok)
             {
                 WishListLine.QtyOrdered = 0;

@@ -33,9 +33,8 @@ namespace Jalnotec.Commerce.Core.ViewModels.Quote
                 // name.
                 AvataIcon = string.IsNullOrEmpty(DisplayName) ? string.Empty : DisplayName.Substring(0, 1);
                 // "/", ":" and "tt" take the current culture's date separator, time separator and
-                // AM/PM designator. HH is a 24-hour value, so the designator sits beside a 24-hour
-                // time.
-                CreatedDate = quoteLine == null ? string.Empty : quoteLine.CreatedDate.ToString("MM/dd/yyyy HH:mm tt", CultureInfo.CurrentCulture);
+                // AM/PM designator; hh is the 12-hour value that goes with it.
+                CreatedDate = quoteLine == null ? string.Empty : quoteLine.CreatedDate.ToString("MM/dd/yyyy hh:mm tt", CultureInfo.CurrentCulture);
                 RaisePropertyChanged(() => QuoteMessage);
             }
         }
