@@ -307,9 +307,10 @@ namespace Jalnotec.Commerce.Core.ViewModels.Account
 
                             signInEvent.WithProperty(AnalyticsConstants.EventPropertySuccessful, true);
                             trackingService.TrackEvent(signInEvent);
-                            // Unlike the password path, this goes to bill-to/ship-to without
-                            // fetching the account, setting the reload flags or offering the
-                            // opt-in screen.
+                            // As the password path does, without the opt-in screen: biometric
+                            // sign-in is already on.
+                            await accountService.GetCurrentAccountAsync();
+                            CMSPagesShouldReload();
                             await ShowBillToShipToViewModel();
                             IsLoading = false;
                         }
