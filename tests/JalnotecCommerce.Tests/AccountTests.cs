@@ -357,10 +357,11 @@ namespace JalnotecCommerce.Tests
             return settings;
         }
 
-        /// <summary>Nothing in the app opens the admin sign-in; its screens are shown as their views would be.</summary>
+        /// <summary>The admin sign-in through its way in: Settings' "Admin Login" row, then the advertising screen's button.</summary>
         private static async Task<AdminLoginViewModel> OpenAdminLogin(AppHarness app)
         {
-            await app.Navigation.Navigate<AdminLoginAdvertisingViewModel>();
+            var settings = await OpenSettings(app);
+            await Run(settings.DataSource.SectionViewModels.SelectMany(g => g.Cells).OfType<DefaultMenuOptionViewModel>().Single(c => c.PrimaryText == "Admin Login").ActionLink);
             await app.Current<AdminLoginAdvertisingViewModel>().AdminLoginCommand.ExecuteAsync();
             return app.Current<AdminLoginViewModel>();
         }

@@ -5,6 +5,7 @@ using Jalnotec.Commerce.API.Services.Interfaces;
 using Jalnotec.Commerce.Core.Services;
 using Jalnotec.Commerce.Core.Services.Constants;
 using Jalnotec.Commerce.Core.Services.Interfaces;
+using Jalnotec.Commerce.Core.ViewModels.Settings.AdminLogin;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
@@ -13,7 +14,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Settings
 {
     /// <summary>
     /// App settings: the language, biometric sign-in for the signed-in user, the store the app is
-    /// connected to, clearing the cached store data and signing the content administrator out.
+    /// connected to, clearing the cached store data and signing the content administrator in or out.
     /// Rows appear only where they apply, for example the language row only when the store offers
     /// more than one language.
     /// </summary>
@@ -160,6 +161,15 @@ namespace Jalnotec.Commerce.Core.ViewModels.Settings
                     {
                         PrimaryText = LocalizationConstants.Keyword.AdminLogout.Localized(),
                         ActionLink = new MvxAsyncCommand(this.AdminLogout)
+                    });
+                }
+                else
+                {
+                    storeCells.Add(new DefaultMenuOptionViewModel
+                    {
+                        PrimaryText = LocalizationConstants.Keyword.AdminLogin.Localized(),
+                        ShouldPresentDiscloseIndicator = true,
+                        ActionLink = new MvxAsyncCommand(this.ShowAdminLoginAdvertising)
                     });
                 }
 
@@ -321,6 +331,11 @@ namespace Jalnotec.Commerce.Core.ViewModels.Settings
                 this.trackingService.TrackException(exception);
                 this.platformService.DisplayToast(LocalizationConstants.Keyword.CacheNotCleared.Localized());
             }
+        }
+
+        private async Task ShowAdminLoginAdvertising()
+        {
+            await this.navigationService.Navigate(typeof(AdminLoginAdvertisingViewModel));
         }
 
         private async Task AdminLogout()
