@@ -16,6 +16,7 @@ namespace Jalnotec.Commerce.Example
     using Google.Android.Material.BottomNavigation;
     using Jalnotec.Commerce.Droid;
     using Jalnotec.Commerce.Droid.Activities;
+    using WindowsAzure.Messaging.NotificationHubs;
 
     /// <summary>
     /// Starts the app as Android would (Device) and shows the current screen as text: its view model's type, its
@@ -26,6 +27,7 @@ namespace Jalnotec.Commerce.Example
     ///   back                presses Back on the top activity
     ///   tab shop|search|account|cart         taps a tab of MainActivity's bottom navigation
     ///   show [PATH]         shows the screen, or the object at PATH with all its values
+    ///   push TITLE | BODY   the push service sends a notification through the hub (it arrives once the app started it)
     ///   quit
     /// The app keeps its preferences under ANDROID_STANDIN_DATA (default: android-standin in the temp folder).
     /// </summary>
@@ -116,8 +118,16 @@ namespace Jalnotec.Commerce.Example
                 case "show":
                     Console.WriteLine(parts.Length == 1 ? Render(screen, true) : Render(Resolve(screen, parts[1]), false, parts[1]));
                     return null;
+                case "push" when parts.Length >= 2:
+                    var push = line.Substring(5).Split('|', 2);
+                    if (!NotificationHub.Deliver(Application.Context, push[0].Trim(), push.Length == 2 ? push[1].Trim() : string.Empty))
+                    {
+                        Console.WriteLine("[no push arrives: the app has not started the notification hub]");
+                    }
+
+                    return null;
                 default:
-                    Console.WriteLine("commands: set PATH VALUE | run PATH [ARG] | press positive|negative|neutral|N | back | tab shop|search|account|cart | show [PATH] | quit");
+                    Console.WriteLine("commands: set PATH VALUE | run PATH [ARG] | press positive|negative|neutral|N | back | tab shop|search|account|cart | show [PATH] | push TITLE | BODY | quit");
                     return null;
             }
         }

@@ -5,7 +5,9 @@ using Android.Content.PM;
 using Android.OS;
 using Firebase;
 using Jalnotec.Commerce.Core;
+using Jalnotec.Commerce.Core.Services.Interfaces;
 using Jalnotec.Commerce.Droid.Services;
+using MvvmCross;
 using MvvmCross.Platforms.Android.Views;
 using WindowsAzure.Messaging.NotificationHubs;
 using static Android.OS.Build;
@@ -42,6 +44,13 @@ namespace Jalnotec.Commerce.Droid
             FirebaseApp.InitializeApp(this);
 
             NotificationHub.SetListener(new AzureListener());
+
+            // The hub is started only when Configuration.json turns push on.
+            var configuration = Mvx.IoCProvider.Resolve<IAppConfigurationService>();
+            if (configuration.AzurePushNotificationsEnabled)
+            {
+                NotificationHub.Start(this.Application, configuration.NotificationHubName, configuration.ListenConnectionString);
+            }
         }
 
         private void CreateNotificationChannel()
