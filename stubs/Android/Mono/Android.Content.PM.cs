@@ -1,4 +1,7 @@
-// Stands in for Mono.Android: Android.Content.PM (package manager, permissions, manifest enums).
+// Stands in for Mono.Android: Android.Content.PM (package manager, permissions, manifest enums); the package's
+// version and label come from the app's AndroidManifest.xml.
+using Android.Content.Res;
+
 namespace Android.Content.PM
 {
     public enum LaunchMode
@@ -36,9 +39,10 @@ namespace Android.Content.PM
             return false;
         }
 
+        /// <summary>The app's package: its version name as the manifest gives it.</summary>
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
         {
-            return new PackageInfo();
+            return new PackageInfo { VersionName = ResourceTable.ManifestAttribute(null, "versionName") };
         }
     }
 
@@ -49,9 +53,11 @@ namespace Android.Content.PM
 
     public class ApplicationInfo : Java.Lang.Object
     {
+        /// <summary>The application's label from the manifest, a @string/ label read from the app's strings.</summary>
         public string LoadLabel(PackageManager pm)
         {
-            return null;
+            var label = ResourceTable.ManifestAttribute("application", "label");
+            return label != null && label.StartsWith("@string/") ? ResourceTable.GetString(ResourceTable.IdOf("String", label.Substring(8))) : label;
         }
     }
 }

@@ -86,6 +86,18 @@ namespace Android.Content.Res
             return XDocument.Load(path).Root;
         }
 
+        /// <summary>
+        /// An android: attribute of the app's AndroidManifest.xml (packed beside the Resources folder), on its root
+        /// element or on the named child; null when there is none.
+        /// </summary>
+        public static string ManifestAttribute(string element, string name)
+        {
+            var path = Path.Combine(Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(Folder)) ?? string.Empty, "AndroidManifest.xml");
+            var root = File.Exists(path) ? XDocument.Load(path).Root : null;
+            var owner = element == null ? root : root?.Element(element);
+            return (string)owner?.Attribute(XNamespace.Get("http://schemas.android.com/apk/res/android") + name);
+        }
+
         public static string GetString(int id)
         {
             var name = NameOf("String", id);
