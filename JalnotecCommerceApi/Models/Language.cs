@@ -1,13 +1,11 @@
 namespace Jalnotec.Commerce.API.Models
 {
-    using System;
-
     /// <summary>
     /// A language the website offers.
     /// </summary>
     public class Language : BaseModel
     {
-        public Guid Id { get; set; }
+        public string Id { get; set; }
 
         public string LanguageCode { get; set; }
 

@@ -48,11 +48,11 @@ namespace CommerceServer
         public Language DefaultLanguage => Seed.Languages.FirstOrDefault(l => l.IsDefault) ?? Seed.Languages.FirstOrDefault();
 
         /// <summary>A language by id or (when the id is empty) by code; null when unknown.</summary>
-        public Language FindLanguage(Guid? id, string languageCode)
+        public Language FindLanguage(string id, string languageCode)
         {
-            if (id.HasValue && id.Value != Guid.Empty)
+            if (!string.IsNullOrEmpty(id))
             {
-                return Seed.Languages.FirstOrDefault(l => l.Id == id.Value);
+                return Seed.Languages.FirstOrDefault(l => string.Equals(l.Id, id, StringComparison.OrdinalIgnoreCase));
             }
 
             return Seed.Languages.FirstOrDefault(l => string.Equals(l.LanguageCode, languageCode, StringComparison.OrdinalIgnoreCase));

@@ -196,11 +196,12 @@ namespace JalnotecCommerce.Tests
             return new AppHarness(this.DataFolder).Start();
         }
 
-        /// <summary>Signs in through the API as a job that needs a signed-in user would find it.</summary>
+        /// <summary>Signs in through the API, and loads the user's session, as a job that needs a signed-in user would find it.</summary>
         public async Task SignIn(string userName = "buyer1", string password = "Password1")
         {
             var (success, _) = await this.Resolve<IAuthenticationService>().LogInAsync(userName, password);
             Assert.True(success, "sign-in failed");
+            await this.Resolve<ISessionService>().GetCurrentSession();
         }
 
         private static void DeleteFolder(string folder)

@@ -1,14 +1,19 @@
 using System.Linq;
 using System.Threading.Tasks;
+using Jalnotec.Commerce.API.Services.Interfaces;
+using Jalnotec.Commerce.Core.Services.Interfaces;
 using Jalnotec.Commerce.Core.ViewModels;
 using Jalnotec.Commerce.Core.ViewModels.Account;
+using Jalnotec.Commerce.Core.ViewModels.Menu;
+using Jalnotec.Commerce.Core.ViewModels.Search;
 using Jalnotec.Commerce.Core.ViewModels.Settings;
+using Jalnotec.Commerce.Core.ViewModels.Widgets;
 using Xunit;
 using static JalnotecCommerce.Tests.AccountTests;
 
 namespace JalnotecCommerce.Tests
 {
-    /// <summary>Job 34: settings and the app's language.</summary>
+    /// <summary>Job 34: settings and the app's language, also on the next start.</summary>
     [Collection("App")]
     public class SettingsTests
     {
@@ -43,6 +48,21 @@ namespace JalnotecCommerce.Tests
                 await Run(languages.SelectLanguageCommand, languages.Languages.Single(l => l.Language.LanguageCode == "en-us"));
             }
             Assert.Equal("Languages", languages.Title);
+        }
+
+        [Fact]
+        public async Task TheLanguageChosenIsTheStoreSessionsOnTheNextStart()
+        {
+            var app = await StartAtMain();
+            var spanish = (await app.Resolve<IWebsiteService>().GetLanguages()).Languages.Single(l => l.LanguageCode == "es-mx");
+            Assert.True(await app.Resolve<ILocalizationService>().ChangeLanguage(spanish));
+
+            var next = await app.Restart();
+            await AppHarness.Until(() => next.Current<MainViewModel>() != null);
+            var account = await OpenAccount(next);
+            await AppHarness.Until(() => account.HeaderViewModel.NotSignedInfoText == "Inicie sesión para ver sus pedidos, listas y cotizaciones.");
+            next.Current<MainViewModel>().ShowSearch((int)TabIndex.Search);
+            await AppHarness.Until(() => next.Current<SearchLandingViewModel>()?.DataSource.OfType<SearchHistoryWidgetViewModel>().SingleOrDefault()?.Title == "Búsquedas recientes");
         }
     }
 }

@@ -18,10 +18,13 @@ namespace Jalnotec.Commerce.Core.ViewModels.Settings
 	public class PreloadViewModel : ViewModelBase
 	{
 		private readonly IAuthenticationService authenticationService;
+		private readonly ISessionService sessionService;
 
-		public PreloadViewModel(IAuthenticationService authenticationService, IWebsiteService websiteService, IAppConfigurationService appConfigurationService, ITrackingService trackingService, IClientService clientService, IDeviceService deviceService, INetworkService networkService, IPlatformService platformService, IMvxNavigationService navigationService, ICartLineService cartLineService, ILocalStorageService localStorageService, ISettingsService settingsService) : base(websiteService, appConfigurationService, trackingService, clientService, deviceService, networkService, platformService, navigationService, cartLineService, localStorageService, settingsService)
+		public PreloadViewModel(IAuthenticationService authenticationService, ISessionService sessionService, ILocalizationService localizationService, IWebsiteService websiteService, IAppConfigurationService appConfigurationService, ITrackingService trackingService, IClientService clientService, IDeviceService deviceService, INetworkService networkService, IPlatformService platformService, IMvxNavigationService navigationService, ICartLineService cartLineService, ILocalStorageService localStorageService, ISettingsService settingsService) : base(websiteService, appConfigurationService, trackingService, clientService, deviceService, networkService, platformService, navigationService, cartLineService, localStorageService, settingsService)
 		{
 			this.authenticationService = authenticationService;
+			this.sessionService = sessionService;
+			this.localizationService = localizationService;
 			HasOfflineBanner = false;
 		}
 
@@ -62,6 +65,13 @@ namespace Jalnotec.Commerce.Core.ViewModels.Settings
 					await HandleDecisionErrorAsync();
 					return;
 				}
+
+				// The saved sign-in is checked first, so the session is the signed-in user's; the saved
+				// language goes to it, and it is loaded, as sign-in loads it, for the screens that
+				// read the current one.
+				await authenticationService.IsAuthenticatedAsync();
+				await localizationService.LoadCurrentLanguage();
+				await sessionService.GetCurrentSession();
 
 				if (productSettings.StorefrontAccess == StorefrontAccessConstants.SignInRequiredToBrowse)
 				{
