@@ -25,7 +25,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Brand
     /// Shown in the main content area, neither added to the back stack nor cached.
     /// </summary>
     [MvxFragmentPresentation(
-    FragmentContentId = Resource.Id.mainContent,
+    FragmentContentId = Resource.Id.content_frame,
     AddToBackStack = false,
     IsCacheableFragment = false)]
     [Register("jalnotec.commerce.droid.fragments.BrandListFragment")]

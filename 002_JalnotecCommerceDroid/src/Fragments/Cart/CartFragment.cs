@@ -24,7 +24,7 @@ using MvvmCross.Plugin.Color.Platforms.Android;
 
 namespace  Jalnotec.Commerce.Droid.Fragments.Cart
 {
-    [BottomNavigationFragmentPresentation(ActivityHostViewModelType = typeof(MainViewModel), FragmentContentId = Resource.Id.NavigationFragment, TabActionId = Resource.Id.NavigationCart)]
+    [BottomNavigationFragmentPresentation(ActivityHostViewModelType = typeof(MainViewModel), FragmentContentId = Resource.Id.content_frame, TabActionId = Resource.Id.NavigationCart)]
     [Register("jalnotec.commerce.droid.fragments.CartFragment")]
     public class CartFragment : BaseFragment<CartViewModel>
     {

@@ -23,7 +23,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Cart
     /// </summary>
     [Android.Runtime.Preserve(AllMembers = true)]
     [Android.Runtime.Register("JobQuoteDetailsFragment")]
-    [MvxFragmentPresentation(typeof(Commerce.Core.ViewModels.Menu.MainViewModel), Resource.Id.nav_main)]
+    [MvxFragmentPresentation(typeof(Commerce.Core.ViewModels.Menu.MainViewModel), Resource.Id.content_frame)]
     public class JobQuoteDetailsFragment : BaseFragment<JobQuoteDetailsViewModel>
     {
         #region Variables

@@ -26,7 +26,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Cart
     /// Shown full screen over the main activity's content frame, not cached and not added to the
     /// back stack.
     /// </summary>
-    [FullscreenFragmentPresentation(ActivityHostViewModelType = typeof(MainViewModel), FragmentContentId = Resource.Id.content_frame, AddToBackStack = false, IsCacheableFragment = false)]
+    [FullscreenFragmentPresentation(ActivityHostViewModelType = typeof(MainViewModel), FragmentContentId = Resource.Id.fullscreen, AddToBackStack = false, IsCacheableFragment = false)]
     [Register("QuoteCommunicationsFragment")]
     public class QuoteCommunicationsFragment : BaseFragment<QuoteCommunicationsViewModel>, TextView.IOnEditorActionListener
     {

@@ -20,7 +20,7 @@ using Android.Content;
 using Android.Runtime;
 
 namespace Jalnotec.Commerce.Droid.Fragments.Cart {
-    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.nav_host_fragment_container, false, popBackStackImmediateFlag: MvxPopBackStack.Inclusive)]
+    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.content_frame, false, popBackStackImmediateFlag: MvxPopBackStack.Inclusive)]
     [Register("QuoteDetailsFragment")]
     public class QuoteDetailsFragment : BaseFragment<QuoteDetailsViewModel>
     {

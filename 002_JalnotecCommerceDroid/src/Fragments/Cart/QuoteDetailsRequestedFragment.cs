@@ -24,7 +24,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Cart {
     /// Shown inside the main view model's navigation host container; Inclusive pops the back stack
     /// up to and including the matching entry when this fragment is presented.
     /// </summary>
-    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.nav_host_fragment_container, false, popBackStackImmediateFlag: MvxPopBackStack.Inclusive)]
+    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.content_frame, false, popBackStackImmediateFlag: MvxPopBackStack.Inclusive)]
     [Register("QuoteDetailsRequestedFragment")]
     public class QuoteDetailsRequestedFragment : BaseFragment<QuoteDetailsRequestedViewModel>
     {

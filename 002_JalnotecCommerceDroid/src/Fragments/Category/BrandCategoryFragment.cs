@@ -21,7 +21,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Category
     /// Replaces the fragment_content view without a back-stack entry and is not cached, so the view
     /// and its bindings are rebuilt each time it is shown.
     /// </summary>
-    [MvxFragmentPresentation(FragmentContentId = Resource.Id.fragment_content, AddToBackStack = false, IsCacheableFragment = false)]
+    [MvxFragmentPresentation(FragmentContentId = Resource.Id.content_frame, AddToBackStack = false, IsCacheableFragment = false)]
     [Register("BrandCategoryFragment")]
     public class BrandCategoryFragment : BaseFragment<BrandCategoryViewModel>
     {

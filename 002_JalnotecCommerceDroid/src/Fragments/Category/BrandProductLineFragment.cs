@@ -21,7 +21,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Category
     /// Shown in place of fragment_content with no back-stack entry and not cached, so the view and
     /// bindings are built again on every visit.
     /// </summary>
-    [MvxFragmentPresentation(FragmentContentId = Resource.Id.fragment_content, AddToBackStack = false, IsCacheableFragment = false)]
+    [MvxFragmentPresentation(FragmentContentId = Resource.Id.content_frame, AddToBackStack = false, IsCacheableFragment = false)]
     [Register("BrandProductLineFragment")]
     public class BrandProductLineFragment : BaseFragment<BrandProductLineViewModel>
     {

@@ -16,7 +16,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Checkout {
     /// Shown in the main navigation host after the cart is submitted as a requisition: the site's
     /// confirmation message and a continue-shopping button.
     /// </summary>
-    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.NavigationFragment, false, popBackStackImmediateFlag: MvxPopBackStack.Inclusive)]
+    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.content_frame, false, popBackStackImmediateFlag: MvxPopBackStack.Inclusive)]
     [Register("RequisitionConfirmationFragment")]
     public class RequisitionConfirmationFragment : BaseFragment<RequisitionConfirmationViewModel>
     {

@@ -11,7 +11,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Common
     /// Full-screen picker in the menu frame, kept off the back stack and not cached, so each
     /// opening builds a fresh view.
     /// </summary>
-    [FullscreenFragmentPresentation(ActivityHostViewModelType = typeof(MainViewModel), FragmentContentId = Resource.Id.menuFrameLayout, AddToBackStack = false, IsCacheableFragment = false)]
+    [FullscreenFragmentPresentation(ActivityHostViewModelType = typeof(MainViewModel), FragmentContentId = Resource.Id.fullscreen, AddToBackStack = false, IsCacheableFragment = false)]
     [Register("SalesRepSelectingFragment")]
     public class SalesRepSelectingFragment : BaseFragment<SalesRepSelectingViewModel>
     {

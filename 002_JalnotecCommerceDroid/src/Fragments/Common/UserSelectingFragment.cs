@@ -18,7 +18,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Common
     /// <summary>
     /// Same full-screen presentation as the sales rep picker, reusing its layout.
     /// </summary>
-    [FullscreenFragmentPresentation(ActivityHostViewModelType = typeof(MainViewModel), FragmentContentId = Resource.Id.menuFrameLayout, AddToBackStack = false, IsCacheableFragment = false)]
+    [FullscreenFragmentPresentation(ActivityHostViewModelType = typeof(MainViewModel), FragmentContentId = Resource.Id.fullscreen, AddToBackStack = false, IsCacheableFragment = false)]
     [Register("UserSelectingFragment")]
     public class UserSelectingFragment : BaseFragment<UserSelectingViewModel>
     {

@@ -16,7 +16,7 @@ using MvvmCross.Plugin.Color.Platforms.Android;
 
 namespace Jalnotec.Commerce.Droid.Fragments.Invoice
 {
-    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.contentFrame, addToBackStack: false)]
+    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.content_frame, addToBackStack: false)]
     [Register("jalnotec.commerce.droid.fragments.InvoiceDetailFragment")]
     public class InvoiceDetailFragment : BaseFragment<InvoiceDetailViewModel>
     {

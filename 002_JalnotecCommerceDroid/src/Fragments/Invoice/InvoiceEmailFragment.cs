@@ -12,7 +12,7 @@ using MvvmCross.Platforms.Android.Presenters.Attributes;
 
 namespace Jalnotec.Commerce.Droid.Fragments.Invoice
 {
-    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.NavigationFragment, addToBackStack: false)]
+    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.content_frame, addToBackStack: false)]
     [Register("jalnotec.commerce.droid.fragments.InvoiceEmailFragment")]
     public class InvoiceEmailFragment : BaseActionToolbarListViewItemFragment<InvoiceEmailViewModel>
     {

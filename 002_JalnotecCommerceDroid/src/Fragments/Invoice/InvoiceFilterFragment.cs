@@ -21,7 +21,7 @@ using MvvmCross.Plugin.Color.Platforms.Android;
 
 namespace Jalnotec.Commerce.Droid.Fragments.Invoice
 {
-    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.NavigationFragment, addToBackStack: false)]
+    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.content_frame, addToBackStack: false)]
     [Register("InvoiceFilterFragment")]
     public class InvoiceFilterFragment : BaseFragment<InvoiceFilterViewModel>, AdapterView.IOnItemClickListener
     {

@@ -23,7 +23,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Invoice
     /// Shown inside the main view model's content frame and kept off the back stack, so back never
     /// returns to this list.
     /// </summary>
-    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.contentFrame, addToBackStack: false)]
+    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.content_frame, addToBackStack: false)]
     [Register("InvoiceFragment")]
     public class InvoiceFragment : BaseFragment<InvoiceViewModel>
     {

@@ -21,7 +21,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Order
     /// Order-history status filter: one row per facet, each a grid of its values, with reset and
     /// done buttons. Nothing reaches the order list until done runs the save command.
     /// </summary>
-    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.NavigationFragment, addToBackStack: false)]
+    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.content_frame, addToBackStack: false)]
     [Register("OrderFilterFragment")]
     public class OrderFilterFragment : BaseFragment<OrderFilterViewModel>
     {

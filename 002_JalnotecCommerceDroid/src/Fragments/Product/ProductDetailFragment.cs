@@ -29,7 +29,7 @@ using ExpandableListView = Jalnotec.Commerce.Droid.Helpers.ExpandableListView;
 namespace Jalnotec.Commerce.Droid.Fragments.Product
 {
     [MvxFragmentPresentation(
-      FragmentContentId = Resource.Id.content_menu_root_frame,
+      FragmentContentId = Resource.Id.content_frame,
      AddToBackStack = true, IsCacheableFragment = false)]
     [Register("jalnotec.commerce.droid.fragments.ProductDetailFragment")]
     public class ProductDetailFragment : BaseFragment<ProductDetailViewModel>, ViewTreeObserver.IOnScrollChangedListener

@@ -154,7 +154,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Product
         }
     }
 
-    [MvxFragmentPresentation(FragmentContentId = Resource.Id.fragmentContainer, AddToBackStack = true)]
+    [MvxFragmentPresentation(FragmentContentId = Resource.Id.content_frame, AddToBackStack = true)]
     [Android.Runtime.Register("jalnotec.commerce.droid.fragments.ProductListFragment")]
     public class ProductListFragment : ProductListBaseFragment<ProductListViewModel>
     {

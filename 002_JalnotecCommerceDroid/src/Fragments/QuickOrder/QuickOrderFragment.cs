@@ -39,7 +39,7 @@ using View = Android.Views.View;
 
 namespace Jalnotec.Commerce.Droid.Fragments.QuickOrder
 {
-    [FullscreenFragmentPresentation(ActivityHostViewModelType = typeof(MainViewModel), FragmentContentId = Resource.Id.content_frame)]
+    [FullscreenFragmentPresentation(ActivityHostViewModelType = typeof(MainViewModel), FragmentContentId = Resource.Id.fullscreen)]
     [Register("jalnotec.commerce.droid.fragments.QuickOrderFragment")]
     public class QuickOrderFragment : BaseFragment<QuickScannerViewModel>, ViewTreeObserver.IOnGlobalLayoutListener, IBarcodeListener
     {

@@ -19,7 +19,7 @@ using Jalnotec.Commerce.API.Models;
 
 namespace Jalnotec.Commerce.Droid.Fragments.Quote
 {
-    [MvxFragmentPresentation(typeof(Core.ViewModels.Menu.MainViewModel), Resource.Id.mainContentFrame)]
+    [MvxFragmentPresentation(typeof(Core.ViewModels.Menu.MainViewModel), Resource.Id.content_frame)]
     [Register(nameof(QuoteAllFragment))]
     public class QuoteAllFragment : BaseFragment<QuoteAllViewModel>
     {

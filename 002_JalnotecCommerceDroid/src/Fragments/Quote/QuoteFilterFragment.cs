@@ -21,7 +21,7 @@ using System;
 
 namespace Jalnotec.Commerce.Droid.Fragments.Quote
 {
-    [FullscreenFragmentPresentation(FragmentContentId = Resource.Id.FragmentContentFrameNormal, ActivityHostViewModelType = typeof(MainViewModel), AddToBackStack = false, IsCacheableFragment = false)]
+    [FullscreenFragmentPresentation(FragmentContentId = Resource.Id.fullscreen, ActivityHostViewModelType = typeof(MainViewModel), AddToBackStack = false, IsCacheableFragment = false)]
     [Register(nameof(QuoteFilterFragment))]
     public class QuoteFilterFragment : BaseFragment<QuoteFilterViewModel>, AdapterView.IOnItemClickListener
     {

@@ -22,7 +22,7 @@ using MvvmCross.Plugin.Color.Platforms.Android;
 
 namespace Jalnotec.Commerce.Droid.Fragments.Quote
 {
-    [FullscreenFragmentPresentation(FragmentContentId = Resource.Id.FragmentContentFrameNormal, ActivityHostViewModelType = typeof(MainViewModel), AddToBackStack = false, IsCacheableFragment = false)]
+    [FullscreenFragmentPresentation(FragmentContentId = Resource.Id.fullscreen, ActivityHostViewModelType = typeof(MainViewModel), AddToBackStack = false, IsCacheableFragment = false)]
     [Register(nameof(QuotePricingFragment))]
     public class QuotePricingFragment : BaseFragment<QuotePricingViewModel>
     {

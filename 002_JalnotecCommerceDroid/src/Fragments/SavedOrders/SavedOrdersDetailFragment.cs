@@ -22,7 +22,7 @@ using MvvmCross.Plugin.Color.Platforms.Android;
 
 namespace Jalnotec.Commerce.Droid.Fragments.SavedOrders
 {
-    [MvxFragmentPresentation(typeof(Core.ViewModels.Menu.MainViewModel), Resource.Id.mainContentFrame)]
+    [MvxFragmentPresentation(typeof(Core.ViewModels.Menu.MainViewModel), Resource.Id.content_frame)]
     [Register("jalnotec.commerce.droid.fragments.SavedOrdersDetailFragment")]
     public class SavedOrdersDetailFragment : BaseFragment<SavedOrdersDetailViewModel>
     {

@@ -18,7 +18,7 @@ using Jalnotec.Commerce.Core;
 
 namespace Jalnotec.Commerce.Droid.Fragments.SavedOrders
 {
-    [MvxFragmentPresentation(typeof(Core.ViewModels.Menu.MainViewModel), Resource.Id.mainContentFrame)]
+    [MvxFragmentPresentation(typeof(Core.ViewModels.Menu.MainViewModel), Resource.Id.content_frame)]
     [Register("jalnotec.commerce.droid.fragments.SavedOrdersFragment")]
     public class SavedOrdersFragment : BaseFragment<SavedOrdersViewModel>
     {

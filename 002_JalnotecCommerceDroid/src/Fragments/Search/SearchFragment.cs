@@ -46,7 +46,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Search
     /// listens for global layout to size autocomplete against the keyboard, and receives barcodes
     /// from the detector.
     /// </summary>
-    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.mainContent, false)]
+    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.content_frame, false)]
     [Register("jalnotec.commerce.droid.fragments.SearchFragment")]
     public class SearchFragment : BaseFragment<SearchViewModel>, ViewTreeObserver.IOnGlobalLayoutListener, IBarcodeListener
     {

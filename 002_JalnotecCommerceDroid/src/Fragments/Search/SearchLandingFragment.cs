@@ -11,7 +11,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Search
     /// <summary>
     /// Landing tab of the bottom navigation, hosted in the main content area.
     /// </summary>
-    [BottomNavigationFragmentPresentation(ActivityHostViewModelType = typeof(Core.ViewModels.Menu.MainViewModel), FragmentContentId = Resource.Id.mainContent, TabActionId = Resource.Id.searchLandingMenuItem)]
+    [BottomNavigationFragmentPresentation(ActivityHostViewModelType = typeof(Core.ViewModels.Menu.MainViewModel), FragmentContentId = Resource.Id.content_frame, TabActionId = Resource.Id.searchLandingMenuItem)]
     [Register("jalnotec.commerce.droid.fragments.SearchLandingFragment")]
     public class SearchLandingFragment : BaseDynamicContentListFragment<SearchLandingViewModel>
     {

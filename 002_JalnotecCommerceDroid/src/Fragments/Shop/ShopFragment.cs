@@ -18,7 +18,7 @@ using Jalnotec.Commerce.Core.ViewModels.Menu;
 
 namespace Jalnotec.Commerce.Droid.Fragments.Shop
 {
-    [BottomNavigationFragmentPresentation(FragmentContentId = Resource.Id.fragmentContainer,
+    [BottomNavigationFragmentPresentation(FragmentContentId = Resource.Id.content_frame,
         TabActionId = Resource.Id.shopMenu, ActivityHostViewModelType = typeof(MainViewModel))]
     [Android.Runtime.Register(nameof(ShopFragment))]
     public class ShopFragment : BaseDynamicContentListFragment<ShopViewModel>

@@ -16,7 +16,7 @@ using MvvmCross.Platforms.Android.Binding.Views;
 
 namespace Jalnotec.Commerce.Droid.Fragments.VMI
 {
-    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.fragmentContainer, false, popBackStackImmediateFlag: MvxPopBackStack.Inclusive)]
+    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.content_frame, false, popBackStackImmediateFlag: MvxPopBackStack.Inclusive)]
     [Android.Runtime.Register(nameof(VmiMainFragment))]
     public class VmiMainFragment : BaseFragment<VmiMainViewModel>
     {

@@ -24,7 +24,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Wishlist
     /// </summary>
     [FullscreenFragmentPresentation(
         ActivityHostViewModelType = typeof(MainViewModel),
-        FragmentContentId = Resource.Id.fullscreenContent,
+        FragmentContentId = Resource.Id.fullscreen,
         AddToBackStack = false,
         IsCacheableFragment = false)]
     [Register("jalnotec.commerce.droid.fragments.WishListAddToFragment")]

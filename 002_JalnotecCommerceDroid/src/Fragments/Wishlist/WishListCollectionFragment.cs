@@ -23,7 +23,7 @@ using String = System.String;
 
 namespace Jalnotec.Commerce.Droid.Fragments.Wishlist
 {
-    [MvxFragmentPresentation(typeof(Core.ViewModels.Menu.MainViewModel), Resource.Id.main_content, AddToBackStack = true)]
+    [MvxFragmentPresentation(typeof(Core.ViewModels.Menu.MainViewModel), Resource.Id.content_frame, AddToBackStack = true)]
     [Register("jalnotec.commerce.droid.fragments.WishListCollectionFragment")]
     public class WishListCollectionFragment : BaseFragment<WishListCollectionViewModel>
     {

@@ -19,7 +19,7 @@ using String = System.String;
 
 namespace Jalnotec.Commerce.Droid.Fragments.Wishlist
 {
-    [MvxFragmentPresentation(typeof(Core.ViewModels.Menu.MainViewModel), Resource.Id.main_content)]
+    [MvxFragmentPresentation(typeof(Core.ViewModels.Menu.MainViewModel), Resource.Id.content_frame)]
     [Register("jalnotec.commerce.droid.fragments.WishListDetailFragment")]
     public class WishListDetailFragment : BaseFragment<WishListDetailViewModel>
     {

@@ -18,8 +18,9 @@ namespace MvvmCross.Platforms.Android.Views.Fragments
 
     /// <summary>
     /// A fragment showing the view model in its DataContext. It tells the view model about its
-    /// life (OnCreate: ViewCreated, OnStart: ViewAppearing, OnResume: ViewAppeared, OnPause:
-    /// ViewDisappearing, OnStop: ViewDisappeared).
+    /// life (OnCreate: ViewCreated, OnResume: ViewAppearing then ViewAppeared, OnPause:
+    /// ViewDisappearing, OnStop: ViewDisappeared), so a fragment the app resumes itself, such as
+    /// one uncovered by an overlay, refreshes its view model too.
     /// </summary>
     public class MvxFragment : Fragment, IMvxFragmentView
     {
@@ -73,15 +74,10 @@ namespace MvvmCross.Platforms.Android.Views.Fragments
             return base.OnCreateView(inflater, container, savedInstanceState);
         }
 
-        public override void OnStart()
-        {
-            base.OnStart();
-            this.ViewModel?.ViewAppearing();
-        }
-
         public override void OnResume()
         {
             base.OnResume();
+            this.ViewModel?.ViewAppearing();
             this.ViewModel?.ViewAppeared();
         }
 
