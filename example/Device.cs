@@ -8,6 +8,7 @@ namespace Jalnotec.Commerce.Example
     using System.Threading;
     using Android.App;
     using Android.Content;
+    using Android.Content.PM;
     using Android.Runtime;
     using AndroidX.Fragment.App;
     using Jalnotec.Commerce.Droid;
@@ -128,7 +129,10 @@ namespace Jalnotec.Commerce.Example
             foreach (var record in fresh)
             {
                 this.launchedRecords.Add(record);
-                this.Launch((Activity)Activator.CreateInstance(record.ViewType), record.ViewModel, record);
+                if (!this.BringUp(record))
+                {
+                    this.Launch((Activity)Activator.CreateInstance(record.ViewType), record.ViewModel, record);
+                }
             }
 
             if (gone.Count > 0 && fresh.Count == 0 && this.Top != null)
@@ -151,7 +155,7 @@ namespace Jalnotec.Commerce.Example
                 Report(previous.GetType().Name + ".OnPause", () => StandInHost.Pause(previous));
             }
 
-            activity.Intent = new Intent(this.Application, activity.GetType());
+            activity.Intent = record?.Intent ?? new Intent(this.Application, activity.GetType());
             if (viewModel != null)
             {
                 ((IMvxView)activity).ViewModel = (MvvmCross.ViewModels.IMvxViewModel)viewModel;
@@ -165,7 +169,6 @@ namespace Jalnotec.Commerce.Example
 
             var name = activity.GetType().Name;
             Report(name + ".OnCreate", () => StandInHost.Create(activity, null));
-            this.PlacePendingFragment(activity);
             Report(name + ".OnStart", () => StandInHost.Start(activity));
             Report(name + ".OnResume", () => StandInHost.Resume(activity));
 
@@ -196,26 +199,51 @@ namespace Jalnotec.Commerce.Example
         }
 
         /// <summary>
-        /// A fragment the presenter recorded for this activity's view model while the activity was not on top: the
-        /// activity now places it, as MvvmCross does once the host activity is up.
+        /// What Android does with the activity's launch mode and the intent's flags before it makes an activity: a
+        /// new task (ClearTask) destroys every activity; single top reuses the activity on top when it is of the
+        /// type; single task, or clear top with single top, reuses the latest one of the type and destroys those
+        /// over it. A reused activity gets the new intent (and its view model) and comes back. True when an
+        /// activity was reused, so none is made.
         /// </summary>
-        private void PlacePendingFragment(Activity activity)
+        private bool BringUp(MvxPresentedView record)
         {
-            var hostViewModel = (activity as IMvxView)?.ViewModel;
-            var presenter = this.Presenter;
-            if (hostViewModel == null || presenter == null || !(activity is FragmentActivity fragmentActivity)
-                || !presenter.CurrentFragmentViews.TryGetValue(hostViewModel.GetType(), out var record)
-                || fragmentActivity.SupportFragmentManager.Fragments.Any(fragment => (fragment as IMvxView)?.ViewModel == record.ViewModel))
+            var flags = record.Intent?.Flags ?? 0;
+            if (flags.HasFlag(ActivityFlags.ClearTask))
             {
-                return;
+                this.activities.ToList().ForEach(this.Destroy);
+                return false;
             }
 
-            var attribute = (MvvmCross.Platforms.Android.Presenters.Attributes.MvxFragmentPresentationAttribute)record.Attribute;
-            var view = (Fragment)Activator.CreateInstance(record.ViewType);
-            ((IMvxView)view).ViewModel = record.ViewModel;
-            fragmentActivity.SupportFragmentManager.BeginTransaction()
-                .Replace(attribute.FragmentContentId, view, attribute.Tag ?? record.ViewType.FragmentJavaName())
-                .CommitAllowingStateLoss();
+            var mode = record.ViewType.GetCustomAttribute<ActivityAttribute>()?.LaunchMode;
+            var singleTop = mode == LaunchMode.SingleTop || flags.HasFlag(ActivityFlags.SingleTop);
+            var existing = this.activities.LastOrDefault(activity => activity.GetType() == record.ViewType);
+            if (existing == null || !(mode == LaunchMode.SingleTask || singleTop && (existing == this.Top || flags.HasFlag(ActivityFlags.ClearTop))))
+            {
+                return false;
+            }
+
+            var over = this.activities.Skip(this.activities.IndexOf(existing) + 1).ToList();
+            over.ForEach(this.Destroy);
+            var name = existing.GetType().Name;
+            if (over.Count == 0)
+            {
+                Report(name + ".OnPause", () => StandInHost.Pause(existing));
+            }
+
+            existing.Intent = record.Intent;
+            if (record.ViewModel != null)
+            {
+                ((IMvxView)existing).ViewModel = record.ViewModel;
+                this.activityRecords[existing] = record;
+            }
+
+            if (over.Count > 0)
+            {
+                Report(name + ".OnStart", () => StandInHost.Start(existing));
+            }
+
+            Report(name + ".OnResume", () => StandInHost.Resume(existing));
+            return true;
         }
 
         private bool SyncFragments()

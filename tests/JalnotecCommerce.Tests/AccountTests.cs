@@ -234,8 +234,14 @@ namespace JalnotecCommerce.Tests
         public async Task SignOutActionAsksFirstThenSignsOutAndDropsTheSignedInActions()
         {
             var app = await StartAtMain();
+            var signIn = await OpenSignIn(app);
+            signIn.UserName = "buyer1";
+            signIn.Password = "Password1";
+            await signIn.SignInCommand.ExecuteAsync();
+            await app.Current<BillToShipToViewModel>().ActionButtonCommand.ExecuteAsync();
+            app.Resolve<IPlatformService>().ShowTab(TabIndex.Shop);
+            await AppHarness.Until(() => Actions(app.Shown<ShopViewModel>()).Contains(ActionType.Orders));
             app.AlertAnswer = AlertAction.Cancel;
-            await app.SignIn();
             var account = await OpenAccount(app);
             var authentication = app.Resolve<IAuthenticationService>();
 
@@ -246,6 +252,9 @@ namespace JalnotecCommerce.Tests
             await Run(Action(account, ActionType.SignOut).SelectCommand);
             Assert.False(await authentication.IsAuthenticatedAsync());
             await AppHarness.Until(() => !account.HeaderViewModel.IsAuthenticated && Action(account, ActionType.Orders) == null && Action(account, ActionType.Settings) != null);
+
+            app.Resolve<IPlatformService>().ShowTab(TabIndex.Shop);
+            await AppHarness.Until(() => Actions(app.Shown<ShopViewModel>()).Contains(ActionType.Settings) && !Actions(app.Shown<ShopViewModel>()).Contains(ActionType.Orders));
         }
 
         [Fact]
@@ -352,7 +361,6 @@ namespace JalnotecCommerce.Tests
             var account = await OpenAccount(app);
             await Run(Action(account, ActionType.Settings).SelectCommand);
             var settings = app.Current<SettingsViewModel>();
-            settings.ViewAppearing();
             await AppHarness.Until(() => settings.DataSource != null);
             return settings;
         }
@@ -387,12 +395,12 @@ namespace JalnotecCommerce.Tests
 
         internal static ActionViewModel Action(AccountViewModel account, ActionType type)
         {
-            return account.DataSource.OfType<ActionsWidgetViewModel>().SelectMany(w => w.ActionsSectionList).SelectMany(s => s.Actions).FirstOrDefault(a => a.Type == type);
+            return account?.DataSource.OfType<ActionsWidgetViewModel>().SelectMany(w => w.ActionsSectionList ?? Enumerable.Empty<ActionsSectionViewModel>()).SelectMany(s => s.Actions).FirstOrDefault(a => a.Type == type);
         }
 
-        private static ActionType[] Actions(AccountViewModel account)
+        private static ActionType[] Actions(BaseDynamicContentViewModel page)
         {
-            return account.DataSource.OfType<ActionsWidgetViewModel>().SelectMany(w => w.ActionsSectionList).SelectMany(s => s.Actions).Select(a => a.Type).ToArray();
+            return page?.DataSource.OfType<ActionsWidgetViewModel>().SelectMany(w => w.ActionsSectionList ?? Enumerable.Empty<ActionsSectionViewModel>()).SelectMany(s => s.Actions).Select(a => a.Type).ToArray() ?? new ActionType[0];
         }
 
         private static async Task<BillToShipToViewModel> ChangeCustomer(AppHarness app, AccountViewModel account)

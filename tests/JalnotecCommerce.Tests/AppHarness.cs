@@ -13,6 +13,7 @@ using Android.Gms.Location;
 using Android.Hardware.Biometrics;
 using Android.Net;
 using Android.Widget;
+using AndroidX.Fragment.App;
 using Jalnotec.Commerce.API.Services.Interfaces;
 using Jalnotec.Commerce.Core.Helpers;
 using Jalnotec.Commerce.Core.Services.Interfaces;
@@ -22,6 +23,7 @@ using Jalnotec.Commerce.Example;
 using Microsoft.AspNetCore.Builder;
 using MvvmCross;
 using MvvmCross.Navigation;
+using MvvmCross.Platforms.Android;
 using MvvmCross.Platforms.Android.Core;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.Views;
@@ -240,6 +242,14 @@ namespace JalnotecCommerce.Tests
         }
 
         public T Resolve<T>() where T : class => Mvx.IoCProvider.Resolve<T>();
+
+        /// <summary>What the device shows: the view model of the view fragment placed last in the activity on top, else the activity's.</summary>
+        public T Shown<T>() where T : class
+        {
+            var top = this.Resolve<IMvxAndroidCurrentTopActivity>().Activity;
+            var fragment = (top as FragmentActivity)?.SupportFragmentManager.Fragments.OfType<IMvxView>().LastOrDefault();
+            return (fragment ?? top as IMvxView)?.ViewModel as T;
+        }
 
         /// <summary>
         /// The app's platform service shows alerts as dialogs, toasts and popup menus on the stand-in device: the

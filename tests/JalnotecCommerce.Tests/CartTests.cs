@@ -231,14 +231,14 @@ namespace JalnotecCommerce.Tests
 
             await shopper.OpenShopAction(ActionType.SavedOrders);
             var savedOrders = shopper.App.Current<SavedOrdersViewModel>();
+            await AppHarness.Until(() => savedOrders.ModelList?.Count > 0);
             savedOrders.SelectSavedOrdersCommand.Execute(savedOrders.ModelList.First());
             await AppHarness.Until(() => shopper.App.Current<SavedOrdersDetailViewModel>()?.DataSource != null);
             var detail = shopper.App.Current<SavedOrdersDetailViewModel>();
             Assert.Equal(new[] { "BL-SD10 x3" }, detail.Cart.CartLines.Select(l => $"{l.ErpNumber} x{l.QtyOrdered:0}"));
 
             await ((IMvxAsyncCommand)((SavedOrdersDetailFooterViewModel)detail.DataSource.FooterViewModel).PlaceSavedOrderCommand).ExecuteAsync();
-            Assert.NotNull(shopper.App.Current<CartViewModel>());
-            await cart.LoadCartAsync();
+            await AppHarness.Until(() => shopper.App.Shown<CartViewModel>() == cart && !cart.IsLoading && cart.Cart.CartLines.Count > 0);
             Assert.Equal(new[] { "BL-SD10 x3" }, cart.Cart.CartLines.Select(l => $"{l.ErpNumber} x{l.QtyOrdered:0}"));
         }
 

@@ -317,10 +317,9 @@ namespace JalnotecCommerce.Tests
 
         public async Task<CartViewModel> OpenCart()
         {
-            this.Main.ShowCart((int)TabIndex.Cart);
-            var cart = this.App.Current<CartViewModel>();
-            await AppHarness.Until(() => cart.Cart != null && !cart.IsLoading);
-            return cart;
+            this.App.Resolve<IPlatformService>().ShowTab(TabIndex.Cart);
+            await AppHarness.Until(() => this.App.Shown<CartViewModel>()?.Cart != null && !this.App.Shown<CartViewModel>().IsLoading);
+            return this.App.Shown<CartViewModel>();
         }
     }
 }

@@ -106,7 +106,6 @@ namespace JalnotecCommerce.Tests
             filter.Sections.SectionViewModels.SelectMany(s => s.Cells).OfType<DefaultSwitchCellViewModel>().Single().IsEnabled = true;
             filter.ApplyCommand.Execute();
             Assert.Same(list, app.Current<InvoiceViewModel>());
-            list.ViewAppearing();
             await AppHarness.Until(() => !list.IsLoading && list.ModelList.Count > 0 && list.ModelList.All(i => i.Invoice.IsOpen));
 
             var row = list.ModelList[0];
@@ -164,7 +163,6 @@ namespace JalnotecCommerce.Tests
 
             filter.RequestToDate = new DateTimeOffset(2024, 9, 30, 0, 0, 0, TimeSpan.Zero).ToLocalTime();
             filter.ApplyCommand.Execute();
-            list.ViewAppearing();
             await AppHarness.Until(() => !list.IsLoading && list.ModelList.Count == 1);
             Assert.Equal("INV-40009", list.ModelList[0].InvoiceNumber);
         }

@@ -57,6 +57,10 @@ namespace JalnotecCommerce.Tests
             Assert.Equal(count + 1, messages.Quote.MessageCollection.Count);
             Assert.Contains(messages.Sections.SectionViewModels[0].Cells.OfType<QuoteMessageViewModel>(), m => m.QuoteMessage.Body == "Can you ship these by Friday?");
             Assert.False(messages.NotFound);
+
+            messages.CancelCommand.Execute();
+            await AppHarness.Until(() => app.Shown<QuoteDetailsProposedViewModel>() == details
+                && details.DataSource?.SectionViewModels.SelectMany(s => s.Cells).OfType<QuoteDetailsMessageViewModel>().SingleOrDefault()?.MessageContent == "Can you ship these by Friday?");
         }
 
         [Fact]
@@ -107,7 +111,7 @@ namespace JalnotecCommerce.Tests
 
             await request.SubmitQuoteCommand.ExecuteAsync();
             var details = app.Current<QuoteDetailsRequestedViewModel>();
-            await AppHarness.Until(() => details.DataSource != null);
+            await AppHarness.Until(() => details.DataSource != null && app.Shown<QuoteDetailsRequestedViewModel>() == details);
             Assert.Equal("buyer1", details.Quote.UserName);
             Assert.Equal(2, details.Quote.QuoteLineCollection.Single().QtyOrdered);
         }
@@ -151,7 +155,8 @@ namespace JalnotecCommerce.Tests
             await AppHarness.Until(() => details.DataSource != null);
 
             var line = details.DataSource.SectionViewModels.SelectMany(s => s.Cells).OfType<QuoteLineViewModel>().Single(l => l.QuoteLine.ErpNumber == "BL-DR200");
-            line.QuoteLineAction.Execute(null);
+            // The line offers Quote once it knows the session is a sales rep's.
+            await AppHarness.Until(() => { line.QuoteLineAction.Execute(null); return app.Menus.Last().Items.Any(i => i.Title == "Quote"); });
             var lineMenu = app.Menus.Last();
             lineMenu.Selected = lineMenu.Items.Single(i => i.Title == "Quote");
             await AppHarness.Until(() => app.Current<QuotePricingViewModel>()?.Sections != null);
@@ -165,7 +170,7 @@ namespace JalnotecCommerce.Tests
             Breaks(pricing)[1].ChangePrice("$115.00");
             await pricing.SaveCommand.ExecuteAsync();
             Assert.Null(app.Current<QuotePricingViewModel>());
-            await AppHarness.Until(() => line.QuoteLine?.PricingRfq?.PriceBreaks?.Count == 2);
+            await AppHarness.Until(() => line.QuoteLine?.PricingRfq?.PriceBreaks?.Count == 2 && Total(details) == "$1,380.00");
             Assert.Equal(new decimal?[] { 120m, 115m }, line.QuoteLine.PricingRfq.PriceBreaks.Select(b => b.Price));
 
             details.OverflowMenuCommand.Execute(null);
@@ -189,6 +194,8 @@ namespace JalnotecCommerce.Tests
             await details.SubmitQuoteCommand.ExecuteAsync();
             Assert.Equal("AwaitingApproval", details.Quote.Status);
             Assert.False(details.CanBeSubmittedOrDeleted);
+            app.Navigation.OpenViewModels.OfType<MainViewModel>().Last().GoBack();
+            await AppHarness.Until(() => app.Shown<QuoteViewModel>() == list && list.ModelList.Any(q => q.QuoteNumber == requested.QuoteNumber && q.StatusDisplay == "Awaiting Approval"));
         }
 
         [Fact]
@@ -256,9 +263,13 @@ namespace JalnotecCommerce.Tests
             await AppHarness.Until(() => cart.IsRequestQuoteVisible);
             await cart.RequestQuoteCommand.ExecuteAsync();
             var request = app.Current<QuoteRequestViewModel>();
-            request.ViewAppearing();
             await AppHarness.Until(() => request.Sections != null && request.CanSubmitForQuote && request.SubmitQuoteTitle != null);
             return request;
+        }
+
+        private static string Total(QuoteDetailsRequestedViewModel details)
+        {
+            return details.DataSource?.SectionViewModels.Last().Cells.OfType<DefaultTextCellViewModel>().LastOrDefault()?.Value;
         }
 
         private static QuoteLinePricingPriceBreakItemViewModel[] Breaks(QuotePricingViewModel pricing)

@@ -1,8 +1,11 @@
 using System.Linq;
 using System.Threading.Tasks;
+using Jalnotec.Commerce.Core.Services.Interfaces;
 using Jalnotec.Commerce.Core.ViewModels;
-using Jalnotec.Commerce.Core.ViewModels.Account;
+using Jalnotec.Commerce.Core.ViewModels.Menu;
 using Jalnotec.Commerce.Core.ViewModels.Settings;
+using Jalnotec.Commerce.Core.ViewModels.Shop;
+using Jalnotec.Commerce.Core.ViewModels.Widgets;
 using Xunit;
 using static JalnotecCommerce.Tests.AccountTests;
 
@@ -34,9 +37,8 @@ namespace JalnotecCommerce.Tests
                 Assert.True(languages.Languages.Single(l => l.Language.LanguageCode == "es-mx").IsSelected);
                 Assert.Equal("Idiomas", languages.Title);
 
-                var account = app.Navigation.OpenViewModels.OfType<AccountViewModel>().Single();
-                account.ViewAppearing();
-                await AppHarness.Until(() => account.HeaderViewModel.SignInButtonText == "Iniciar sesión");
+                app.Resolve<IPlatformService>().ShowTab(TabIndex.Shop);
+                await AppHarness.Until(() => app.Shown<ShopViewModel>()?.DataSource.OfType<HeaderWidgetViewModel>().FirstOrDefault()?.Title == "Bienvenido");
             }
             finally
             {

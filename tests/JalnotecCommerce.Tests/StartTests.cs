@@ -2,7 +2,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using Jalnotec.Commerce.API.Models.ContentManagement.Widgets;
 using Jalnotec.Commerce.API.Services.Interfaces;
+using Jalnotec.Commerce.Core.Services.Interfaces;
 using Jalnotec.Commerce.Core.ViewModels.Account;
+using Jalnotec.Commerce.Core.ViewModels.Account.BillToShipTo.Confirmation;
 using Jalnotec.Commerce.Core.ViewModels.Categories;
 using Jalnotec.Commerce.Core.ViewModels.Widgets;
 using Jalnotec.Commerce.Core.ViewModels;
@@ -85,8 +87,25 @@ namespace JalnotecCommerce.Tests
             Assert.DoesNotContain(app.Navigation.Requests, r => r.ViewModelType == typeof(MainViewModel));
 
             var landing = app.Current<LandingScreenViewModel>();
+            await SignInFromLanding(app, landing, "buyer1");
+            app.Resolve<IPlatformService>().ShowTab(TabIndex.Account);
+            await AppHarness.Until(() => AccountTests.Action(app.Shown<AccountViewModel>(), ActionType.SignOut) != null);
+            await AccountTests.Run(AccountTests.Action(app.Shown<AccountViewModel>(), ActionType.SignOut).SelectCommand);
+            await AppHarness.Until(() => app.Shown<LandingScreenViewModel>() != null);
+
+            await SignInFromLanding(app, app.Shown<LandingScreenViewModel>(), "shopper2");
+            await AppHarness.Until(() => app.Shown<AccountViewModel>()?.HeaderViewModel.GreetingText == "Welcome, Shay");
+        }
+
+        private static async Task SignInFromLanding(AppHarness app, LandingScreenViewModel landing, string userName)
+        {
             await landing.SignInCommand.ExecuteAsync();
-            Assert.NotNull(app.Current<SignInViewModel>());
+            var signIn = app.Current<SignInViewModel>();
+            signIn.UserName = userName;
+            signIn.Password = "Password1";
+            await signIn.SignInCommand.ExecuteAsync();
+            await app.Current<BillToShipToViewModel>().ActionButtonCommand.ExecuteAsync();
+            await AppHarness.Until(() => app.Shown<ShopViewModel>() != null || app.Shown<AccountViewModel>() != null);
         }
 
         [Fact]

@@ -136,7 +136,6 @@ namespace JalnotecCommerce.Tests
             payments.SelectSavedPaymentsCommand.Execute(edited);
             card = await CardScreen(app);
             await Run(Field<ListViewButtonViewModel>(card, "Delete").ButtonCommand);
-            payments.ViewAppearing();
             await AppHarness.Until(() => !payments.IsLoading && payments.ModelList.All(p => !p.AccountPaymentProfile.CardHolderName.StartsWith(holder)));
         }
 
@@ -186,7 +185,6 @@ namespace JalnotecCommerce.Tests
         private static async Task<SavedPaymentsItemViewModel> Listed(AppHarness app, SavedPaymentsViewModel payments, string holder)
         {
             await AppHarness.Until(() => app.Current<SavedPaymentsViewModel>() == payments);
-            payments.ViewAppearing();
             await AppHarness.Until(() => !payments.IsLoading && payments.ModelList.Any(p => p.AccountPaymentProfile.CardHolderName == holder));
             return payments.ModelList.Single(p => p.AccountPaymentProfile.CardHolderName == holder);
         }

@@ -1,5 +1,7 @@
+using Android.Content;
 using Android.OS;
 using Jalnotec.Commerce.API.Services.Interfaces;
+using Jalnotec.Commerce.Core.Extensions;
 using Jalnotec.Commerce.Core.Services.Interfaces;
 using Jalnotec.Commerce.Core.ViewModels;
 using Jalnotec.Commerce.Core.ViewModels.Account.BillToShipTo.Confirmation;
@@ -60,6 +62,19 @@ namespace Jalnotec.Commerce.Droid.Presenters
                 this.ResetFragmentStacks();
 
             return await base.ShowActivity(view, attribute, request);
+        }
+
+        /// <summary>
+        /// A view model shown as the root (the "Root" presenter value) starts a new task, so the
+        /// activities before it are closed.
+        /// </summary>
+        protected override Intent CreateIntentForRequest(MvxViewModelRequest request)
+        {
+            var intent = base.CreateIntentForRequest(request);
+            if (request.GetDesiredPresentationMode() == PresentationMode.Root)
+                intent.SetFlags(intent.Flags | ActivityFlags.NewTask | ActivityFlags.ClearTask);
+
+            return intent;
         }
 
         public override async Task<bool> Show(MvxViewModelRequest request)
@@ -443,9 +458,9 @@ namespace Jalnotec.Commerce.Droid.Presenters
         private void ResetFragmentStacks()
         {
             JalnotecFragment mainAppFragment = null;
-            // The current tab's root fragment is kept only when it is the sole entry; deeper
-            // stacks are discarded entirely.
-            if (this.currentTabId != (int)MenuOptions.NONE && this.tabStacks.ContainsKey(this.currentTabId) && this.tabStacks[this.currentTabId].Count == 1)
+            // The current tab's root fragment is kept only when it is the sole entry and still in
+            // its activity (not destroyed with it); deeper stacks are discarded entirely.
+            if (this.currentTabId != (int)MenuOptions.NONE && this.tabStacks.ContainsKey(this.currentTabId) && this.tabStacks[this.currentTabId].Count == 1 && this.tabStacks[this.currentTabId].Peek().Fragment.Activity != null)
                 mainAppFragment = this.tabStacks[this.currentTabId].First();
 
             this.ResetFullscreenStack();

@@ -99,6 +99,13 @@ namespace AndroidX.Fragment.App
         private FragmentManager supportFragmentManager;
 
         public FragmentManager SupportFragmentManager => this.supportFragmentManager ??= new FragmentManager(this);
+
+        /// <summary>The activity's fragments are destroyed with it and leave it (their Activity is null).</summary>
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            this.supportFragmentManager?.DestroyFragments();
+        }
     }
 
     /// <summary>
@@ -146,6 +153,12 @@ namespace AndroidX.Fragment.App
         internal void Remove(Fragment fragment)
         {
             this.fragments.Remove(fragment);
+        }
+
+        internal void DestroyFragments()
+        {
+            this.fragments.ForEach(fragment => fragment.Activity = null);
+            this.fragments.Clear();
         }
     }
 

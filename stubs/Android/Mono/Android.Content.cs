@@ -122,6 +122,8 @@ namespace Android.Content
     {
         SingleTop = 0x20000000,
         NewTask = 0x10000000,
+        ClearTop = 0x04000000,
+        ClearTask = 0x00008000,
     }
 
     public class Intent : Java.Lang.Object

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Android.App;
+using Android.Content;
 using AndroidX.Fragment.App;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.Platforms.Android.Views.Fragments;
@@ -51,6 +52,11 @@ namespace MvvmCross.Platforms.Android.Presenters
         /// </summary>
         public Type HostViewModelType { get; }
 
+        /// <summary>
+        /// For an activity: the intent it is started with (CreateIntentForRequest).
+        /// </summary>
+        public Intent Intent { get; set; }
+
         public bool IsActivity => this.Attribute is MvxActivityPresentationAttribute;
     }
 
@@ -60,7 +66,7 @@ namespace MvvmCross.Platforms.Android.Presenters
     /// runs the action registered for that attribute type or its nearest registered base type.
     /// The base actions record the view in PresentedViews; a shown fragment also goes through
     /// PerformShowFragmentTransaction when the current top activity is its host (or it names no
-    /// host) and has a fragment manager.
+    /// host) and has a fragment manager, else once the host activity, brought up, resumes.
     /// Starting activities and running view lifecycles is left to whoever drives the views.
     /// </summary>
     public class MvxAndroidViewPresenter : IMvxAndroidViewPresenter
@@ -68,6 +74,7 @@ namespace MvvmCross.Platforms.Android.Presenters
         private readonly List<MvxPresentedView> presentedViews = new List<MvxPresentedView>();
         private IDictionary<Type, MvxPresentationAttributeAction> attributeTypesToActions;
         private IMvxNavigationSerializer navigationSerializer;
+        private MvxPresentedView pendingFragment;
 
         public MvxAndroidViewPresenter(IEnumerable<Assembly> androidViewAssemblies)
         {
@@ -102,15 +109,6 @@ namespace MvvmCross.Platforms.Android.Presenters
         /// The most recently shown activity that is still open, or null.
         /// </summary>
         public MvxPresentedView CurrentActivityView => this.presentedViews.LastOrDefault(view => view.IsActivity);
-
-        /// <summary>
-        /// Per host activity view model type, the most recently shown fragment still open in it.
-        /// </summary>
-        public IReadOnlyDictionary<Type, MvxPresentedView> CurrentFragmentViews =>
-            this.presentedViews
-                .Where(view => !view.IsActivity && view.HostViewModelType != null)
-                .GroupBy(view => view.HostViewModelType)
-                .ToDictionary(group => group.Key, group => group.Last());
 
         protected IMvxViewsContainer ViewsContainer => Mvx.IoCProvider.Resolve<IMvxViewsContainer>();
 
@@ -206,8 +204,16 @@ namespace MvvmCross.Platforms.Android.Presenters
 
         protected virtual Task<bool> ShowActivity(Type view, MvxActivityPresentationAttribute attribute, MvxViewModelRequest request)
         {
-            this.presentedViews.Add(new MvxPresentedView(view, attribute, request, null));
+            this.presentedViews.Add(new MvxPresentedView(view, attribute, request, null) { Intent = this.CreateIntentForRequest(request) });
             return Task.FromResult(true);
+        }
+
+        /// <summary>
+        /// An intent for the activity that shows the request's view model.
+        /// </summary>
+        protected virtual Intent CreateIntentForRequest(MvxViewModelRequest request)
+        {
+            return new Intent(Application.Context, this.ViewsContainer.GetViewType(request.ViewModelType));
         }
 
         protected virtual Task<bool> CloseActivity(IMvxViewModel viewModel, MvxActivityPresentationAttribute attribute)
@@ -218,7 +224,9 @@ namespace MvvmCross.Platforms.Android.Presenters
         /// <summary>
         /// A fragment whose attribute names no host activity is placed in the current activity: the
         /// attribute's ActivityHostViewModelType is set to the view model type of the activity on
-        /// top (else of the activity shown last).
+        /// top (else of the activity shown last). When another activity is on top, the host
+        /// activity is brought up (an intent that clears the activities over it) and the fragment
+        /// waits for it (ShowPendingFragment).
         /// </summary>
         protected virtual Task<bool> ShowFragment(Type view, MvxFragmentPresentationAttribute attribute, MvxViewModelRequest request)
         {
@@ -226,10 +234,9 @@ namespace MvvmCross.Platforms.Android.Presenters
                 ?? (this.CurrentActivity as IMvxView)?.ViewModel?.GetType()
                 ?? this.CurrentActivityView?.ViewModelType;
             attribute.ActivityHostViewModelType = host;
-            this.presentedViews.Add(new MvxPresentedView(view, attribute, request, host));
+            var shown = new MvxPresentedView(view, attribute, request, host);
+            this.presentedViews.Add(shown);
 
-            // Placed only when the activity on top is the host; otherwise whoever brings up the
-            // host activity places it (CurrentFragmentViews).
             var hostShown = attribute.ActivityHostViewModelType == null
                 || attribute.ActivityHostViewModelType.IsInstanceOfType((this.CurrentActivity as IMvxView)?.ViewModel);
             var fragmentManager = this.CurrentFragmentManager;
@@ -237,8 +244,32 @@ namespace MvvmCross.Platforms.Android.Presenters
             {
                 this.PerformShowFragmentTransaction(fragmentManager, attribute, request);
             }
+            else if (!hostShown)
+            {
+                this.pendingFragment = shown;
+                var hostRequest = new MvxViewModelRequest(host);
+                this.presentedViews.Add(new MvxPresentedView(this.ViewsContainer.GetViewType(host), new MvxActivityPresentationAttribute(), hostRequest, null)
+                {
+                    Intent = this.CreateIntentForRequest(hostRequest).SetFlags(ActivityFlags.ClearTop | ActivityFlags.SingleTop)
+                });
+            }
 
             return Task.FromResult(true);
+        }
+
+        /// <summary>
+        /// Places the fragment that waits for its host activity once that activity is on top; an
+        /// activity calls this when it resumes.
+        /// </summary>
+        public void ShowPendingFragment()
+        {
+            var pending = this.pendingFragment;
+            var fragmentManager = this.CurrentFragmentManager;
+            if (pending != null && fragmentManager != null && pending.HostViewModelType.IsInstanceOfType((this.CurrentActivity as IMvxView)?.ViewModel))
+            {
+                this.pendingFragment = null;
+                this.PerformShowFragmentTransaction(fragmentManager, (MvxFragmentPresentationAttribute)pending.Attribute, pending.Request);
+            }
         }
 
         protected virtual Task<bool> CloseFragment(IMvxViewModel viewModel, MvxFragmentPresentationAttribute attribute)
