@@ -15,6 +15,7 @@ using Android.Net;
 using Android.Views;
 using Android.Webkit;
 using Android.Widget;
+using AndroidX.Fragment.App;
 using Jalnotec.Commerce.API.Services.Interfaces;
 using Jalnotec.Commerce.Core.Helpers;
 using Jalnotec.Commerce.Core.Services.Interfaces;
@@ -254,6 +255,14 @@ namespace JalnotecCommerce.Tests
         {
             var group = view as ViewGroup;
             return view is TView || Enumerable.Range(0, group?.ChildCount ?? 0).Any(index => Shows<TView>(group.GetChildAt(index)));
+        }
+
+        /// <summary>What the device shows: the view model of the view fragment placed last in the activity on top, else the activity's.</summary>
+        public T Shown<T>() where T : class
+        {
+            var top = this.Resolve<IMvxAndroidCurrentTopActivity>().Activity;
+            var fragment = (top as FragmentActivity)?.SupportFragmentManager.Fragments.OfType<IMvxView>().LastOrDefault();
+            return (fragment ?? top as IMvxView)?.ViewModel as T;
         }
 
         /// <summary>
