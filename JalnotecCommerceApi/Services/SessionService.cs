@@ -9,8 +9,9 @@ namespace Jalnotec.Commerce.API.Services
 
     /// <summary>
     /// Keeps the current session. Publishes SessionChangedMessage when the user, bill-to, ship-to
-    /// or language changes, and SessionFulfillmentMethodUpdatedMessage when the fulfillment method
-    /// is changed.
+    /// or language changes, and when the app drops the session it held (ClearCache, as it does on
+    /// sign-in, sign-out and a customer or language change), and SessionFulfillmentMethodUpdatedMessage
+    /// when the fulfillment method is changed.
     /// </summary>
     public class SessionService : ServiceBase, ISessionService
     {
@@ -65,8 +66,13 @@ namespace Jalnotec.Commerce.API.Services
 
         public void ClearCache()
         {
+            var held = CurrentSession != null;
             CurrentSession = null;
             InvalidateCache();
+            if (held)
+            {
+                messenger?.Publish(new SessionChangedMessage(this));
+            }
         }
 
         private void SetCurrentSession(Session session)
