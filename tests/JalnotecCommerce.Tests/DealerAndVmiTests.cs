@@ -87,6 +87,8 @@ namespace JalnotecCommerce.Tests
             _ = vmi.DataSource.OfType<CurrentLocationWidgetViewModel>().Single().ChangeLocationCommand.ExecuteAsync();
             await AppHarness.Until(() => app.Current<VmiLocationFinderViewModel>()?.ModelList?.Count == 2 && !app.Current<VmiLocationFinderViewModel>().IsLoading);
             var finder = app.Current<VmiLocationFinderViewModel>();
+            // The user sees the map settle on the two pins before typing.
+            await Task.Delay(500);
 
             await finder.SearchLocationCommand.ExecuteAsync("Atlantis");
             Assert.Equal("Unable to find location. Check your search location and try again.", app.Alerts.Last());

@@ -1,6 +1,7 @@
 // Stands in for the Google Play Services Maps binding (Xamarin.GooglePlayServices.Maps): Android.Gms.Maps and Android.Gms.Maps.Model.
 using System;
 using System.Threading;
+using System.Threading.Tasks;
 using Android.Gms.Maps.Model;
 using Android.Runtime;
 
@@ -13,8 +14,8 @@ namespace Android.Gms.Maps
 
     /// <summary>
     /// A map; the stand-in draws nothing and keeps the settings the code writes. A camera move
-    /// goes to its position at once, and then, as on a device once the map has settled, the
-    /// camera-idle listener is called on the UI thread. The visible region spans the camera's
+    /// goes to its position at once (an animated one when its time is up), and then, as on a
+    /// device once the map has settled, the camera-idle listener is called on the UI thread. The visible region spans the camera's
     /// target at its zoom.
     /// </summary>
     public sealed class GoogleMap : Java.Lang.Object
@@ -48,9 +49,10 @@ namespace Android.Gms.Maps
             Later(() => this.cameraIdleListener?.OnCameraIdle());
         }
 
+        /// <summary>The camera gets there, and idles, when the animation's time is up.</summary>
         public void AnimateCamera(CameraUpdate update, int durationMs, ICancelableCallback callback)
         {
-            this.MoveCamera(update);
+            Later(() => this.MoveCamera(update), durationMs);
         }
 
         public void SetOnMarkerClickListener(IOnMarkerClickListener listener)
@@ -62,8 +64,11 @@ namespace Android.Gms.Maps
             this.cameraIdleListener = listener;
         }
 
-        /// <summary>Posts the action to the UI thread (at once when there is none), as the map's callbacks come.</summary>
-        internal static void Later(Action action)
+        /// <summary>
+        /// Posts the action to the UI thread, after the delay (at once when there is no UI thread), as the map's
+        /// callbacks come.
+        /// </summary>
+        internal static void Later(Action action, int delayMilliseconds = 0)
         {
             var uiThread = SynchronizationContext.Current;
             if (uiThread == null)
@@ -72,7 +77,7 @@ namespace Android.Gms.Maps
             }
             else
             {
-                uiThread.Post(_ => action(), null);
+                Task.Delay(Math.Max(0, delayMilliseconds)).ContinueWith(_ => uiThread.Post(__ => action(), null));
             }
         }
 
