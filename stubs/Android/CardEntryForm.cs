@@ -4,7 +4,6 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 
 namespace Android.Webkit
 {
@@ -82,15 +81,7 @@ namespace Android.Webkit
         private void Answer(string address)
         {
             var url = this.page + address;
-            var uiThread = SynchronizationContext.Current;
-            if (uiThread == null)
-            {
-                this.goTo(url);
-            }
-            else
-            {
-                uiThread.Post(_ => this.goTo(url), null);
-            }
+            Android.App.Application.PostToUiThread(() => this.goTo(url));
         }
     }
 }

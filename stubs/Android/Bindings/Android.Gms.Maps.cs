@@ -1,7 +1,5 @@
 // Stands in for the Google Play Services Maps binding (Xamarin.GooglePlayServices.Maps): Android.Gms.Maps and Android.Gms.Maps.Model.
 using System;
-using System.Threading;
-using System.Threading.Tasks;
 using Android.Gms.Maps.Model;
 using Android.Runtime;
 
@@ -46,13 +44,13 @@ namespace Android.Gms.Maps
         public void MoveCamera(CameraUpdate update)
         {
             this.CameraPosition = update.Position;
-            Later(() => this.cameraIdleListener?.OnCameraIdle());
+            Android.App.Application.PostToUiThread(() => this.cameraIdleListener?.OnCameraIdle());
         }
 
         /// <summary>The camera gets there, and idles, when the animation's time is up.</summary>
         public void AnimateCamera(CameraUpdate update, int durationMs, ICancelableCallback callback)
         {
-            Later(() => this.MoveCamera(update), durationMs);
+            Android.App.Application.PostToUiThread(() => this.MoveCamera(update), durationMs);
         }
 
         public void SetOnMarkerClickListener(IOnMarkerClickListener listener)
@@ -62,23 +60,6 @@ namespace Android.Gms.Maps
         public void SetOnCameraIdleListener(IOnCameraIdleListener listener)
         {
             this.cameraIdleListener = listener;
-        }
-
-        /// <summary>
-        /// Posts the action to the UI thread, after the delay (at once when there is no UI thread), as the map's
-        /// callbacks come.
-        /// </summary>
-        internal static void Later(Action action, int delayMilliseconds = 0)
-        {
-            var uiThread = SynchronizationContext.Current;
-            if (uiThread == null)
-            {
-                action();
-            }
-            else
-            {
-                Task.Delay(Math.Max(0, delayMilliseconds)).ContinueWith(_ => uiThread.Post(__ => action(), null));
-            }
         }
 
         public interface IOnMarkerClickListener
@@ -168,7 +149,7 @@ namespace Android.Gms.Maps
         public void GetMapAsync(IOnMapReadyCallback callback)
         {
             this.map = this.map ?? new GoogleMap();
-            GoogleMap.Later(() => callback.OnMapReady(this.map));
+            Android.App.Application.PostToUiThread(() => callback.OnMapReady(this.map));
         }
     }
 }

@@ -54,18 +54,23 @@ namespace Android.App
         }
 
         /// <summary>
-        /// Queues the action on the UI thread, to run after what is running there now (at once when there is no
-        /// UI thread), as a message posted to Android's main looper.
+        /// Queues the action on the UI thread, to run after what is running there now and after the delay (at once
+        /// when there is no UI thread), as a message posted to Android's main looper.
         /// </summary>
-        internal static void PostToUiThread(Action action)
+        internal static void PostToUiThread(Action action, int delayMilliseconds = 0)
         {
-            if (uiThread == null)
+            var looper = uiThread;
+            if (looper == null)
             {
                 action();
             }
+            else if (delayMilliseconds <= 0)
+            {
+                looper.Post(_ => action(), null);
+            }
             else
             {
-                uiThread.Post(_ => action(), null);
+                System.Threading.Tasks.Task.Delay(delayMilliseconds).ContinueWith(_ => looper.Post(__ => action(), null));
             }
         }
 
