@@ -9,6 +9,7 @@ using System.Windows.Input;
 using Android.Views;
 using Android.Widget;
 using MvvmCross.Converters;
+using MvvmCross.Plugin.Color.Platforms.Android;
 using MvvmCross.UI;
 
 namespace MvvmCross.Binding.BindingContext
@@ -104,7 +105,8 @@ namespace MvvmCross.Binding.BindingContext
 
         private static global::Android.Graphics.Color ToColor(object value)
         {
-            return value is global::Android.Graphics.Color color ? color : new global::Android.Graphics.Color(value is System.Drawing.Color drawing ? drawing.ToArgb() : 0);
+            return value is global::Android.Graphics.Color color ? color
+                : value is System.Drawing.Color drawing ? drawing.ToNativeColor() : global::Android.Graphics.Color.Transparent;
         }
 
         /// <summary>
