@@ -272,6 +272,7 @@ namespace JalnotecCommerce.Tests
             await adminLogin.SignInCommand.ExecuteAsync();
             Assert.Null(app.Current<AdminLoginViewModel>());
             await app.Current<AdminLoginAdvertisingViewModel>().ViewStorefrontCommand.ExecuteAsync();
+            await AppHarness.Until(() => app.Shown<SettingsViewModel>()?.DataSource.SectionViewModels.SelectMany(g => g.Cells).OfType<DefaultMenuOptionViewModel>().Any(c => c.PrimaryText == "Logout Admin") == true);
 
             var shop = await OpenShop(app);
             await AppHarness.Until(() => shop.IsAdminToolbarVisible);

@@ -88,13 +88,18 @@ namespace JalnotecCommerce.Tests
 
             var landing = app.Current<LandingScreenViewModel>();
             await SignInFromLanding(app, landing, "buyer1");
-            app.Resolve<IPlatformService>().ShowTab(TabIndex.Account);
-            await AppHarness.Until(() => AccountTests.Action(app.Shown<AccountViewModel>(), ActionType.SignOut) != null);
-            await AccountTests.Run(AccountTests.Action(app.Shown<AccountViewModel>(), ActionType.SignOut).SelectCommand);
-            await AppHarness.Until(() => app.Shown<LandingScreenViewModel>() != null);
 
-            await SignInFromLanding(app, app.Shown<LandingScreenViewModel>(), "shopper2");
-            await AppHarness.Until(() => app.Shown<AccountViewModel>()?.HeaderViewModel.GreetingText == "Welcome, Shay");
+            // The next start preloads the signed-in user; the landing page after sign-out is made
+            // over that main screen, and the next sign-in opens a new one.
+            var next = await app.Restart();
+            await AppHarness.Until(() => next.Current<MainViewModel>() != null);
+            next.Resolve<IPlatformService>().ShowTab(TabIndex.Account);
+            await AppHarness.Until(() => AccountTests.Action(next.Shown<AccountViewModel>(), ActionType.SignOut) != null);
+            await AccountTests.Run(AccountTests.Action(next.Shown<AccountViewModel>(), ActionType.SignOut).SelectCommand);
+            await AppHarness.Until(() => next.Shown<LandingScreenViewModel>() != null);
+
+            await SignInFromLanding(next, next.Shown<LandingScreenViewModel>(), "shopper2");
+            await AppHarness.Until(() => next.Shown<AccountViewModel>()?.HeaderViewModel.GreetingText == "Welcome, Shay");
         }
 
         private static async Task SignInFromLanding(AppHarness app, LandingScreenViewModel landing, string userName)

@@ -458,9 +458,10 @@ namespace Jalnotec.Commerce.Droid.Presenters
         private void ResetFragmentStacks()
         {
             JalnotecFragment mainAppFragment = null;
-            // The current tab's root fragment is kept only when it is the sole entry and still in
-            // its activity (not destroyed with it); deeper stacks are discarded entirely.
-            if (this.currentTabId != (int)MenuOptions.NONE && this.tabStacks.ContainsKey(this.currentTabId) && this.tabStacks[this.currentTabId].Count == 1 && this.tabStacks[this.currentTabId].Peek().Fragment.Activity != null)
+            // The current tab's root fragment is kept only when it is the sole entry and its
+            // activity is the one on top, which single top reuses (not one destroyed, or left
+            // beneath a new one); deeper stacks are discarded entirely.
+            if (this.currentTabId != (int)MenuOptions.NONE && this.tabStacks.ContainsKey(this.currentTabId) && this.tabStacks[this.currentTabId].Count == 1 && this.tabStacks[this.currentTabId].Peek().Fragment.Activity == this.CurrentActivity && this.CurrentActivity != null)
                 mainAppFragment = this.tabStacks[this.currentTabId].First();
 
             this.ResetFullscreenStack();

@@ -75,18 +75,27 @@ namespace Jalnotec.Commerce.Core.ViewModels.Settings
                 ? LocalizationConstants.Keyword.TouchID.Localized()
                 : LocalizationConstants.Keyword.FaceID.Localized();
 
+        /// <summary>
+        /// The rows are built again each time the screen appears, so they follow a sign-in or
+        /// sign-out made on another screen, such as the administrator's, and a new language.
+        /// </summary>
+        public override async void ViewAppearing()
+        {
+            base.ViewAppearing();
+            await this.LoadDataSource();
+        }
+
         public override void ViewAppeared()
         {
             base.ViewAppeared();
             this.trackingService.TrackEvent(new AnalyticsEvent(AnalyticsConstants.EventViewScreen, this.ScreenName));
         }
 
-        protected override async void ReloadLocalization()
+        protected override void ReloadLocalization()
         {
             base.ReloadLocalization();
 
             this.Title = LocalizationConstants.Keyword.Settings.Localized();
-            await this.LoadDataSource();
         }
 
         protected override void Cancel()
