@@ -49,7 +49,7 @@ namespace Jalnotec.Commerce.Core.Services.Constants
                     // Drops the trailing comma left by the previous append, so a batch never ends
                     // with a separator.
                     queryString.Length--;
-                    Tuple<string, int> part = Tuple.Create(queryString.ToString(), count);
+                    Tuple<string, int> part = Tuple.Create(queryString.ToString(), count - 1);
                     result.Add(part);
                     queryString.Clear();
                     // The new batch starts with the current field already counted, because that
