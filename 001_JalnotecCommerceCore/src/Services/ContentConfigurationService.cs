@@ -160,9 +160,8 @@ namespace Jalnotec.Commerce.Core.Services
                     string contentMgmtString = Encoding.UTF8.GetString(contentManagementData, 0, contentManagementData.Length);
                     if (contentMgmtString != null)
                     {
-                        // Deserialization runs the Spire widget transform only when CurrentCMSMode
-                        // is already Spire. Stored data is read in whatever mode the last request
-                        // left behind.
+                        // Deserialization runs the Spire widget transform when CurrentCMSMode is
+                        // Spire or when the stored data itself carries Spire page information.
                         persistedContentManagement = await DeserializeContentManegementString(contentMgmtString);
                     }
                 }
@@ -403,9 +402,20 @@ namespace Jalnotec.Commerce.Core.Services
                 // downloaded content is null
                 if (string.IsNullOrEmpty(responseString))
                 {
-                    // An empty Blipp download falls back to the bundled JSON, so content is
-                    // available without a network.
-                    responseString = GetDefaultLocalContentManagementStringRepresentation(contentType);
+                    // An empty Blipp download falls back to the stored live content and then to
+                    // the bundled JSON, so content is available without a network.
+                    byte[] persistedData = null;
+                    try
+                    {
+                        persistedData = await cacheService.LoadPersistedData(keys.Item2).ConfigureAwait(true);
+                    }
+                    catch (Exception exception)
+                    {
+                        TrackingService.TrackException(exception);
+                    }
+                    responseString = persistedData != null
+                        ? Encoding.UTF8.GetString(persistedData, 0, persistedData.Length)
+                        : GetDefaultLocalContentManagementStringRepresentation(contentType);
                 }
             }
 
@@ -473,7 +483,7 @@ namespace Jalnotec.Commerce.Core.Services
                 var result = DeserializeModel<PageContentManagement>(stringData, new WidgetConverter(), new ActionConverter(), new PageTypeConverter(), new PageWidgetTypeConverter());
                 // Spire pages need their page information converted into Widgets. Blipp data is
                 // used as deserialized.
-                if (CurrentCMSMode == CMSMode.Spire)
+                if (CurrentCMSMode == CMSMode.Spire || (result != null && result.StatusCode == 200 && result.PageInformation != null))
                 {
                     await TransformWidgetSpireCMS(result);
                 }
@@ -614,9 +624,11 @@ namespace Jalnotec.Commerce.Core.Services
                             case WidgetType.Actions:
                                 var actions = new ActionsWidget();
                                 actions.Actions = new List<ActionsWidget.Action>();
-                                // Layout is read before the null-conditional checks, so a missing
-                                // PageWidgetFields throws here.
-                                actions.Layout = widget.PageWidgetFields.Layout;
+                                // Layout is read only when PageWidgetFields is present.
+                                if (widget.PageWidgetFields != null)
+                                {
+                                    actions.Layout = widget.PageWidgetFields.Layout;
+                                }
 
                                 //From Content Admin
                                 if (widget.PageWidgetFields?.Links != null)
