@@ -90,7 +90,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Account
             typeof(PreviousOrdersWidget)
         };
         /// <summary>
-        /// Dereferences HeaderViewModel, so the header must exist before this is set. Initialize
+        /// Dereferences HeaderViewModel, so the header is created if needed when this is set. Initialize
         /// creates it before reloading the account state.
         /// </summary>
         public override AccountState CurrentAccountState
@@ -100,6 +100,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Account
             {
                 _currentAccountState = value;
                 // HeaderViewModel is notified as well because its IsAuthenticated changed.
+                CreateAccountHeaderViewModelIfNeeded();
                 HeaderViewModel.IsAuthenticated = value == AccountState.Autenticated;
                 RaisePropertyChanged(() => CurrentAccountState);
                 RaisePropertyChanged(() => HeaderViewModel);
@@ -282,6 +283,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Account
         /// </summary>
         private async void UpdateAccountHeaderViewModelTexts()
         {
+            CreateAccountHeaderViewModelIfNeeded();
             _headerViewModel.AccountTitle = LocalizationConstants.Keyword.Account.Localized();
             _headerViewModel.NotSignedInfoText = await websiteService.GetSiteMessage(SiteMessageConstants.NameMobileAppAccountUnauthenticatedDescription, SiteMessageConstants.DefalutMobileAppAccountUnauthenticatedDescription);
             _headerViewModel.SignInButtonText = LocalizationConstants.Keyword.SignIn.Localized();
