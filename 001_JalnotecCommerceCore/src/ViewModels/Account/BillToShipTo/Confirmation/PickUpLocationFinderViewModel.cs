@@ -118,6 +118,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Account.BillToShipTo.Confirmation
             {
                 latitude = value.Item1;
                 longitude = value.Item2;
+                CurrentPage = 1;
                 LoadWarehouses();
             }
         }
@@ -387,13 +388,13 @@ namespace Jalnotec.Commerce.Core.ViewModels.Account.BillToShipTo.Confirmation
                     }
 
                     // If no warehouse was prepared, or the prepared one is not on the loaded
-                    // pages, Continue is disabled.
-                    if (selectedWarehouse != null)
+                    // pages, Continue is disabled. Later pages keep a row that is already chosen.
+                    if (selectedWarehouse != null && (this.currentPage == 1 || !IsContinueEnabled))
                     {
                         var cartWarehouse = ModelList.FirstOrDefault(o => o.Warehouse.Id == selectedWarehouse.Id);
                         SelectPickUpLocation(cartWarehouse);
                     }
-                    else
+                    else if (this.currentPage == 1)
                     {
                         SelectPickUpLocation(null);
                     }
@@ -466,6 +467,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Account.BillToShipTo.Confirmation
                 var cartWarehouse = cart?.PickUpWarehouse;
                 if (cartWarehouse != null)
                 {
+                    CurrentPage = 1;
                     latitude = cartWarehouse.Latitude;
                     longitude = cartWarehouse.Longitude;
                     await LoadWarehouses();
