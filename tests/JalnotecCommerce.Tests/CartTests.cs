@@ -35,6 +35,7 @@ namespace JalnotecCommerce.Tests
     {
         private static readonly Guid Hammer = new Guid("a3000000-0000-0000-0010-000000000004");
         private static readonly Guid ScrewdriverSet = new Guid("a3000000-0000-0000-0010-000000000005");
+        private static readonly Guid ConcreteAnchors = new Guid("a3000000-0000-0000-0010-000000000015");
 
         [Fact]
         public async Task AddToCartFromProductDetailRefusesQuantityZeroAndAddsTheChosenQuantity()
@@ -84,6 +85,15 @@ namespace JalnotecCommerce.Tests
             await AppHarness.Until(() => cart.Cart.CartLines.Count == 1 && !cart.IsLoading);
             Assert.StartsWith("Changing quantity to zero will remove this item", shopper.App.Alerts.Last());
             Assert.Equal("$295.64", Header(cart).EstimatedTotalAmount); // 264.00 + 12.50 shipping + 19.14 tax
+        }
+
+        [Fact]
+        public async Task CartTellsHowManyOfALineAreInStock()
+        {
+            var shopper = await Shopper.Start();
+            await AddLine(shopper, ConcreteAnchors, 8);
+            var cart = await shopper.OpenCart();
+            Assert.Equal("5 of 8 requested items are in stock.", Line(cart, "CW-CA14").InsufficientInventoryMessage);
         }
 
         [Fact]

@@ -487,11 +487,11 @@ namespace Jalnotec.Commerce.Core.ViewModels.Cart
             }
 
             // The flag starts from the line's own value. A message is built only when the line is
-            // restricted or inactive, short of stock, and either not shown as available or
+            // active and unrestricted, short of stock, and either not shown as available or
             // back-orderable.
             HasInsufficientInventory = cartLine.HasInsufficientInventory;
 
-            if (cartLine.IsRestricted || !cartLine.IsActive)
+            if (!cartLine.IsRestricted && cartLine.IsActive)
             {
                 if (cartLine.HasInsufficientInventory)
                 {
