@@ -195,13 +195,14 @@ namespace Jalnotec.Commerce.Core.ViewModels.Checkout.ReviewOrder
 
         /// <summary>
         /// Because this is async void, customMessage may arrive after ReloadData has already built
-        /// the summary, and it shows only on a later reload.
+        /// the summary, so the data is reloaded once it arrives.
         /// </summary>
         private async void LoadSiteMessage()
         {
             if (appConfigurationService.CustomPresentCustomMessageInChekoutOrderReview)
             {
                 customMessage = await websiteService.GetSiteMessage(SiteMessageConstants.NameDefaultCustomMessageInChekoutOrderReview, SiteMessageConstants.DefaultValueCustomMessageInChekoutOrderReview);
+                ReloadData();
             }
         }
 
@@ -524,7 +525,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Checkout.ReviewOrder
             var summaryGroup = new CellGroupViewModel
             {
                 GroupTitle = string.Format(LocalizationConstants.Keyword.OrderSummaryItems.Localized(), cart.CartLines?.Count),
-                Cells = new MvxObservableCollection<object>(cart.CartLines)
+                Cells = new MvxObservableCollection<object>(cart.CartLines?.Cast<object>() ?? Enumerable.Empty<object>())
             };
 
             if (appConfigurationService.CustomPresentCustomMessageInChekoutOrderReview)
