@@ -115,13 +115,13 @@ namespace Jalnotec.Commerce.Core.ViewModels
 
         /// <summary>
         /// Replaces the base behaviour, so this screen never loads the site alert messages on a
-        /// language change. The values are assigned as they are, with no Localized call.
+        /// language change. The keyword texts are localized before they are assigned.
         /// </summary>
         protected override void ReloadLocalization()
         {
-            HeaderText = LocalizationConstants.Keyword.FirstTimeWelcome;
-            VisitWebsiteText = LocalizationConstants.Keyword.VisitWebsite;
-            SignInText = LocalizationConstants.Keyword.SignInPrompt;
+            HeaderText = LocalizationConstants.Keyword.FirstTimeWelcome.Localized();
+            VisitWebsiteText = LocalizationConstants.Keyword.VisitWebsite.Localized();
+            SignInText = LocalizationConstants.Keyword.SignInPrompt.Localized();
             DescriptionText = SiteMessageConstants.DefaultMobileAppLaunchAppDescription;
         }
 
