@@ -99,9 +99,9 @@ namespace Jalnotec.Commerce.Core.ViewModels.Order
             set
             {
                 this.order = value;
-                // Setting Order also resets currentOrder, so the next LoadOrder fetches by the
+                // Setting a non-null Order also resets currentOrder, so the next LoadOrder fetches by the
                 // loaded detail's numbers rather than by the navigation parameter.
-                this.currentOrder = this.order;
+                this.currentOrder = this.order ?? this.currentOrder;
                 this.RaisePropertyChanged(() => this.Order);
                 // Derived display fields are rebuilt on every assignment, including null. The null
                 // branch clears the charge and address texts.
@@ -653,9 +653,15 @@ namespace Jalnotec.Commerce.Core.ViewModels.Order
 			this.PickUpLocationTitle = LocalizationConstants.Keyword.PickUpLocation.Localized();
 			this.PONumberTitle = LocalizationConstants.Keyword.PONumberSign.Localized();
 			this.OrderNotesTitle = LocalizationConstants.Keyword.OrderNotes.Localized();
-			// Because the method is async void, an exception rethrown by LoadOrder here is not
-			// observed by the caller.
-			await this.LoadOrder();
+			// Because the method is async void, an exception rethrown by LoadOrder is caught here;
+			// LoadOrder has already tracked it.
+			try
+			{
+				await this.LoadOrder();
+			}
+			catch (Exception)
+			{
+			}
 		}
 
 		#endregion
