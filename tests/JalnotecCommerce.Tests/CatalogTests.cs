@@ -83,6 +83,16 @@ namespace JalnotecCommerce.Tests
 
             await productLines.SelectProductLineCommand.ExecuteAsync(productLines.BrandProductLines.Single(l => l.Name == "Home Series"));
             Assert.Equal(new[] { "BL-SD10" }, shopper.App.Current<ProductListViewModel>().ModelList.Select(p => p.ProductNumber));
+
+            // The product line's filter: Reset also drops a category picked there.
+            shopper.App.Current<ProductListViewModel>().SelectFilterCommand.Execute();
+            var filter = shopper.App.Current<ProductFilterViewModel>();
+            await AppHarness.Until(() => filter.Filters != null && !filter.IsLoading);
+            await Tick(filter, "Categories", "Tools");
+            Assert.Equal(1, filter.SelectedFilterCount);
+            filter.ClearCommand.Execute();
+            await AppHarness.Until(() => !filter.IsLoading);
+            Assert.Equal(0, filter.SelectedFilterCount);
         }
 
         [Fact]

@@ -44,6 +44,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Products
         private List<Guid?> selectedAttributeValueIds = new List<Guid?>();
         private List<Guid?> selectedBrandIds = new List<Guid?>();
         private Guid? selectedCategoryId;
+        private Guid? initialCategoryId;
         private List<Guid?> selectedProductLineIds = new List<Guid?>();
 
         public ProductFilterViewModel(IWebsiteService websiteService, IAppConfigurationService appConfigurationService, ITrackingService trackingService, IClientService clientService,
@@ -207,6 +208,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Products
             SelectedBrandIds = parameter.ProductsParameters.BrandIds;
             SelectedProductLineIds = parameter.ProductsParameters.ProductLineIds;
             SelectedCategoryId = parameter.ProductsParameters.CategoryId;
+            initialCategoryId = parameter.ProductsParameters.CategoryId;
 
             // Must run after listParameter is set, since the analytics fields depend on the list
             // type.
@@ -284,10 +286,9 @@ namespace Jalnotec.Commerce.Core.ViewModels.Products
             SelectedAttributeValueIds.Clear();
             SelectedBrandIds.Clear();
             SelectedProductLineIds.Clear();
-            // Falls back to the category currently stored in the query, which LoadFilters
-            // overwrites with each selection, so this keeps the last loaded category rather than
-            // emptying it.
-            SelectedCategoryId = productsParameters.CategoryId;
+            // Falls back to the category the query held when the screen was prepared, since
+            // LoadFilters overwrites the query's category with each selection.
+            SelectedCategoryId = initialCategoryId;
 
             base.Clear();
         }
