@@ -314,6 +314,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Quote
             catch (Exception e)
             {
                 trackingService.TrackException(e);
+                DoesDataLoadingFailed = true;
             }
             finally
             {
