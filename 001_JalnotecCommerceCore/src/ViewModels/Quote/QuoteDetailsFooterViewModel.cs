@@ -32,6 +32,8 @@ namespace Jalnotec.Commerce.Core.ViewModels.Quote
             set
             {
                 this.canBeSubmittedOrDeleted = value; this.RaisePropertyChanged(() => this.CanBeSubmittedOrDeleted);
+                this.RaisePropertyChanged(() => this.CanBeSubmitCommand);
+                this.RaisePropertyChanged(() => this.CanBeDeleteCommand);
             }
         }
 
