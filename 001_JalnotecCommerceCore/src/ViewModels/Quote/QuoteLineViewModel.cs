@@ -226,7 +226,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Quote
                 {
                     // Uses the first RFQ break's price text. It falls back to the customer price
                     // when there is no break list or the first break's text is empty.
-                    var price = (QuoteLine?.PricingRfq?.PriceBreaks == null || (QuoteLine?.PricingRfq?.PriceBreaks.Count > 0 && string.IsNullOrEmpty(QuoteLine?.PricingRfq?.PriceBreaks[0].PriceDispaly))) ? QuoteLine?.PricingRfq?.CustomerPriceDisplay : QuoteLine?.PricingRfq?.PriceBreaks[0].PriceDispaly;
+                    var price = (QuoteLine?.PricingRfq?.PriceBreaks == null || QuoteLine?.PricingRfq?.PriceBreaks.Count == 0 || string.IsNullOrEmpty(QuoteLine?.PricingRfq?.PriceBreaks[0].PriceDispaly)) ? QuoteLine?.PricingRfq?.CustomerPriceDisplay : QuoteLine?.PricingRfq?.PriceBreaks[0].PriceDispaly;
                     ViewQuotedPricingLabel = "1+         " + price;
                 }
                 else
