@@ -76,13 +76,12 @@ namespace Jalnotec.Commerce.Core.ViewModels.Quote
             return baseTask;
         }
 
-        protected override async void ReloadLocalization()
+        protected override void ReloadLocalization()
         {
-            // Base localization runs on a thread-pool thread. Title and CancelButtonText are
+            // Base localization runs on the calling thread. Title and CancelButtonText are
             // assigned only after it completes, so these values replace any the base sets for
             // them.
-            await Task.Run(
-                () => { base.ReloadLocalization(); });
+            base.ReloadLocalization();
 
             this.Title = LocalizationConstants.Keyword.QuoteConfirmation.Localized();
             this.CancelButtonText = LocalizationConstants.Keyword.Close.Localized();
