@@ -90,6 +90,23 @@ namespace JalnotecCommerce.Tests
         }
 
         [Fact]
+        public async Task QuoteRequestEmptiedByDeletingItsLastLineCannotBeSubmitted()
+        {
+            var app = await AccountTests.StartAtMain();
+            await app.SignIn("shopper2");
+            await AddToCart(app, Drill, 1);
+            var request = await OpenQuoteRequest(app);
+
+            foreach (var line in request.Sections.SectionViewModels.SelectMany(s => s.Cells).OfType<CartLineViewModel>().ToList())
+            {
+                await request.DeleteItemCommand.ExecuteAsync(line);
+            }
+
+            Assert.True(request.NoQuoteLinesFound);
+            Assert.False(request.CanSubmitForQuote);
+        }
+
+        [Fact]
         public async Task SalesRepCreatesAQuoteFromTheCartOnlyForAChosenUser()
         {
             var app = await AccountTests.StartAtMain();

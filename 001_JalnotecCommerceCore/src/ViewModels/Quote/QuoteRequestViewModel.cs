@@ -183,9 +183,12 @@ namespace Jalnotec.Commerce.Core.ViewModels.Quote
             {
                 await ReloadDataSourceAsync();
                 await LoadCartLines();
-                // This overrides the value LoadCartLines just set. Emptiness here is judged from
-                // Cart.CartLines, not from the freshly fetched lines.
-                NoQuoteLinesFound = IsCartEmpty;
+                // When the line fetch failed, emptiness is judged from Cart.CartLines instead of
+                // freshly fetched lines.
+                if (DoesDataLoadingFailed)
+                {
+                    NoQuoteLinesFound = IsCartEmpty;
+                }
             }
             catch (Exception exception)
             {
@@ -625,7 +628,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Quote
         public bool CanSubmitForQuote => Cart != null
                                           && Cart.CanRequestQuote
                                           && !Cart.IsAwaitingApproval
-                                          && !IsCartEmpty;
+                                          && !NoQuoteLinesFound;
 
         public async Task UpdateCartLine(CartLine cartLine)
         {
@@ -674,11 +677,12 @@ namespace Jalnotec.Commerce.Core.ViewModels.Quote
 
             bool resultSuccess = await cartLineService.DeleteCartLine(cartLine);
 
-            // On success, LoadCart clears IsLoading through LoadCartLines. On failure it is
+            // On success, IsLoading is cleared after LoadCart. On failure it is
             // cleared here after the error popup.
             if (resultSuccess)
             {
                 await LoadCart();
+                IsLoading = false;
             }
             else
             {
