@@ -216,13 +216,13 @@ namespace Jalnotec.Commerce.Core.ViewModels.VMI
                 {
                     IsLoading = true;
                 }
-                // The request always asks for page 1 with 16 items, whatever currentPage is. The
+                // The request asks for the current page with 16 items. The
                 // customer is expanded because coordinates are looked up from the customer
                 // address.
                 VmiLocationQueryParameters parameters = new VmiLocationQueryParameters
                 {
                     PageSize = 16,
-                    Page = 1,                    
+                    Page = currentPage,
                     Expand = new List<string>() { "customer" }
                 };
 
