@@ -339,8 +339,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
 
         /// <summary>
         /// The parameterless path resolves services from the IoC container instead of taking them
-        /// as arguments. localStorageService and trackingService are not resolved here and stay
-        /// null on this path.
+        /// as arguments.
         /// </summary>
         public ViewModelBase()
         {
@@ -356,6 +355,8 @@ namespace Jalnotec.Commerce.Core.ViewModels
             platformService = Mvx.IoCProvider.Resolve<IPlatformService>();
             settingsService = Mvx.IoCProvider.Resolve<ISettingsService>();
             websiteService = Mvx.IoCProvider.Resolve<IWebsiteService>();
+            trackingService = Mvx.IoCProvider.Resolve<ITrackingService>();
+            localStorageService = Mvx.IoCProvider.Resolve<ILocalStorageService>();
             // Only this constructor subscribes, but ViewDestroy always unsubscribes; removing a
             // handler that was never added is a no-op.
             cartLineService.OnIsAddingToCartSlowChange += OnCurrentlyAddingCartLinesPropertyChange;
