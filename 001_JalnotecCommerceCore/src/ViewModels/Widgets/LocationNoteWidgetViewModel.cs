@@ -89,6 +89,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Widgets
         {
             // Texts are set before base initialization so they exist before the view first binds.
             ReloadLocalization();
+            LoadData();
             return base.Initialize();
         }
 
