@@ -70,12 +70,12 @@ namespace Jalnotec.Commerce.Core.ViewModels.Widgets
 		}
 
 		/// <summary>
-		/// First() throws if SelectedCategoryIds is non-null but empty; HasFeaturedCategoryCache
+		/// An empty SelectedCategoryIds gives a null CategoryId; HasFeaturedCategoryCache
 		/// checks for empty before it builds these parameters.
 		/// </summary>
 		private ProductsQueryParameters FeaturedCategoryParameters => new ProductsQueryParameters
 		{
-			CategoryId = Widget?.SelectedCategoryIds?.First(),
+			CategoryId = Widget?.SelectedCategoryIds?.Select(g => (Guid?)g).FirstOrDefault(),
 			PageSize = Widget?.NumberOfProductsToDisplay,
 			Expand = new List<string>
 			{
