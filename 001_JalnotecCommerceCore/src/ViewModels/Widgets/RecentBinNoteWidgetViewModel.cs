@@ -139,8 +139,8 @@ namespace Jalnotec.Commerce.Core.ViewModels.Widgets
         #region Service
 
         /// <summary>
-        /// Fire-and-forget (async void): callers cannot await it, and an exception thrown after the
-        /// first await is not caught by Initialize or the message handler. A location switch while
+        /// Fire-and-forget (async void): callers cannot await it, so a failed request is caught and
+        /// tracked here. A location switch while
         /// a load is still running starts a second load, and whichever finishes last sets
         /// DataSource.
         /// </summary>
@@ -211,6 +211,11 @@ namespace Jalnotec.Commerce.Core.ViewModels.Widgets
                     // Runs only when no call above threw; the finally block still clears IsLoading
                     // either way.
                     DataSource = dataSource;
+                }
+                catch (System.Exception exception)
+                {
+                    // A failed request is tracked and leaves DataSource as it was.
+                    trackingService.TrackException(exception);
                 }
                 finally
                 {
