@@ -214,7 +214,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
 
         protected override async Task LoadMore()
         {
-            await this.LoadWishLists(this.CurrentSortOrder);
+            await this.LoadWishLists(this.CurrentSortOrder, this.currentSearchText);
         }
 
         private async Task LoadSettings()
@@ -229,6 +229,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
             catch (Exception ex)
             {
                 this.trackingService.TrackException(ex);
+                this.WishListSettings = this.WishListSettings ?? new WishListSettings();
                 this.DisplayDataErrorPopup();
             }
         }
