@@ -601,6 +601,8 @@ namespace Jalnotec.Commerce.Core.ViewModels
 
             // Lines reload only after a successful save or delete; a failure shows the error and
             // keeps the current lines.
+            CurrentPage = 1;
+            ModelList?.Clear();
             await LoadWishListLines();
         }
 
@@ -979,7 +981,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
 
                 // Availability is picked by the line's unit of measure.
                 var inventoryAvailability = productInventory.InventoryAvailabilityDtos?
-                    .Single(ia => ia.UnitOfMeasure == vm.WishListLine?.UnitOfMeasure);
+                    .FirstOrDefault(ia => ia.UnitOfMeasure == vm.WishListLine?.UnitOfMeasure);
 
                 if (inventoryAvailability != null)
                 {
