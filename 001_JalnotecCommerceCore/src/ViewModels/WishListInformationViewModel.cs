@@ -223,11 +223,11 @@ namespace Jalnotec.Commerce.Core.ViewModels
                     Value = usersShared,
                 });
 
-                // This format string is used without Localized(), unlike the other keys here.
+                // This format string is localized like the other keys here.
                 details.Add(new KeyValueCellViewModel
                 {
                     Key = LocalizationConstants.Keyword.Products.Localized(),
-                    Value = string.Format(LocalizationConstants.Keyword.Items, this.wishList.WishListLinesCount)
+                    Value = string.Format(LocalizationConstants.Keyword.Items.Localized(), this.wishList.WishListLinesCount)
                 });
 
                 var dictVm = new DictionaryCellViewModel
