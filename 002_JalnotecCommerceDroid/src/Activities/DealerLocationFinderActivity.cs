@@ -335,6 +335,7 @@ namespace Jalnotec.Commerce.Droid.Activities
         {
             this.googleMap = googleMap ?? throw new ArgumentNullException("googleMap object cannot be null.");
             this.googleMap.Clear();
+            markers.Clear();
             
             if (dealerLocationViewModels == null || dealerLocationViewModels.Count < 1)
             {
