@@ -270,6 +270,10 @@ namespace Jalnotec.Commerce.Droid.Activities
 		{
 			// Get current location
 			var currentLocation = await this.GetCurrentUserLocation();
+			if (currentLocation == null)
+			{
+				return;
+			}
 
 			// Show location on map
 			this.ShowLocation(currentLocation, 17);
@@ -291,6 +295,10 @@ namespace Jalnotec.Commerce.Droid.Activities
 		{
 			// The fused provider's last known location can be null when no fix is cached.
 			var currentLocation = await LocationServices.GetFusedLocationProviderClient(this).GetLastLocationAsync();
+			if (currentLocation == null)
+			{
+				return null;
+			}
 			var lat = currentLocation.Latitude;
 			var lng = currentLocation.Longitude;
 			return new LatLng(lat, lng);
@@ -402,6 +410,12 @@ namespace Jalnotec.Commerce.Droid.Activities
 
 				// Build throws if no point was included, which happens when every location lacks
 				// coordinates.
+				if (this.markers.Count < 1)
+				{
+					this.googleMap.SetOnCameraIdleListener(this);
+					return;
+				}
+
 				var latLngBound = builder.Build();
 
 				// If there is only one location, increase the bounds size
