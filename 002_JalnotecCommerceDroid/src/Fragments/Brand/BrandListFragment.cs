@@ -149,9 +149,8 @@ namespace Jalnotec.Commerce.Droid.Fragments.Brand
         }
 
         /// <summary>
-        /// Does nothing if the container is already in the target state. When animated, visibility
-        /// only changes at the end of the fade. A fade-in therefore runs on a view that is still
-        /// Gone until the animation ends.
+        /// Does nothing if the container is already in the target state. When animated, a fade-in
+        /// makes the container visible before it starts, and a fade-out hides it at the end.
         /// </summary>
         private void AnimateAutocompleteContainer(bool show, bool animated = true)
         {
@@ -164,6 +163,10 @@ namespace Jalnotec.Commerce.Droid.Fragments.Brand
 
             if (animated)
             {
+                if (show)
+                {
+                    autocompleteContainer.Visibility = ViewStates.Visible;
+                }
                 var alphaAnimation = AnimatorsHelper.AlphaAnimation(show ? 0f : 1f, show ? 1f : 0f, AnimationDuration);
                 alphaAnimation.AnimationEnd += (s, ea) =>
                 {
