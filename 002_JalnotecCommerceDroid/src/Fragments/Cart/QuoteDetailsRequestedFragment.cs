@@ -127,9 +127,9 @@ namespace Jalnotec.Commerce.Droid.Fragments.Cart {
                     dialog.DatePicker.MinDate = Java.Lang.JavaSystem.CurrentTimeMillis();
                     // With zero or negative QuoteExpireDays there is no upper limit.
                     if (viewModel.QuoteExpireDays > 0) {
-                        // The upper limit counts from the date the picker starts on, not from
-                        // today; for example, a stored date of 10 June plus 30 days gives 10 July.
-                        var dateInFuture = currentDateTime.AddDays(viewModel.QuoteExpireDays);
+                        // The upper limit counts from today, not from the date the picker starts
+                        // on; for example, today being 10 June plus 30 days gives 10 July.
+                        var dateInFuture = DateTime.Now.AddDays(viewModel.QuoteExpireDays);
                         dialog.DatePicker.MaxDate = new DateTimeOffset(dateInFuture).ToUnixTimeMilliseconds();
                     }
 
