@@ -90,7 +90,10 @@ namespace Jalnotec.Commerce.Droid.Fragments.Checkout
                     {
                         // The index comes from the dialog list, which was built from the same
                         // Carriers list in the same order.
-                        viewModel.SelectedCarrier = viewModel.Carriers[obj];
+                        if (obj >= 0 && obj < viewModel.Carriers.Count)
+                        {
+                            viewModel.SelectedCarrier = viewModel.Carriers[obj];
+                        }
                     });
                 }
             }
@@ -208,7 +211,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Checkout
                 {
                     if (!(viewModel is DefaultActionCellViewModel))
                     {
-                        viewModel = ((FlatListCellViewModel)frameControl.DataContext)?.ViewModel as DefaultActionCellViewModel;
+                        viewModel = (frameControl.DataContext as FlatListCellViewModel)?.ViewModel as DefaultActionCellViewModel;
                     }
                 }
                 if (viewModel != null)
