@@ -143,7 +143,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Checkout
                 ShowPaymentMethodOptions(LocalizationConstants.Keyword.SelectPaymentMethod.Localized(),
                     paymentMethodDescriptions,
                     indexOfSelectedPaymentMethod,
-                    obj => { viewModel.SelectedPaymentMethod = viewModel.PaymentMethods[obj]; });
+                    obj => { if (obj >= 0) viewModel.SelectedPaymentMethod = viewModel.PaymentMethods[obj]; });
             }
         }
 
