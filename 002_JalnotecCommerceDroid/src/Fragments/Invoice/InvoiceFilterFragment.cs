@@ -115,8 +115,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Invoice
 
             /// <summary>
             /// Every known row type gets its own layout, and all of them are bound to the inner
-            /// view model afterwards; a flat cell with a group title leaves itemView null, so the
-            /// bind after the branch would throw.
+            /// view model afterwards; a flat cell with a group title gets the unknown-cell layout.
             /// </summary>
             protected override View GetBindableView(View convertView, object dataContext, ViewGroup parent, int templateId)
             {
@@ -156,8 +155,11 @@ namespace Jalnotec.Commerce.Droid.Fragments.Invoice
                             itemView = (MvxFrameControl)base.GetBindableView(convertView, flatListCellViewModel.ViewModel, parent, Resource.Layout.cell_unknown);
                         }
                     }
-                    itemView.DataContext = flatListCellViewModel.ViewModel;
-                    return itemView;
+                    if (itemView != null)
+                    {
+                        itemView.DataContext = flatListCellViewModel.ViewModel;
+                        return itemView;
+                    }
                 }
 
                 return base.GetBindableView(convertView, dataContext, parent, Resource.Layout.cell_unknown);
