@@ -106,8 +106,8 @@ namespace Jalnotec.Commerce.Droid.Fragments.Order
             var lastVisibleItem = listView.LastVisiblePosition;
 
             // LastVisiblePosition can be past the loaded models or equal to -1 when the list is
-            // empty. Only positions below Count are passed on; -1 is not filtered out.
-            if (lastVisibleItem < ViewModel.ModelList.Count)
+            // empty. Only positions from 0 up to below Count are passed on.
+            if (lastVisibleItem >= 0 && lastVisibleItem < ViewModel.ModelList.Count)
             {
                 // Reports the last visible order so the view model can decide whether to load the
                 // next page.
