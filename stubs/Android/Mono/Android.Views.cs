@@ -564,6 +564,11 @@ namespace Android.Views
         {
             this.scrollChangedListeners.Add(listener);
         }
+
+        public void RemoveOnScrollChangedListener(IOnScrollChangedListener victim)
+        {
+            this.scrollChangedListeners.Remove(victim);
+        }
     }
 
     /// <summary>A view animation; nothing moves on the stand-in.</summary>

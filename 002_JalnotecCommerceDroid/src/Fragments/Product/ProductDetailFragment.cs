@@ -153,6 +153,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Product
             // checks can fail on an empty product.
             if (listView is ExpandableListView)
             {
+                listView.ViewTreeObserver.RemoveOnScrollChangedListener(this);
                 if (listView.Adapter is ProductListViewAdapter adapter)
                 {
                     adapter.SelectStyleTraitValueHandler -= SelectStyleTraitValueHandler;
@@ -198,6 +199,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Product
 
             // The fragment itself is the scroll listener. OnScrollChanged re-finds the list on
             // every call and returns if the view is gone.
+            listView.ViewTreeObserver.RemoveOnScrollChangedListener(this);
             listView.ViewTreeObserver.AddOnScrollChangedListener(this);
 
             // Measuring is deferred by 1000 ms so the list has laid out its rows first. Until then
@@ -419,10 +421,6 @@ namespace Jalnotec.Commerce.Droid.Fragments.Product
                     bindingView.OnItemToggle += ItemToggleHandler;
 
                     return bindingView;
-
-                    // The local function captures this row's item, so the event reports the id and
-                    // title of the item the view was bound to.
-                    void ItemToggleHandler(object sender, bool isExpanded) => ToggleSpecificationHandler?.Invoke(this, new ToggleSpecificationEventArgs(isExpanded, item.Id, item.Title));
                 }
 
                 if (dataContext is ProductDetailDescriptionViewModel)
@@ -498,6 +496,16 @@ namespace Jalnotec.Commerce.Droid.Fragments.Product
                 }
                 
                 return base.GetBindableView(convertView, dataContext, parent, Resource.Layout.view_item_main_product_detail);
+            }
+
+            // Reads the item from the toggled view's current data context, so the event reports
+            // the id and title of the item the view is bound to now.
+            private void ItemToggleHandler(object sender, bool isExpanded)
+            {
+                if ((sender as ExpandableListItemView)?.DataContext is ProductDetailItemViewModel item)
+                {
+                    ToggleSpecificationHandler?.Invoke(this, new ToggleSpecificationEventArgs(isExpanded, item.Id, item.Title));
+                }
             }
 
             public override void NotifyDataSetChanged()
