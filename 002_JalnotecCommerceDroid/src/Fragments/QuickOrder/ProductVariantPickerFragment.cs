@@ -46,9 +46,9 @@ namespace Jalnotec.Commerce.Droid.Fragments.QuickOrder
         {
             base.OnViewCreated(view, savedInstanceState);
 
-            // The width wraps its content and the height is fixed at MaxHeight, so the sheet
+            // The width fills the sheet and the height is fixed at MaxHeight, so the sheet
             // covers only part of the screen.
-            FrameLayout.LayoutParams layoutParameter = new FrameLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, this.MaxHeight);
+            FrameLayout.LayoutParams layoutParameter = new FrameLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, this.MaxHeight);
             view.LayoutParameters = layoutParameter;
 
             (View.FindViewById(Resource.Id.list_view_variants) as MvxListView).SetOnTouchListener(new ListViewConsumeSwipeDownOnTouchListener());
