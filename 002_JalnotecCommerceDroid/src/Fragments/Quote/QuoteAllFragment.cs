@@ -134,6 +134,10 @@ namespace Jalnotec.Commerce.Droid.Fragments.Quote
                             view = (MvxFrameControl)base.GetBindableView(convertView, flatListCell.ViewModel, parent, Resource.Layout.item_spacer);
                         }
                     }
+                    else
+                    {
+                        view = (MvxFrameControl)base.GetBindableView(convertView, flatListCell.ViewModel, parent, Resource.Layout.item_spacer);
+                    }
 
                     // The inner view model becomes the DataContext for every row type.
                     view.DataContext = flatListCell.ViewModel;
@@ -215,6 +219,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Quote
                     if (currentEditText != null
                         && currentEditText == v)
                     {
+                        this.ProcessUserInput();
                         currentEditText = null;
                     }
                 }
