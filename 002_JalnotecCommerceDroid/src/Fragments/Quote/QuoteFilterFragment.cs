@@ -79,9 +79,9 @@ namespace Jalnotec.Commerce.Droid.Fragments.Quote
                 if (value)
                 {
                     var viewModel = this.DataContext as QuoteFilterViewModel;
-                    // The dialog starts on the stored date, shown in local time, or on today when
-                    // no date is set.
-                    var date = viewModel.RequestFromDate.HasValue ? ((DateTimeOffset)viewModel.RequestFromDate).LocalDateTime : DateTime.Now;
+                    // The dialog starts on the stored date, read as its UTC calendar date, or on
+                    // today when no date is set.
+                    var date = viewModel.RequestFromDate.HasValue ? ((DateTimeOffset)viewModel.RequestFromDate).UtcDateTime : DateTime.Now;
                     new DatePickerDialog(
                         base.Activity,
                         Resource.Style.AccessAccountDatePicker,
@@ -109,7 +109,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Quote
                 if (value)
                 {
                     var viewModel = this.DataContext as QuoteFilterViewModel;
-                    var date = viewModel.RequestToDate.HasValue ? ((DateTimeOffset)viewModel.RequestToDate).LocalDateTime : DateTime.Now;
+                    var date = viewModel.RequestToDate.HasValue ? ((DateTimeOffset)viewModel.RequestToDate).UtcDateTime : DateTime.Now;
                     new DatePickerDialog(
                         base.Activity,
                         Resource.Style.AccessAccountDatePicker,
@@ -135,7 +135,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Quote
                 if (value)
                 {
                     var viewModel = this.DataContext as QuoteFilterViewModel;
-                    var date = viewModel.ExpireFromDate.HasValue ? ((DateTimeOffset)viewModel.ExpireFromDate).LocalDateTime : DateTime.Now;
+                    var date = viewModel.ExpireFromDate.HasValue ? ((DateTimeOffset)viewModel.ExpireFromDate).UtcDateTime : DateTime.Now;
                     new DatePickerDialog(
                         base.Activity,
                         Resource.Style.AccessAccountDatePicker,
@@ -161,7 +161,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Quote
                 if (value)
                 {
                     var viewModel = this.DataContext as QuoteFilterViewModel;
-                    var date = viewModel.ExpireToDate.HasValue ? ((DateTimeOffset)viewModel.ExpireToDate).LocalDateTime : DateTime.Now;
+                    var date = viewModel.ExpireToDate.HasValue ? ((DateTimeOffset)viewModel.ExpireToDate).UtcDateTime : DateTime.Now;
                     new DatePickerDialog(
                         base.Activity,
                         Resource.Style.AccessAccountDatePicker,
@@ -234,6 +234,10 @@ namespace Jalnotec.Commerce.Droid.Fragments.Quote
                         {
                             view = (MvxFrameControl)base.GetBindableView(convertView, cellViewModel.ViewModel, parent, Resource.Layout.base_defaultsectionheader_frame_cell_view);
                         }
+                    }
+                    else
+                    {
+                        view = (MvxFrameControl)base.GetBindableView(convertView, cellViewModel.ViewModel, parent, Resource.Layout.base_defaultsectionheader_frame_cell_view);
                     }
 
                     view.DataContext = cellViewModel.ViewModel;
