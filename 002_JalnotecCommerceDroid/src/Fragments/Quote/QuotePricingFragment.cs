@@ -113,8 +113,12 @@ namespace Jalnotec.Commerce.Droid.Fragments.Quote
                 if (dataContext is FlatListCellViewModel cellViewModel)
                 {
                     MvxFrameControl view = null;
-                    // A cell with a group title gets no view assigned in this branch.
-                    if (string.IsNullOrEmpty(cellViewModel.GroupTitle))
+                    // A cell with a group title gets the section header layout.
+                    if (!string.IsNullOrEmpty(cellViewModel.GroupTitle))
+                    {
+                        return base.GetBindableView(convertView, dataContext, parent, Resource.Layout.base_defaultsectionheader_frame_cell_view);
+                    }
+                    else
                     {
                         if (cellViewModel.ViewModel is QuotePricingQuoteLineViewModel)
                         {
@@ -138,12 +142,16 @@ namespace Jalnotec.Commerce.Droid.Fragments.Quote
                             var endQty = view.FindViewById<EditText>(Resource.Id.endQtyEditText);
                             var price = view.FindViewById<EditText>(Resource.Id.priceEditText);
 
-                            // A recycled row already has the listener, so the listener and tag are
-                            // set only the first time this EditText is seen.
+                            // A recycled row already has the listener, so the listener is set only
+                            // the first time this EditText is seen; the tag is set on every call.
                             if (startQty != null && startQty.OnFocusChangeListener == null)
                             {
                                 startQty.OnFocusChangeListener = this;
                                 startQty.SetOnEditorActionListener(this);
+                            }
+
+                            if (startQty != null)
+                            {
                                 // The tag lets ProcessUserInput find which price break a field
                                 // belongs to without a list lookup.
                                 startQty.Tag = new EditTextTag(priceBreakViewModel);
@@ -153,6 +161,10 @@ namespace Jalnotec.Commerce.Droid.Fragments.Quote
                             {
                                 endQty.OnFocusChangeListener = this;
                                 endQty.SetOnEditorActionListener(this);
+                            }
+
+                            if (endQty != null)
+                            {
                                 endQty.Tag = new EditTextTag(priceBreakViewModel);
                             }
 
@@ -160,6 +172,10 @@ namespace Jalnotec.Commerce.Droid.Fragments.Quote
                             {
                                 price.OnFocusChangeListener = this;
                                 price.SetOnEditorActionListener(this);
+                            }
+
+                            if (price != null)
+                            {
                                 price.Tag = new EditTextTag(priceBreakViewModel);
                             }
 
