@@ -138,6 +138,11 @@ namespace Android.Gms.Vision
             Started.Remove(this);
         }
 
+        public void Release()
+        {
+            this.Stop();
+        }
+
         public class Builder : Java.Lang.Object
         {
             private readonly Detector detector;

@@ -395,7 +395,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Search
                 // ends, then marks the scanner hidden.
                 new Handler().PostDelayed(() =>
                 {
-                    cameraSource.Stop();
+                    cameraSource?.Stop();
                     cameraSourcePreview.Visibility = ViewStates.Gone;
                     isScanViewShown = false;
                 }, animationDuration - 100);
@@ -551,6 +551,16 @@ namespace Jalnotec.Commerce.Droid.Fragments.Search
         {
             base.OnResume();
             AddGlobalLayoutListenerToRootView();
+            if (cameraSource != null && cameraSourcePreview?.Visibility == ViewStates.Visible)
+            {
+                StartScannerSurfaceViewScanning();
+            }
+        }
+
+        public override void OnPause()
+        {
+            cameraSource?.Stop();
+            base.OnPause();
         }
 
         public override void OnStop()
@@ -564,6 +574,9 @@ namespace Jalnotec.Commerce.Droid.Fragments.Search
             var scannerView = View?.FindViewById<ScannerView>(Resource.Id.scannerView);
             if (scannerView != null)
                 scannerView.OnFlashButtonClicked -= OnScannerFlashButtonClickHandler;
+            cameraSource?.Release();
+            cameraSource = null;
+            isScanViewShown = false;
             base.OnDestroyView();
         }
 
