@@ -112,9 +112,8 @@ namespace Jalnotec.Commerce.Droid.Fragments.Wishlist
             {
                 var lastVisiblePosition = listView.LastVisiblePosition;
                 // LastVisiblePosition can reach or pass the item count while the list is
-                // refreshing, or be -1 when nothing is shown; this guard only covers the upper
-                // bound.
-                if (lastVisiblePosition < ViewModel.ModelList.Count)
+                // refreshing, or be -1 when nothing is shown; this guard covers both bounds.
+                if (lastVisiblePosition >= 0 && lastVisiblePosition < ViewModel.ModelList.Count)
                 {
                     await ViewModel.WishListAppearingCommand.ExecuteAsync(ViewModel.ModelList[(lastVisiblePosition)]);
                 }
