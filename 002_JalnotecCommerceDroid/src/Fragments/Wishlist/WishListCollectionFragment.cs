@@ -82,7 +82,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Wishlist
             int lastVisiblePosition = listView.LastVisiblePosition;
             // LastVisiblePosition can reach past ModelList, or be -1 when nothing is laid out, so
             // only positions below Count are passed on.
-            if (lastVisiblePosition < ViewModel.ModelList.Count)
+            if (lastVisiblePosition >= 0 && lastVisiblePosition < ViewModel.ModelList.Count)
             {
                 await ViewModel.WishListAppearingCommand.ExecuteAsync(ViewModel.ModelList[lastVisiblePosition]);
             }
