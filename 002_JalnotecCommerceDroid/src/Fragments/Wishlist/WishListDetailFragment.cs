@@ -354,7 +354,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Wishlist
 
             int lastVisiblePosition = listView.LastVisiblePosition;
             // Guards against a last visible position beyond ModelList or -1 before indexing.
-            if (lastVisiblePosition < ViewModel.ModelList.Count)
+            if (lastVisiblePosition >= 0 && lastVisiblePosition < ViewModel.ModelList.Count)
             {
                 await ViewModel.WishListLineAppearingCommand.ExecuteAsync(ViewModel.ModelList[lastVisiblePosition]);
             }
