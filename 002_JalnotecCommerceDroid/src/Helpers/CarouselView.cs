@@ -111,6 +111,7 @@ namespace Jalnotec.Commerce.Droid.Helpers
                 {
                     if (value)
                     {
+                        loadingView.ClearAnimation();
                         loadingView.Alpha = 1;
                         loadingView.Visibility = ViewStates.Visible;
                     }
@@ -123,7 +124,10 @@ namespace Jalnotec.Commerce.Droid.Helpers
                         animation1.FillAfter = true;
                         animation1.AnimationEnd += (sender, e) =>
                         {
-                            loadingView.Visibility = ViewStates.Gone;
+                            if (!isLoading)
+                            {
+                                loadingView.Visibility = ViewStates.Gone;
+                            }
                         };
                         loadingView.StartAnimation(animation1);
                     }
