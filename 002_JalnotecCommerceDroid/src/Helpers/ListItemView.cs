@@ -293,8 +293,20 @@ namespace Jalnotec.Commerce.Droid.Helpers
 
         }
 
+        protected override void OnAttachedToWindow()
+        {
+            base.OnAttachedToWindow();
+
+            var unitOfMeasureValueView = FindViewById(Resource.Id.UnitOfMeasureValueStack);
+            if (unitOfMeasureValueView != null)
+            {
+                unitOfMeasureValueView.Click -= UnitOfMeasureValueViewClick;
+                unitOfMeasureValueView.Click += UnitOfMeasureValueViewClick;
+            }
+        }
+
         /// <summary>
-        /// Detaches the click handler added in OnFinishInflate so the row does not keep a reference
+        /// Detaches the click handler added on inflation or attach so the row does not keep a reference
         /// to itself through the child view.
         /// </summary>
         protected override void OnDetachedFromWindow()
