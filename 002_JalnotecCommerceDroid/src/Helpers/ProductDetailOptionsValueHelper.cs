@@ -77,9 +77,12 @@ namespace Jalnotec.Commerce.Droid.Helpers
             alertDialogBuilder.SetPositiveButton(
                 LocalizationConstants.Keyword.OK.Localized(),
                 delegate {
-                    // If OK is pressed without any click, the starting selectedIndex is returned,
-                    // which can be -1.
-                    completion?.Invoke(optionValuesListViewAdapter.SelectedItemIndex);
+                    // If OK is pressed without any click, the starting selectedIndex stays, and
+                    // -1 (the current value is not in the list) picks nothing.
+                    if (optionValuesListViewAdapter.SelectedItemIndex >= 0)
+                    {
+                        completion?.Invoke(optionValuesListViewAdapter.SelectedItemIndex);
+                    }
                 });
             alertDialogBuilder.Show();
         }
