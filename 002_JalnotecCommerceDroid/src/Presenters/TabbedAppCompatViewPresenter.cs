@@ -469,6 +469,9 @@ namespace Jalnotec.Commerce.Droid.Presenters
             this.tabStacks = new Dictionary<int, Stack<JalnotecFragment>>();
             this.tabClickOrder = new LinkedList<int>();
 
+            if (mainAppFragment == null)
+                this.currentTabId = (int)MenuOptions.NONE;
+
             if (mainAppFragment != null)
             {
                 this.tabStacks.Add(this.currentTabId, new Stack<JalnotecFragment>());
