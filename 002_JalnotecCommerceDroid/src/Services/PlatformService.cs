@@ -204,6 +204,7 @@ namespace Jalnotec.Commerce.Droid.Services
                     var builder = new AlertDialog.Builder(activity, Resource.Style.AppTheme_AlertDialog_Style);
                     builder.SetView(customView);
                     builder.SetCancelable(false);
+                    this.progressDialog?.Dismiss();
                     this.progressDialog = builder.Create();
                     this.progressDialog.Show();
                 });
