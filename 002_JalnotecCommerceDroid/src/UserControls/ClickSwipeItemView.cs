@@ -191,10 +191,18 @@ namespace Jalnotec.Commerce.Droid.UserControls
 
         protected override void OnDetachedFromWindow()
         {
-            // Unsubscribing here avoids keeping a handler on a detached view; OnFinishInflate adds
-            // it again if the row is inflated once more.
+            // Unsubscribing here avoids keeping a handler on a detached view; OnAttachedToWindow adds
+            // it again if the row is attached once more.
             FindViewById(Resource.Id.actionLayout).Click -= ActionClick;
             base.OnDetachedFromWindow();
+        }
+
+        protected override void OnAttachedToWindow()
+        {
+            base.OnAttachedToWindow();
+            var actionlayout = FindViewById(Resource.Id.actionLayout);
+            actionlayout.Click -= ActionClick;
+            actionlayout.Click += ActionClick;
         }
 
         private void ActionClick(object sender, EventArgs args)
