@@ -845,10 +845,10 @@ namespace Jalnotec.Commerce.Core.ViewModels.Order
 			this.DiscountValueDisplay = this.order.OrderDiscountAmount.Equals(0) ? string.Empty : "-" + this.order.OrderDiscountAmountDisplay;
 			this.BillToCityStatePostalCodeDisplay = this.order.BillToCity + ", " + this.order.BillToState + " " + this.order.BillToPostalCode;
 			this.ShipToCityStatePostalCodeDisplay = this.order.ShipToCity + ", " + this.order.ShipToState + " " + this.order.ShipToPostalCode;
-			// Unlike the other keywords, ProductItems is used as a format string directly rather
-			// than through Localized().
+			// ProductItems is localized like the other keywords before it is used as a format
+			// string.
 			this.productListLabel = this.order.OrderLines == null ? LocalizationConstants.Keyword.Products.Localized().ToUpper() :
-				string.Format(LocalizationConstants.Keyword.ProductItems, this.order.OrderLines.Count).ToUpper();
+				string.Format(LocalizationConstants.Keyword.ProductItems.Localized(), this.order.OrderLines.Count).ToUpper();
 
 			if (OrderSettings != null)
 			{
