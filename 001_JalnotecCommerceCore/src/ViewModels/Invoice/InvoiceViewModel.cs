@@ -294,7 +294,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Invoice
                 if (this.SearchBarViewModel != null)
                 {
                     this.SearchBarViewModel.SortingEnabled = !this.NoSearchResultsFound;
-                    this.SearchBarViewModel.SearchHint = this.NoSearchResultsFound ? string.Empty : $"{this.HitCount} {(this.HitCount <= 1 ? LocalizationConstants.Keyword.Invoice : LocalizationConstants.Keyword.Invoices)}";
+                    this.SearchBarViewModel.SearchHint = this.NoSearchResultsFound ? string.Empty : $"{this.HitCount} {(this.HitCount <= 1 ? LocalizationConstants.Keyword.Invoice.Localized() : LocalizationConstants.Keyword.Invoices.Localized())}";
                 }
             }
         }
@@ -445,7 +445,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Invoice
                 // with the hint.
                 this.SearchBarViewModel.Title = this.Title;
                 this.SearchBarViewModel.SortingEnabled = !this.NoSearchResultsFound;
-                this.SearchBarViewModel.SearchHint = this.NoSearchResultsFound ? string.Empty : $"{this.HitCount} {(this.HitCount <= 1 ? LocalizationConstants.Keyword.Invoice : LocalizationConstants.Keyword.Invoices)}";
+                this.SearchBarViewModel.SearchHint = this.NoSearchResultsFound ? string.Empty : $"{this.HitCount} {(this.HitCount <= 1 ? LocalizationConstants.Keyword.Invoice.Localized() : LocalizationConstants.Keyword.Invoices.Localized())}";
             }
         }
     }

@@ -643,7 +643,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Search
 
                         CellGroupViewModel categoryGroupViewModel = new CellGroupViewModel
                         {
-                            GroupTitle = LocalizationConstants.Keyword.AutocompleteSearchCategoryGroupTitle,
+                            GroupTitle = LocalizationConstants.Keyword.AutocompleteSearchCategoryGroupTitle.Localized(),
                             Cells = cellViewModels,
                             HasFooter = true
                         };
@@ -666,7 +666,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Search
 
                         CellGroupViewModel brandGroupViewModel = new CellGroupViewModel
                         {
-                            GroupTitle = LocalizationConstants.Keyword.AutocompleteSearchBrandGroupTitle,
+                            GroupTitle = LocalizationConstants.Keyword.AutocompleteSearchBrandGroupTitle.Localized(),
                             Cells = cellViewModels,
                             HasFooter = true
                         };
