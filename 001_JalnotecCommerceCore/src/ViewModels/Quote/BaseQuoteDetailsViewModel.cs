@@ -330,6 +330,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Quote
             catch (Exception exception)
             {
                 trackingService.TrackException(exception);
+                DoesDataLoadingFailed = true;
             }
             finally
             {

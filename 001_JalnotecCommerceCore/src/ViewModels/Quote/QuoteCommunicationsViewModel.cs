@@ -195,6 +195,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Quote
             catch (Exception ex)
             {
                 trackingService.TrackException(ex);
+                DoesDataLoadingFailed = true;
             }
             finally
             {
