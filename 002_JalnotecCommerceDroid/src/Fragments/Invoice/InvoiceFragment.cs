@@ -65,8 +65,8 @@ namespace Jalnotec.Commerce.Droid.Fragments.Invoice
 			// is told that item appeared and may fetch more.
 			var index = listView.LastVisiblePosition;
 			// A null view model or list makes this comparison false, so no command runs; an index
-			// at or past the count is skipped too.
-			if (index < ViewModel?.ModelList?.Count)
+			// at or past the count, or -1 when no row is shown, is skipped too.
+			if (index >= 0 && index < ViewModel?.ModelList?.Count)
 			{
 				await ViewModel?.InvoiceAppearingCommand?.ExecuteAsync(ViewModel?.ModelList[index]);
 			}

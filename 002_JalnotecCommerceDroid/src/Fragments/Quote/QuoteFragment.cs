@@ -60,9 +60,9 @@ namespace Jalnotec.Commerce.Droid.Fragments.Quote
         private async void ListViewOnScrollStateChanged(object sender, Android.Widget.AbsListView.ScrollStateChangedEventArgs e)
         {
             // The bound stops the indexer below from reading past the loaded quotes, for example a
-            // footer row whose position equals the count; if the view model or its list is null
-            // the comparison is false and nothing runs.
-            if (this.listView != null && this.listView.LastVisiblePosition < this.ViewModel?.ModelList?.Count)
+            // footer row whose position equals the count, or -1 when no row is shown; if the view
+            // model or its list is null the comparison is false and nothing runs.
+            if (this.listView != null && this.listView.LastVisiblePosition >= 0 && this.listView.LastVisiblePosition < this.ViewModel?.ModelList?.Count)
             {
                 await this.ViewModel?.QuoteAppearingCommand?.ExecuteAsync(this.ViewModel?.ModelList[this.listView.LastVisiblePosition]);
             }

@@ -72,8 +72,8 @@ namespace Jalnotec.Commerce.Droid.Fragments.SavedOrders
             var lastVisablePosition = listView.LastVisiblePosition;
 
             // This guard keeps the index inside ModelList when the list shows more rows than the
-            // model holds.
-            if (lastVisablePosition < ViewModel.ModelList.Count)
+            // model holds, or none (-1).
+            if (lastVisablePosition >= 0 && lastVisablePosition < ViewModel.ModelList.Count)
             {
                 await ViewModel.SavedOrdersAppearingCommand.ExecuteAsync(ViewModel.ModelList[lastVisablePosition]);
             }

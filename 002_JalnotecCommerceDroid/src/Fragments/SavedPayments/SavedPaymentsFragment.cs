@@ -119,9 +119,9 @@ namespace Jalnotec.Commerce.Droid.Fragments.SavedPayments
 		private async void ListViewOnScrollStateChanged(object sender, AbsListView.ScrollStateChangedEventArgs e)
 		{
 			var lastVisiblePosition = View.FindViewById<SwipeToListView>(Resource.Id.savedPayment_list).LastVisiblePosition;
-			// The bounds check keeps the index below the model count; a null view model or list
-			// makes the comparison false and skips the call.
-			if (lastVisiblePosition < ViewModel?.ModelList?.Count)
+			// The bounds check keeps the index from 0 up to below the model count; a null view model
+			// or list makes the comparison false and skips the call.
+			if (lastVisiblePosition >= 0 && lastVisiblePosition < ViewModel?.ModelList?.Count)
 			{
 				// Async void handler: an exception thrown by the command is not observed by the
 				// caller.
