@@ -569,9 +569,14 @@ namespace Jalnotec.Commerce.Droid.Fragments.QuickOrder
 
             if (animated)
             {
+                // A gone view is not drawn and would not run the fade, so a fade-in makes the
+                // container visible before it starts.
+                if (show)
+                {
+                    autocompleteContainer.Visibility = ViewStates.Visible;
+                }
                 var animation = AnimatorsHelper.AlphaAnimation(show ? 0 : 1, show ? 1 : 0, AnimationDuration);
-                // Visibility changes only when the fade ends; the fade to hidden therefore stays
-                // visible until it completes.
+                // A fade to hidden stays visible until it completes.
                 animation.AnimationEnd += (s, ea) => { autocompleteContainer.Visibility = newVisibility; };
                 autocompleteContainer.StartAnimation(animation);
             }

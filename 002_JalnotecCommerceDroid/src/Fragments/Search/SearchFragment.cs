@@ -525,10 +525,16 @@ namespace Jalnotec.Commerce.Droid.Fragments.Search
 
             if (animated)
             {
+                // A gone view is not drawn and would not run the fade, so a fade-in makes the
+                // container visible before it starts.
+                if (show)
+                {
+                    autocompleteContainer.Visibility = ViewStates.Visible;
+                }
                 var alphaAnimation =
                     AnimatorsHelper.AlphaAnimation(show ? 0f : 1f, show ? 1f : 0f, animationDuration);
-                // Visibility and alpha are applied only at the end, so a hiding container stays
-                // visible while it fades.
+                // Alpha is applied only at the end, so a hiding container stays visible while it
+                // fades.
                 alphaAnimation.AnimationEnd += (s, ea) =>
                 {
                     autocompleteContainer.Visibility = newVisibility;
