@@ -163,6 +163,11 @@ namespace Jalnotec.Commerce.Droid.Activities
         private async Task ShowUserLocation()
         {
             var currentLocation = await GetCurrentUserLocation();
+            if (currentLocation == null)
+            {
+                return;
+            }
+
             ShowLocation(currentLocation, 17f);
             await Task.Delay(500);
             //search dealers after change location
@@ -177,12 +182,16 @@ namespace Jalnotec.Commerce.Droid.Activities
         }
 
         /// <summary>
-        /// The fused provider's last location can be null when no fix is cached, so the property
-        /// reads can throw here.
+        /// Null when the fused provider has no cached fix.
         /// </summary>
         private async Task<LatLng> GetCurrentUserLocation()
         {
             var location = await LocationServices.GetFusedLocationProviderClient(this).GetLastLocationAsync();
+            if (location == null)
+            {
+                return null;
+            }
+
             var latitude = location.Latitude;
             var longitude = location.Longitude;
             var userLocation = new LatLng(latitude, longitude);
