@@ -395,7 +395,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Search
                 // ends, then marks the scanner hidden.
                 new Handler().PostDelayed(() =>
                 {
-                    cameraSource.Stop();
+                    cameraSource?.Stop();
                     cameraSourcePreview.Visibility = ViewStates.Gone;
                     isScanViewShown = false;
                 }, animationDuration - 100);
@@ -525,10 +525,16 @@ namespace Jalnotec.Commerce.Droid.Fragments.Search
 
             if (animated)
             {
+                // A gone view is not drawn and would not run the fade, so a fade-in makes the
+                // container visible before it starts.
+                if (show)
+                {
+                    autocompleteContainer.Visibility = ViewStates.Visible;
+                }
                 var alphaAnimation =
                     AnimatorsHelper.AlphaAnimation(show ? 0f : 1f, show ? 1f : 0f, animationDuration);
-                // Visibility and alpha are applied only at the end, so a hiding container stays
-                // visible while it fades.
+                // Alpha is applied only at the end, so a hiding container stays visible while it
+                // fades.
                 alphaAnimation.AnimationEnd += (s, ea) =>
                 {
                     autocompleteContainer.Visibility = newVisibility;
@@ -551,6 +557,16 @@ namespace Jalnotec.Commerce.Droid.Fragments.Search
         {
             base.OnResume();
             AddGlobalLayoutListenerToRootView();
+            if (cameraSource != null && cameraSourcePreview?.Visibility == ViewStates.Visible)
+            {
+                StartScannerSurfaceViewScanning();
+            }
+        }
+
+        public override void OnPause()
+        {
+            cameraSource?.Stop();
+            base.OnPause();
         }
 
         public override void OnStop()
@@ -564,6 +580,9 @@ namespace Jalnotec.Commerce.Droid.Fragments.Search
             var scannerView = View?.FindViewById<ScannerView>(Resource.Id.scannerView);
             if (scannerView != null)
                 scannerView.OnFlashButtonClicked -= OnScannerFlashButtonClickHandler;
+            cameraSource?.Release();
+            cameraSource = null;
+            isScanViewShown = false;
             base.OnDestroyView();
         }
 
