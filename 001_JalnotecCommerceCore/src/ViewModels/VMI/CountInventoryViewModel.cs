@@ -1,343 +1,334 @@
+using Jalnotec.Commerce.API.Models;
+using Jalnotec.Commerce.API.Services.Interfaces;
+using Jalnotec.Commerce.Core.Services;
+using Jalnotec.Commerce.Core.Services.Constants;
+using Jalnotec.Commerce.Core.Services.Interfaces;
+using Jalnotec.Commerce.Core.ViewModels.Base;
+using MvvmCross.Commands;
+using MvvmCross.Navigation;
+using MvvmCross.ViewModels;
+using System;
+using System.Threading.Tasks;
+using Jalnotec.Commerce.Core.Extensions;
+using LocalizationExtensions = Jalnotec.Commerce.Core.Services.LocalizationExtensions;
+
 namespace Jalnotec.Commerce.Core.ViewModels.VMI {
-    using Jalnotec.Commerce.API.Models;
-    using Jalnotec.Commerce.API.Services.Interfaces;
-    using Jalnotec.Commerce.Core.Services.Interfaces;
-    using MvvmCross.Commands;
-    using MvvmCross.Navigation;
-
     /// <summary>
-    /// Input for opening the count screen.
+    /// Screen for entering a stock count for one VMI bin; the count is either saved to the server
+    /// first (Order mode) or only handed back to the caller in the close result.
     /// </summary>
-    public class CountInventoryParameters {
-        public VmiBinModel VmiBin { get; set; }
+    public class CountInventoryViewModel : ViewModelBase<CountInventoryParameters, CountInventoryResult> {
+        private readonly IVmiLocationsService vmiLocationsService;
+        private readonly IVmiService vmiService;
 
         /// <summary>
-        /// Technical property to choose mode of the screen. In current implementation you can handle two possible cases: count and search. If value of this proeprty is equal Count, VmiBin should be populated with data.
+        /// Chosen by the caller in Prepare; it decides the submit button title and whether Done
+        /// posts the count before closing.
         /// </summary>
-        public SubmitMode Mode { get; set; }
-    }
-
-    /// <summary>
-    /// Result handed back from the count screen; IsCanceled tells a dismissed screen from a
-    /// submitted count.
-    /// </summary>
-    public class CountInventoryResult {
+        private SubmitMode currentMode;
+        private bool isRequiredDataEntered;
         /// <summary>
-        /// Determines if whether (window) screen where inventory with parameters is to be counted is canceled and the operation is to be interrupted.
+        /// Captured once in Initialize; Guid.Empty means no current location, and Done then closes
+        /// without posting even in Order mode.
         /// </summary>
-        public bool IsCanceled { get; set; }
+        private Guid currentVmiLocationId;
 
-        /// <summary>
-        /// Gets or sets the VMI bin with revised information.
-        /// </summary>
-        /// <value>The vmi bin with revised information.</value>
-        public VmiBinModel VmiBin { get; set; }
+        private CountInventoryProductImageViewModel productImageViewModelCell;
+        private CountInventoryProductInfoViewModel productInfoViewModelCell;
+        private RadioOptionsCellViewModel optionsViewModelCell;
+        private StaticActionBarViewModel staticActionBarViewModelCell;
 
-        /// <summary>
-        /// New quantity of product in the bin. It is to be used for the bin that has been updated by count operation.
-        /// </summary>
-        public int Quantity { get; set; }
-    }
+        private VmiBinModel vmiBin;
+        private ListViewGroupViewModel sections;
+        private MvxCommand submitCommand;
+        private MvxCommand closeCommand;
 
-    /// <summary>
-    /// Header cell with image path, brand and title. Every setter in this file raises a change even
-    /// when the value is unchanged.
-    /// </summary>
-    public class CountInventoryProductImageViewModel : BaseCellViewModel {
-        private string imagePath;
-        public string ImagePath {
-            get => this.imagePath;
+        private bool shouldClearFocus;
+
+        protected override string ScreenName => AnalyticsConstants.ScreenNameCountInventory;
+
+        public VmiBinModel VmiBin {
+            get => vmiBin;
             set {
-                imagePath = value;
-                this.RaisePropertyChanged(() => this.ImagePath);
+                vmiBin = value;
+
+                RaisePropertyChanged(() => VmiBin);
             }
         }
 
-        private string brandName;
-        public string BrandName {
-            get => this.brandName;
+        public ListViewGroupViewModel Sections {
+            get => sections;
             set {
-                brandName = value;
-                this.RaisePropertyChanged(() => this.BrandName);
+                sections = value;
+                RaisePropertyChanged(() => Sections);
             }
         }
 
-        private string productTitle;
-        public string ProductTitle {
-            get => this.productTitle;
-            set {
-                productTitle = value;
-                this.RaisePropertyChanged(() => this.ProductTitle);
-            }
-        }
-    }
-
-    /// <summary>
-    /// Title/value string pairs for previous count, previous order, product and bin details. Values
-    /// arrive as strings, so dates and quantities are formatted by whoever fills them.
-    /// </summary>
-    public class CountInventoryProductInfoViewModel : BaseCellViewModel {
-        #region Previous Count Properties
-
-        private string previousCountTitle;
-        public string PreviousCountTitle {
-            get => this.previousCountTitle;
-            set {
-                previousCountTitle = value;
-                this.RaisePropertyChanged(() => this.PreviousCountTitle);
+        public MvxCommand SubmitCommand {
+            get {
+                // Created lazily so the action bar built in Initialize and any binding share the
+                // same command instance.
+                submitCommand = submitCommand ?? new MvxCommand(Done);
+                return submitCommand;
             }
         }
 
-        private string previousOrderTitle;
-        public string PreviousOrderTitle {
-            get => this.previousOrderTitle;
-            set {
-                previousOrderTitle = value;
-                this.RaisePropertyChanged(() => this.PreviousOrderTitle);
+        public MvxCommand CloseCommand {
+            get {
+                closeCommand = closeCommand ?? new MvxCommand(Cancel);
+                return closeCommand;
             }
         }
 
-        private string previousCountDateTitle;
-        public string PreviousCountDateTitle {
-            get => this.previousCountDateTitle;
+        public bool ShouldClearFocus {
+            get => shouldClearFocus;
             set {
-                previousCountDateTitle = value;
-                this.RaisePropertyChanged(() => this.PreviousCountDateTitle);
+                shouldClearFocus = value;
+
+                RaisePropertyChanged(() => ShouldClearFocus);
             }
         }
 
-        private string previousCountDateValue;
-        public string PreviousCountDateValue {
-            get => this.previousCountDateValue;
-            set {
-                previousCountDateValue = value;
-                this.RaisePropertyChanged(() => this.PreviousCountDateValue);
-            }
+        public CountInventoryViewModel(IWebsiteService websiteService, IAppConfigurationService appConfigurationService, ITrackingService trackingService, IClientService clientService, IDeviceService deviceService, INetworkService networkService,
+            IPlatformService platformService, IMvxNavigationService navigationService, ICartLineService cartLineService, ILocalStorageService localStorageService,
+            ISettingsService settingsService, IVmiLocationsService vmiLocationsService, IVmiService vmiService)
+            : base(websiteService, appConfigurationService, trackingService, clientService, deviceService, networkService, platformService, navigationService, cartLineService, localStorageService, settingsService) {
+            this.vmiLocationsService = vmiLocationsService;
+            this.vmiService = vmiService;
         }
-
-        private string previousCountQtyTitle;
-        public string PreviousCountQtyTitle {
-            get => this.previousCountQtyTitle;
-            set {
-                previousCountQtyTitle = value;
-                this.RaisePropertyChanged(() => this.PreviousCountQtyTitle);
-            }
-        }
-
-        private string previousCountQtyValue;
-        public string PreviousCountQtyValue {
-            get => this.previousCountQtyValue;
-            set {
-                previousCountQtyValue = value;
-                this.RaisePropertyChanged(() => this.PreviousCountQtyValue);
-            }
-        }
-
-        private string previousOrderDateTitle;
-        public string PreviousOrderDateTitle {
-            get => this.previousOrderDateTitle;
-            set {
-                previousOrderDateTitle = value;
-                this.RaisePropertyChanged(() => this.PreviousOrderDateTitle);
-            }
-        }
-
-        private string previousOrderDateValue;
-        public string PreviousOrderDateValue {
-            get => this.previousOrderDateValue;
-            set {
-                previousOrderDateValue = value;
-                this.RaisePropertyChanged(() => this.PreviousOrderDateValue);
-            }
-        }
-
-        private string previousOrderQtyTitle;
-        public string PreviousOrderQtyTitle {
-            get => this.previousOrderQtyTitle;
-            set {
-                previousOrderQtyTitle = value;
-                this.RaisePropertyChanged(() => this.PreviousOrderQtyTitle);
-            }
-        }
-
-        private string previousOrderQtyValue;
-        public string PreviousOrderQtyValue {
-            get => this.previousOrderQtyValue;
-            set {
-                previousOrderQtyValue = value;
-                this.RaisePropertyChanged(() => this.PreviousOrderQtyValue);
-            }
-        }
-
-        private string previousOrderNumberTitle;
-        public string PreviousOrderNumberTitle {
-            get => this.previousOrderNumberTitle;
-            set {
-                previousOrderNumberTitle = value;
-                this.RaisePropertyChanged(() => this.PreviousOrderNumberTitle);
-            }
-        }
-
-        private string previousOrderNumberValue;
-        public string PreviousOrderNumberValue {
-            get => this.previousOrderNumberValue;
-            set {
-                previousOrderNumberValue = value;
-                this.RaisePropertyChanged(() => this.PreviousOrderNumberValue);
-            }
-        }
-
-        #endregion Previous Count Properties
-
-        #region Product Info Properties
-
-        private string partNumberTitle;
-        public string PartNumberTitle {
-            get => this.partNumberTitle;
-            set {
-                partNumberTitle = value;
-                this.RaisePropertyChanged(() => this.PartNumberTitle);
-            }
-        }
-
-        private string partNumberValue;
-        public string PartNumberValue {
-            get => this.partNumberValue;
-            set {
-                partNumberValue = value;
-                this.RaisePropertyChanged(() => this.PartNumberValue);
-            }
-        }
-
-        private string myPartNumberTitle;
-        public string MyPartNumberTitle {
-            get => this.myPartNumberTitle;
-            set {
-                myPartNumberTitle = value;
-                this.RaisePropertyChanged(() => this.MyPartNumberTitle);
-            }
-        }
-
-        private string myPartNumberValue;
-        public string MyPartNumberValue {
-            get => this.myPartNumberValue;
-            set {
-                myPartNumberValue = value;
-                this.RaisePropertyChanged(() => this.MyPartNumberValue);
-            }
-        }
-
-        private string manufactureTitle;
-        public string ManufactureTitle {
-            get => this.manufactureTitle;
-            set {
-                manufactureTitle = value;
-                this.RaisePropertyChanged(() => this.ManufactureTitle);
-            }
-        }
-
-        private string manufactureValue;
-        public string ManufactureValue {
-            get => this.manufactureValue;
-            set {
-                manufactureValue = value;
-                this.RaisePropertyChanged(() => this.ManufactureValue);
-            }
-        }
-
-        #endregion Product Info Properties
-
-        #region Vmi Bin Properties
-
-        private string binNumberTitle;
-        public string BinNumberTitle
-        {
-            get => this.binNumberTitle;
-            set {
-                binNumberTitle = value;
-                this.RaisePropertyChanged(() => this.BinNumberTitle);
-            }
-        }
-
-        private string binNumberValue;
-        public string BinNumberValue
-        {
-            get => this.binNumberValue;
-            set {
-                binNumberValue = value;
-                this.RaisePropertyChanged(() => this.BinNumberValue);
-            }
-        }
-
-        #endregion Vmi Bin Properties
 
         /// <summary>
-        /// Flag bound by the view for showing product info; no other property here depends on it.
+        /// A null parameter leaves VmiBin null and the mode at its default; the view-model
+        /// properties are filled with null-safe access for that case.
         /// </summary>
-        private bool isShowProductInfo;
-        public bool IsShowProductInfo {
-            get => this.isShowProductInfo;
-            set {
-                isShowProductInfo = value;
-                this.RaisePropertyChanged(() => this.IsShowProductInfo);
+        public override void Prepare(CountInventoryParameters parameter) {
+            if (parameter != null) {
+                VmiBin = parameter.VmiBin;
+                currentMode = parameter.Mode;
             }
         }
-    }
-    /// <summary>
-    /// Bar holding the quantity field and submit button; the owning screen supplies the titles,
-    /// value and command.
-    /// </summary>
-    public class StaticActionBarViewModel : BaseCellViewModel
-    {
-        private string qtyTitle;
-        public string QtyTitle {
-            get => this.qtyTitle;
-            set {
-                qtyTitle = value;
-                this.RaisePropertyChanged(() => this.QtyTitle);
-            }
-        }
-        /// <summary>
-        /// No range check is made here, so any int is accepted, including zero or a negative value.
-        /// </summary>
-        private int qtyValue;
-        public int QtyValue {
-            get => this.qtyValue;
-            set {
-                qtyValue = value;
-                this.RaisePropertyChanged(() => this.QtyValue);
-            }
-        }
-        private string submitButtonTitle;
-        public string SubmitButtonTitle {
-            get => this.submitButtonTitle;
-            set {
-                submitButtonTitle = value;
-                this.RaisePropertyChanged(() => this.SubmitButtonTitle);
-            }
-        }
-        /// <summary>
-        /// One-shot request for the view to focus the quantity field; QuantityWasFocused resets it
-        /// after the view has acted.
-        /// </summary>
-        private bool shouldFocusOnQuantity;
-        public bool ShouldFocusOnQuantity {
-            get => this.shouldFocusOnQuantity;
-            set {
-                shouldFocusOnQuantity = value;
-                this.RaisePropertyChanged(() => this.ShouldFocusOnQuantity);
-            }
-        }
-        /// <summary>
-        /// Stays null until the owner assigns it, and replacing it later raises no notification.
-        /// </summary>
-        public IMvxCommand SubmitCommand { get; set; }
 
-        public void QuantityWasFocused() {
-            // Clears the backing field without notification, so the view is not told of the reset.
-            // Setting ShouldFocusOnQuantity to true again raises the change and can request focus
-            // once more.
-            shouldFocusOnQuantity = false;
+        /// <summary>
+        /// The cells must exist before ReloadLocalization, which skips any cell that is still null
+        /// and would leave its titles unset.
+        /// </summary>
+        public override Task Initialize() {
+            CreateCountInventoryProductImageIfNeeded();
+            CreateCountInventoryProductInfoIfNeeded();
+            CreateActionsViewModelINeeded();
+            CreateStaticActionsBarIfNeeded();
+
+            var task = base.Initialize();
+            currentVmiLocationId = vmiService.CurrentVmiLocation.Id;
+
+            ReloadLocalization();
+            UpdateViewModelProperties();
+
+            return task;
+        }
+
+        protected override void ReloadLocalization() {
+            base.ReloadLocalization();
+
+            if (productInfoViewModelCell != null) {
+                productInfoViewModelCell.PreviousCountTitle = LocalizationConstants.Keyword.PreviousCount.Localized();
+                productInfoViewModelCell.PreviousCountDateTitle = LocalizationConstants.Keyword.Date.Localized() + ": ";
+                productInfoViewModelCell.PreviousCountQtyTitle = LocalizationConstants.Keyword.CountQTY.Localized() + ": ";
+                productInfoViewModelCell.PreviousOrderTitle = LocalizationConstants.Keyword.PreviouseOrder.Localized();
+                productInfoViewModelCell.PreviousOrderDateTitle = LocalizationConstants.Keyword.Date.Localized() + ": ";
+                productInfoViewModelCell.PreviousOrderQtyTitle = LocalizationConstants.Keyword.OrderQTY.Localized() + ": ";
+                productInfoViewModelCell.PreviousOrderNumberTitle = LocalizationConstants.Keyword.OrderSign.Localized() + ": ";
+                productInfoViewModelCell.PartNumberTitle = LocalizationConstants.Keyword.PartNumberSign.Localized() + ": ";
+                productInfoViewModelCell.MyPartNumberTitle = LocalizationConstants.Keyword.MyPartNumberSign.Localized() + ": ";
+                productInfoViewModelCell.ManufactureTitle = LocalizationConstants.Keyword.ManufactureSign.Localized() + ": ";
+                productInfoViewModelCell.BinNumberTitle = LocalizationConstants.Keyword.BinSign.Localized() + ": ";
+            }
+
+            if (staticActionBarViewModelCell != null) {
+                staticActionBarViewModelCell.QtyTitle = LocalizationConstants.Keyword.QTY.Localized();
+                staticActionBarViewModelCell.SubmitButtonTitle = currentMode == SubmitMode.Order ? LocalizationConstants.Keyword.AddToOrder.Localized() : LocalizationConstants.Keyword.Update.Localized();
+            }
+        }
+
+        /// <summary>
+        /// Rebuilt on every call, unlike the other cells, so the History/Product info toggle starts
+        /// on History each time the properties are refreshed.
+        /// </summary>
+        private void CreateActionsViewModelINeeded() {
+            optionsViewModelCell = new RadioOptionsCellViewModel() {
+                FirstOption = new OptionViewModel() {
+                    IsOn = true,
+                    OptionId = 0,
+                    OptionName = LocalizationConstants.Keyword.History.Localized()
+                },
+                SecondOption = new OptionViewModel {
+                    IsOn = false,
+                    OptionId = 1,
+                    OptionName = LocalizationConstants.Keyword.ProductInfo.Localized()
+                },
+                HasAction = true,
+                ActionLink = new MvxCommand(ChangeQuoteActions)
+            };
+        }
+
+        private void CreateCountInventoryProductImageIfNeeded() {
+            if (productImageViewModelCell == null) {
+                productImageViewModelCell = new CountInventoryProductImageViewModel();
+            }
+        }
+
+        private void CreateCountInventoryProductInfoIfNeeded() {
+            if (productInfoViewModelCell == null) {
+                productInfoViewModelCell = new CountInventoryProductInfoViewModel();
+            }
+        }
+
+        private void CreateStaticActionsBarIfNeeded() {
+            if (staticActionBarViewModelCell == null) {
+                staticActionBarViewModelCell = new StaticActionBarViewModel() {
+                    SubmitCommand = SubmitCommand, ShouldFocusOnQuantity = true
+                };
+            }
+        }
+
+        /// <summary>
+        /// The cells are ensured again here because this can run apart from Initialize; the single
+        /// section keeps the order image, options, info, action bar.
+        /// </summary>
+        private void UpdateViewModelProperties() {
+            CreateCountInventoryProductImageIfNeeded();
+            CreateCountInventoryProductInfoIfNeeded();
+            CreateActionsViewModelINeeded();
+            CreateStaticActionsBarIfNeeded();
+
+            productImageViewModelCell.ImagePath = vmiBin?.Product?.MediumImagePath;
+            productImageViewModelCell.BrandName = vmiBin?.Product?.Brand?.Name;
+            productImageViewModelCell.ProductTitle = vmiBin?.Product?.ShortDescription;
+
+            productInfoViewModelCell.PartNumberValue = VmiBin?.Product?.GetProductNumber(false);
+            productInfoViewModelCell.MyPartNumberValue = vmiBin?.Product?.CustomerName;
+            productInfoViewModelCell.ManufactureValue = vmiBin?.Product?.ManufacturerItem;
+
+            // Setting zero before the real value makes the quantity change even when the last
+            // count is also zero, so a listener on the value still sees an update.
+            staticActionBarViewModelCell.QtyValue = 0;
+            // The last count is cast to int, so any fraction is dropped, e.g. 12.75 becomes 12.
+            staticActionBarViewModelCell.QtyValue = vmiBin?.LastCountQty == null ? 0 : (int)vmiBin.LastCountQty;
+
+            // Null is tested on the previous count fields, but the text shown comes from the last
+            // count fields.
+            productInfoViewModelCell.PreviousCountDateValue = vmiBin?.PreviousCountDate == null ? string.Empty : vmiBin?.LastCountDate.ToString();
+            // The format groups thousands and keeps up to two decimals, e.g. 1234.5 shows as
+            // "1,234.5" and 1234 as "1,234".
+            productInfoViewModelCell.PreviousCountQtyValue = vmiBin?.PreviousCountQty == null ? string.Empty : vmiBin?.LastCountQty.Value.ToString("#,##0.##");
+            productInfoViewModelCell.BinNumberValue = vmiBin?.BinNumber;
+
+            productInfoViewModelCell.PreviousOrderDateValue = string.Empty;
+            productInfoViewModelCell.PreviousOrderQtyValue = string.Empty;
+            productInfoViewModelCell.PreviousOrderNumberValue = string.Empty;
+
+            Sections = new ListViewGroupViewModel {
+                SectionViewModels = new MvxObservableCollection<CellGroupViewModel>() {
+                    new CellGroupViewModel() {
+                        Cells = new MvxObservableCollection<object> {
+                            productImageViewModelCell, optionsViewModelCell, productInfoViewModelCell, staticActionBarViewModelCell
+                        }
+                    }
+                }
+            };
+        }
+
+        /// <summary>
+        /// Closing always goes through a confirmation, because an entered quantity is lost on
+        /// close.
+        /// </summary>
+        protected override void Cancel() {
+            ShowCreditCardChangesAlert();
+        }
+
+        private async Task ShowCreditCardChangesAlert() {
+            var result = await platformService.DisplayAlertAsync(string.Empty, LocalizationConstants.Keyword.ChangesWillBeLost.Localized(), LocalizationConstants.Keyword.OK.Localized(), LocalizationConstants.Keyword.Cancel.Localized());
+            // Index 0 is the OK button; any other choice keeps the screen open.
+            if (result == 0) {
+                await navigationService.Close(this, new CountInventoryResult {
+                    IsCanceled = true,
+                    VmiBin = VmiBin
+                });
+            }
+        }
+
+        private void ChangeQuoteActions() {
+            optionsViewModelCell?.SwitchOption();
+            // Reads the second option after the switch, so the product info shows only when
+            // "Product info" is now on.
+            productInfoViewModelCell.IsShowProductInfo = (bool)optionsViewModelCell?.SecondOption?.IsOn;
+        }
+
+        private async void Done() {
+            // A failed load leaves the screen data incomplete, so submitting is ignored.
+            if (DoesDataLoadingFailed) {
+                return;
+            }
+
+            // Toggling true then false sends a one-off signal that dismisses the keyboard without
+            // leaving the flag set.
+            ShouldClearFocus = true;
+            ShouldClearFocus = false;
+
+            // A quantity of zero counts as nothing entered, so a count of zero can never be
+            // submitted.
+            isRequiredDataEntered = true;
+            if (staticActionBarViewModelCell == null
+                || staticActionBarViewModelCell.QtyValue.Equals(0)) {
+                isRequiredDataEntered = false;
+            }
+
+            if (!isRequiredDataEntered) {
+                platformService.DisplayNoResultAlert(string.Empty, LocalizationConstants.Keyword.QuantityIsRequired.Localized(), LocalizationConstants.Keyword.OK.Localized());
+            }
+            else {
+                if (currentMode == SubmitMode.Order && !currentVmiLocationId.Equals(Guid.Empty)) {
+                    var vmiCountResult = await PostBinCount();
+
+                    // A null result means the save failed and an alert was already shown; the
+                    // screen stays open so the user can retry.
+                    if (vmiCountResult == null) {
+                        return;
+                    }
+                }
+
+                // In Update mode, or with no current location, the quantity is only returned to
+                // the caller and nothing is saved here.
+                await navigationService.Close(this, new CountInventoryResult {
+                    VmiBin = VmiBin,
+                    Quantity = staticActionBarViewModelCell.QtyValue
+                });
+            }
+        }
+
+        /// <summary>
+        /// Returns the saved count model, or null after showing an alert; a server error message is
+        /// preferred over the generic failure text.
+        /// </summary>
+        private async Task<VmiCountModel> PostBinCount() {
+            var vmic = new VmiCountModel {
+                Count = (decimal)staticActionBarViewModelCell.QtyValue,
+                ProductId = vmiBin.Product.Id,
+                VmiBinId = vmiBin.Id
+            };
+
+            // The location id is read from the service again here rather than using the value
+            // captured in Initialize.
+            var vmiCountResult = await vmiLocationsService.SaveBinCount(vmiService.CurrentVmiLocation.Id, VmiBin.Id, vmic);
+
+            if (vmiCountResult?.Error != null) {
+                platformService.DisplayNoResultAlert(string.Empty, vmiCountResult.Error.Message, LocalizationConstants.Keyword.OK.Localized());
+            }
+            else if (vmiCountResult == null || vmiCountResult.Model == null) {
+                platformService.DisplayNoResultAlert(string.Empty, LocalizationConstants.Keyword.Failed.Localized(), LocalizationConstants.Keyword.OK.Localized());
+            }
+
+            return vmiCountResult?.Model;
         }
     }
 }
