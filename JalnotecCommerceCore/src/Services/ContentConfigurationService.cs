@@ -583,13 +583,13 @@ namespace Jalnotec.Commerce.Core.Services
                                         dynamic slides = widget.TextLocalized.Slides.ToObject<Dictionary<object, object>>();
                                         foreach (var item in slides)
                                         {
-                                            var key = session.Language != null && session.Language.Id.Equals(((dynamic)item).Key);
+                                            var key = session.Language != null && session.Language.Id.Equals(item.Key);
                                             // Slides are added for every matching key. This loop
                                             // does not stop at the first match.
                                             if (key)
                                             {
                                                 //If there are localized slides for current session they are serialized as string
-                                                var localizedSlides = DeserializeModel<List<PageSlide>>(((dynamic)item).Value.ToString(), new WidgetConverter(), new ActionConverter(), new PageTypeConverter(), new PageWidgetTypeConverter());
+                                                var localizedSlides = DeserializeModel<List<PageSlide>>(item.Value.ToString(), new WidgetConverter(), new ActionConverter(), new PageTypeConverter(), new PageWidgetTypeConverter());
                                                 //If there are localized values
                                                 if (localizedSlides != null)
                                                 {
@@ -645,11 +645,11 @@ namespace Jalnotec.Commerce.Core.Services
                                     dynamic links = widget.TextLocalized.Links.ToObject<Dictionary<object, object>>();
                                     foreach (var item in links)
                                     {
-                                        var key = session.Language != null && session.Language.Id.Equals(((dynamic)item).Key);
+                                        var key = session.Language != null && session.Language.Id.Equals(item.Key);
                                         if (key)
                                         {
                                             //If there are localized links for current session they are serialized as string
-                                            var localizedLinks = DeserializeModel<List<PageLink>>(((dynamic)item).Value.ToString(), new WidgetConverter(), new ActionConverter(), new PageTypeConverter(), new PageWidgetTypeConverter());
+                                            var localizedLinks = DeserializeModel<List<PageLink>>(item.Value.ToString(), new WidgetConverter(), new ActionConverter(), new PageTypeConverter(), new PageWidgetTypeConverter());
                                             //If there are localized values
                                             if (localizedLinks != null)
                                             {

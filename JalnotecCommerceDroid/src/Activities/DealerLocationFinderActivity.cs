@@ -68,7 +68,7 @@ namespace Jalnotec.Commerce.Droid.Activities
             {
                 OnItemClickCommand = new MvxAsyncCommand<object>(SelectionSearchHistoryItem)
             };
-            historyListView.OnItemClickListener = (AdapterView.IOnItemClickListener) adapter;
+            historyListView.OnItemClickListener = adapter;
             historyListView.Adapter = adapter;
 
             var bindingSet = this.CreateBindingSet<DealerLocationFinderActivity, DealerLocationFinderViewModel>();

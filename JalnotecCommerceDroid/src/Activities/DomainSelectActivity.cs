@@ -26,8 +26,8 @@ namespace Jalnotec.Commerce.Droid.Activities
             var lifeCycleService = Mvx.IoCProvider.Resolve<IAppLifecycleService>();
             // Unregistering first means the service is registered only once, even when this screen
             // is created again. Without it, each creation would add another copy of the callbacks.
-            this.Application.UnregisterActivityLifecycleCallbacks((Application.IActivityLifecycleCallbacks)lifeCycleService);
-            this.Application.RegisterActivityLifecycleCallbacks((Application.IActivityLifecycleCallbacks)lifeCycleService);
+            this.Application.UnregisterActivityLifecycleCallbacks(lifeCycleService);
+            this.Application.RegisterActivityLifecycleCallbacks(lifeCycleService);
 
             var rootLayout = FindViewById<LinearLayout>(Resource.Id.domainselect_root);
             // Tapping outside the fields or pressing the validate button hides the keyboard. The

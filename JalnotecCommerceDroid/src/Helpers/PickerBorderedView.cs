@@ -60,7 +60,7 @@ namespace Jalnotec.Commerce.Droid.Helpers
         {
             base.OnFinishInflate();
 
-            this.halfView = (View)FindViewById(Resource.Id.container_half_view);
+            this.halfView = FindViewById(Resource.Id.container_half_view);
             if(this.halfView != null)
             {
                 // The flag is read only here, so IsHalfScreen must be set before inflation
@@ -71,7 +71,7 @@ namespace Jalnotec.Commerce.Droid.Helpers
             TextView labelView = (TextView)FindViewById(Resource.Id.txt_field_label);
             labelView.SetTextColor(AppColors.InvalidColor.ToNativeColor());
 
-            this.borderView = (View)FindViewById(Resource.Id.txt_border_view);
+            this.borderView = FindViewById(Resource.Id.txt_border_view);
             if(this.borderView != null)
             {
                 // The border starts in the valid colour.

@@ -440,7 +440,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Quote
             // A valid quantity is from 1 up to the remaining quantity, inclusive. For example,
             // with 100 ordered and 40 sold, 1 to 60 are valid, while 0, 61 and negative entries
             // (which int.TryParse accepts) are not.
-            this.IsValidJobOrderQty = this.JobOrderQty > 0 && ((decimal)this.JobOrderQty <= this.JobQuoteLine.QtyOrdered - this.JobQuoteLine.QtySold);
+            this.IsValidJobOrderQty = this.JobOrderQty > 0 && (this.JobOrderQty <= this.JobQuoteLine.QtyOrdered - this.JobQuoteLine.QtySold);
 
             // The sender is the JobQuoteLine, not this view model, and the event args are null.
             // Listeners are notified whether or not the quantity is valid.

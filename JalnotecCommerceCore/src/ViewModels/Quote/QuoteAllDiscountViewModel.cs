@@ -274,7 +274,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Quote
 
             // A limit of 0 means that bound is not checked. For example, with MaximumDiscount 15
             // and MinimumMargin 5, percents 5 to 15 pass, while 3 and 20 fail.
-            this.QuantityIsValid = ((maximumDiscount == decimal.Zero || (decimal)this.Percent <= maximumDiscount) && (minimumMargin == decimal.Zero || (decimal)this.Percent >= minimumMargin));
+            this.QuantityIsValid = ((maximumDiscount == decimal.Zero || this.Percent <= maximumDiscount) && (minimumMargin == decimal.Zero || this.Percent >= minimumMargin));
             // The message is set on every validation, whatever the result.
             this.DiscountMessage = LocalizationConstants.Keyword.DiscountMessage.Localized();
 

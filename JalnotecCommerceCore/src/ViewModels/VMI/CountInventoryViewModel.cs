@@ -312,7 +312,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.VMI {
         /// </summary>
         private async Task<VmiCountModel> PostBinCount() {
             var vmic = new VmiCountModel {
-                Count = (decimal)staticActionBarViewModelCell.QtyValue,
+                Count = staticActionBarViewModelCell.QtyValue,
                 ProductId = vmiBin.Product.Id,
                 VmiBinId = vmiBin.Id
             };

@@ -310,7 +310,7 @@ namespace  Jalnotec.Commerce.Droid.Fragments.Cart
 
             private void HideKeyboard()
             {
-                (((Context)hostingFragment.Activity).GetSystemService(Context.InputMethodService) as InputMethodManager)
+                (hostingFragment.Activity.GetSystemService(Context.InputMethodService) as InputMethodManager)
                     ?.HideSoftInputFromWindow(hostingFragment.View.WindowToken, HideSoftInputFlags.None);
             }
 

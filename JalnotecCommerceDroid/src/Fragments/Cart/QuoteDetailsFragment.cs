@@ -66,7 +66,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Cart {
         }
 
         private void SetupToolbar() {
-            var toolbar = (DefaultToolbar)View?.FindViewById<DefaultToolbar>(Resource.Id.toolbar);
+            var toolbar = View?.FindViewById<DefaultToolbar>(Resource.Id.toolbar);
             if (toolbar != null) {
                 toolbar.HasBackButton = HasBackButton;
                 toolbar.HasListOptions = false;
@@ -88,7 +88,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Cart {
                 // ViewMessageCommand.
                 quoteDetailsAdapter = new QuoteDetailsAdapter(Activity, (IMvxAndroidBindingContext)BindingContext, QuoteMessageAdapterOnItemClickEvent);
 
-                listView.Adapter = (IMvxAdapter)quoteDetailsAdapter;
+                listView.Adapter = quoteDetailsAdapter;
 
                 var bindingSet = this.CreateBindingSet<QuoteDetailsFragment, QuoteDetailsViewModel>();
                 // The "ListViewGroup" converter flattens DataSource into cells that are chosen by

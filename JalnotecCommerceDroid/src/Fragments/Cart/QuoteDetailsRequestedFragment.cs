@@ -55,7 +55,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Cart {
         /// with a null target.
         /// </summary>
         private void SetupToolbar() {
-            var toolbar = (DefaultToolbar)View?.FindViewById<DefaultToolbar>(Resource.Id.toolbar);
+            var toolbar = View?.FindViewById<DefaultToolbar>(Resource.Id.toolbar);
             if (toolbar != null) {
                 toolbar.HasBackButton = HasBackButton;
                 toolbar.HasListOptions = false;
@@ -77,7 +77,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Cart {
                 // ViewMessageCommand on the view model.
                 quoteDetailsAdapter = new QuoteDetailsRequestedAdapter(Activity, (IMvxAndroidBindingContext)BindingContext, QuoteMessageAdapterOnItemClickEvent);
 
-                listView.Adapter = (IMvxAdapter)quoteDetailsAdapter;
+                listView.Adapter = quoteDetailsAdapter;
 
                 var bindingSet = this.CreateBindingSet<QuoteDetailsRequestedFragment, QuoteDetailsRequestedViewModel>();
                 // The "ListViewGroup" converter turns the grouped DataSource into the flat cell

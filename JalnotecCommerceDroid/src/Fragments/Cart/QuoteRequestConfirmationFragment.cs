@@ -63,7 +63,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Cart {
         }
 
         private void SetupToolbar() {
-            var toolbar = (DefaultToolbar)View?.FindViewById<DefaultToolbar>(Resource.Id.toolbar);
+            var toolbar = View?.FindViewById<DefaultToolbar>(Resource.Id.toolbar);
             if (toolbar != null) {
                 toolbar.HasBackButton = HasBackButton;
                 toolbar.HasListOptions = false;
@@ -84,7 +84,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Cart {
                 // A null handler is passed, so message rows on this screen raise no click action.
                 quoteDetailsAdapter = new QuoteDetailsAdapter(Activity, (IMvxAndroidBindingContext)BindingContext, null);
 
-                listView.Adapter = (IMvxAdapter)quoteDetailsAdapter;
+                listView.Adapter = quoteDetailsAdapter;
 
                 var bindingSet = this.CreateBindingSet<QuoteRequestConfirmationFragment, QuoteRequestConfirmationViewModel>();
                 bindingSet.Bind(quoteDetailsAdapter).For(o => o.ItemsSource).To(vm => vm.DataSource).WithConversion("ListViewGroup");

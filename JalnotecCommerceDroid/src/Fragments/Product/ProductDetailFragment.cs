@@ -564,7 +564,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Product
                 {
                     // A null convertView is passed, so every image row is inflated fresh rather
                     // than reused.
-                    var view = (View)base.GetBindableView(null, viewModel, parent, Resource.Layout.view_item_product_detail_thumbnail) as FrameLayout;
+                    var view = base.GetBindableView(null, viewModel, parent, Resource.Layout.view_item_product_detail_thumbnail) as FrameLayout;
                     var button = view.FindViewById<SvgImageButton>(Resource.Id.button_product_detail_thumbnail_full_screen);
                     button.Click -= OnItemClickHandler;
                     button.Click += OnItemClickHandler;

@@ -487,8 +487,8 @@ namespace Jalnotec.Commerce.Droid.Fragments.QuickOrder
 
             private void HideKeyboard()
             {
-                InputMethodManager readerservice = (InputMethodManager) ((Activity)((AndroidX.Fragment.App.Fragment)hostingFragment).Activity)?.GetSystemService(Context.InputMethodService);
-                readerservice?.HideSoftInputFromWindow(((AndroidX.Fragment.App.Fragment)hostingFragment).View.WindowToken, 0);
+                InputMethodManager readerservice = (InputMethodManager) hostingFragment.Activity?.GetSystemService(Context.InputMethodService);
+                readerservice?.HideSoftInputFromWindow(hostingFragment.View.WindowToken, 0);
             }
 
             /// <summary>
@@ -594,7 +594,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.QuickOrder
 
             if (!isMaximumNumberOfRowsCalculated)
             {
-                ViewGroup view = (ViewGroup) ((ViewGroup) ((Activity) Activity).Window?.DecorView)?.GetChildAt(0);
+                ViewGroup view = (ViewGroup) ((ViewGroup) Activity.Window?.DecorView)?.GetChildAt(0);
                 if (view != null && view.RootView != null)
                 {
                     Rect rect = new Rect();
