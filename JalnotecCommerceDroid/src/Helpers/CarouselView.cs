@@ -62,9 +62,9 @@ namespace Jalnotec.Commerce.Droid.Helpers
                 {
                     gridView.Alpha = 0;
                     gridView.ItemsSource = slides;
-                    var animation1 = new AlphaAnimation(0.0f, 1.0f) {Duration = 250, FillAfter = true};
+                    var fadeIn = new AlphaAnimation(0.0f, 1.0f) {Duration = 250, FillAfter = true};
                     gridView.Alpha = 1;
-                    gridView.StartAnimation(animation1);
+                    gridView.StartAnimation(fadeIn);
                     // Dispose first: the create call only builds a timer when none exists, so this
                     // applies the new slides and the current SlideTimerDelay.
                     DisposeSlidingTimerIfNeeded();
@@ -119,17 +119,17 @@ namespace Jalnotec.Commerce.Droid.Helpers
                     {
                         // FillAfter holds alpha at 0 until the end handler hides the view. Showing
                         // sets alpha directly, with no fade.
-                        var animation1 = new AlphaAnimation(1f, 0f);
-                        animation1.Duration = 250;
-                        animation1.FillAfter = true;
-                        animation1.AnimationEnd += (sender, e) =>
+                        var fadeOut = new AlphaAnimation(1f, 0f);
+                        fadeOut.Duration = 250;
+                        fadeOut.FillAfter = true;
+                        fadeOut.AnimationEnd += (sender, e) =>
                         {
                             if (!isLoading)
                             {
                                 loadingView.Visibility = ViewStates.Gone;
                             }
                         };
-                        loadingView.StartAnimation(animation1);
+                        loadingView.StartAnimation(fadeOut);
                     }
                 }
             }

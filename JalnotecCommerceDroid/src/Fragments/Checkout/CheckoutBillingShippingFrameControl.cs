@@ -86,13 +86,13 @@ namespace Jalnotec.Commerce.Droid.Fragments.Checkout
                     this.ShowShippingOptions("Select Carrier",
                         options,
                         currentIndex,
-                        obj =>
+                        index =>
                     {
                         // The index comes from the dialog list, which was built from the same
                         // Carriers list in the same order.
-                        if (obj >= 0 && obj < viewModel.Carriers.Count)
+                        if (index >= 0 && index < viewModel.Carriers.Count)
                         {
-                            viewModel.SelectedCarrier = viewModel.Carriers[obj];
+                            viewModel.SelectedCarrier = viewModel.Carriers[index];
                         }
                     });
                 }
@@ -111,18 +111,18 @@ namespace Jalnotec.Commerce.Droid.Fragments.Checkout
                     this.ShowShippingOptions("Select Service",
                         options,
                         currentIndex,
-                        obj =>
+                        index =>
                     {
                         // An index outside the list falls back to the first service, or to null
                         // when the list is empty. This includes -1, when OK is pressed with
                         // nothing checked.
-                        if (viewModel.ShipVias.Count <= obj || obj < 0)
+                        if (viewModel.ShipVias.Count <= index || index < 0)
                         {
                             viewModel.SelectedShipVia = viewModel.ShipVias.FirstOrDefault();
                         }
                         else
                         {
-                            viewModel.SelectedShipVia = viewModel.ShipVias[obj];
+                            viewModel.SelectedShipVia = viewModel.ShipVias[index];
                         }                        
                     });
                 }

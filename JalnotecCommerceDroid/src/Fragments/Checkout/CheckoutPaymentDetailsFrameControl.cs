@@ -143,7 +143,7 @@ namespace Jalnotec.Commerce.Droid.Fragments.Checkout
                 ShowPaymentMethodOptions(LocalizationConstants.Keyword.SelectPaymentMethod.Localized(),
                     paymentMethodDescriptions,
                     indexOfSelectedPaymentMethod,
-                    obj => { if (obj >= 0) viewModel.SelectedPaymentMethod = viewModel.PaymentMethods[obj]; });
+                    index => { if (index >= 0) viewModel.SelectedPaymentMethod = viewModel.PaymentMethods[index]; });
             }
         }
 
