@@ -383,7 +383,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Account.BillToShipTo.Confirmation
                         // A new collection is built and assigned so that the property setter
                         // raises the change, rather than adding to the bound collection in place.
                         var temp = new MvxObservableCollection<PickUpLocationViewModel>(this.pickUpLocationViewModels);
-                        temp.AddRange(new MvxObservableCollection<PickUpLocationViewModel>(pickupLocationViewModels));
+                        temp.AddRange(pickupLocationViewModels);
                         this.PickUpLocationViewModels = temp;
                     }
 
