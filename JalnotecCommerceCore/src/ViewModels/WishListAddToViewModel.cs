@@ -209,7 +209,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
                 }
 
                 // Lists are requested 16 per page in the current sort order.
-                var result = await wishListService.GetWishLists(CurrentPage, 16, CurrentSortOrder);
+                var result = await wishListService.GetWishLists(CurrentPage, DefaultPageSize, CurrentSortOrder);
 
                 // A missing collection is treated like a failed request: the error popup is shown
                 // and the model list is left unchanged.

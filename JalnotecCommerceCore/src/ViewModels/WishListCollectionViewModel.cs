@@ -264,7 +264,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
             {
                 // Pages are requested 16 lists at a time.
                 var wishListResult =
-                    await this.wishListService.GetWishLists(this.CurrentPage, 16, sortOrder, searchText);
+                    await this.wishListService.GetWishLists(this.CurrentPage, DefaultPageSize, sortOrder, searchText);
 
                 if (wishListResult?.WishListCollection != null)
                 {

@@ -710,7 +710,7 @@ namespace Jalnotec.Commerce.Core.ViewModels
                 }
 
                 // Lines are fetched 16 per page, using the current sort order and search text.
-                var wishListCollection = await wishListLineService.GetWishListLines(WishList.Id, CurrentPage, 16, CurrentSortOrder, currentSearchText);
+                var wishListCollection = await wishListLineService.GetWishListLines(WishList.Id, CurrentPage, DefaultPageSize, CurrentSortOrder, currentSearchText);
 
                 if (wishListCollection == null || wishListCollection.WishListLines == null)
                 {

@@ -264,7 +264,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Cart
 				{
 					Status = "Saved",
 					Page = CurrentPage,
-					PageSize = 16,
+					PageSize = DefaultPageSize,
 					Sort = SortOrderAttribute.GetSortOrderValue(sortOrder)
 				};
 				var savedOrdersResult = await cartService.GetCarts(parameters);

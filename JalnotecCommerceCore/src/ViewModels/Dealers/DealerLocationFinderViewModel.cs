@@ -119,7 +119,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Dealers
                         Longitude = this.searchRegion.Longitude,
                         Radius = this.ConvertMeterToMile(this.searchRegion.Radius),
                         Page = this.currentPage,
-                        PageSize = 16
+                        PageSize = DefaultPageSize
                     };
                 var result = await this.dealerService.GetDealers(maxRadiusParameter, this.cancellationToken?.Token).ConfigureAwait(false);
 

@@ -52,7 +52,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Invoice
                     this.invoiceParameters = new InvoiceQueryParameters
                     {
                         Page = this.CurrentPage,
-                        PageSize = 16,
+                        PageSize = DefaultPageSize,
                         Sort = SortOrderAttribute.GetSortOrderValue(this.CurrentSortOrder),
                         CustomerSequence = "-1"
                     };

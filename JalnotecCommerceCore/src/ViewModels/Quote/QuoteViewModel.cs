@@ -40,7 +40,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Quote
         // into this object stay in place across reloads.
         quoteParameters = quoteParameters ?? new QuoteQueryParameters
                           {
-                            PageSize = 16,
+                            PageSize = DefaultPageSize,
                             Expand = new List<string> { "saleslist" }
                           };
         // Page is copied from CurrentPage on every read, so each request asks for the page the

@@ -170,7 +170,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.SavedPayments
                 var queryParameters = new PaymentProfileQueryParameters
                 {
                     Page = CurrentPage,
-                    PageSize = 16
+                    PageSize = DefaultPageSize
                 };
 
                 AccountPaymentProfileCollection result = await paymentProfileService.GetPaymentProfiles(queryParameters);

@@ -221,7 +221,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.VMI
                 // address.
                 VmiLocationQueryParameters parameters = new VmiLocationQueryParameters
                 {
-                    PageSize = 16,
+                    PageSize = DefaultPageSize,
                     Page = currentPage,
                     Expand = new List<string>() { "customer" }
                 };
