@@ -24,7 +24,7 @@ using Xunit;
 
 namespace JalnotecCommerce.Tests
 {
-    /// <summary>Jobs 4-9 and 33: sign-in, biometric opt-in, password reset, bill-to/ship-to, sign-out, admin content mode, the account tab.</summary>
+    /// <summary>Sign-in, biometric opt-in, password reset, bill-to/ship-to, sign-out, admin content mode, the account tab.</summary>
     [Collection("App")]
     public class AccountTests
     {

@@ -27,7 +27,7 @@ using Xunit;
 namespace JalnotecCommerce.Tests
 {
     /// <summary>
-    /// Jobs 18 to 23: add to cart, the cart, checkout, requisitions, quick order, saved orders. Carts
+    /// Add to cart, the cart, checkout, requisitions, quick order, saved orders. Carts
     /// are a guest's own or belong to users no other test signs in as (shopper2, requisitioner1).
     /// </summary>
     [Collection("App")]

@@ -26,7 +26,7 @@ using Xunit;
 
 namespace JalnotecCommerce.Tests
 {
-    /// <summary>Jobs 11 to 17: categories, brands, product list filter and sort, search, product detail, image gallery, stock per warehouse.</summary>
+    /// <summary>Categories, brands, product list filter and sort, search, product detail, image gallery, stock per warehouse.</summary>
     [Collection("App")]
     public class CatalogTests
     {

@@ -19,7 +19,7 @@ using Xunit;
 
 namespace JalnotecCommerce.Tests
 {
-    /// <summary>Jobs 35-39: the dealer locator and vendor-managed inventory.</summary>
+    /// <summary>The dealer locator and vendor-managed inventory.</summary>
     [Collection("App")]
     public class DealerAndVmiTests
     {

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace JalnotecCommerce.Tests
 {
-    /// <summary>Jobs 24 and 25: order history, detail, reorder and shipment tracking; invoices.</summary>
+    /// <summary>Order history, detail, reorder and shipment tracking; invoices.</summary>
     [Collection("App")]
     public class OrderTests
     {

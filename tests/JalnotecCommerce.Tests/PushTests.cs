@@ -8,7 +8,7 @@ using Xunit;
 
 namespace JalnotecCommerce.Tests
 {
-    /// <summary>Job 40: push notifications, after the app starts as Android starts it.</summary>
+    /// <summary>Push notifications, after the app starts as Android starts it.</summary>
     [Collection("App")]
     public class PushTests
     {

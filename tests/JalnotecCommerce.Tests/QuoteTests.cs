@@ -16,7 +16,7 @@ using Xunit;
 
 namespace JalnotecCommerce.Tests
 {
-    /// <summary>Jobs 26-30: quotes, pricing, messages, requesting a quote, a job quote turned into an order.</summary>
+    /// <summary>Quotes, pricing, messages, requesting a quote, a job quote turned into an order.</summary>
     [Collection("App")]
     public class QuoteTests
     {

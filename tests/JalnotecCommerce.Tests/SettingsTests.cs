@@ -14,7 +14,7 @@ using static JalnotecCommerce.Tests.AccountTests;
 
 namespace JalnotecCommerce.Tests
 {
-    /// <summary>Job 34: settings and the app's language, also on the next start.</summary>
+    /// <summary>Settings and the app's language, also on the next start.</summary>
     [Collection("App")]
     public class SettingsTests
     {

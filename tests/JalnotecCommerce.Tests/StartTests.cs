@@ -15,7 +15,7 @@ using Xunit;
 
 namespace JalnotecCommerce.Tests
 {
-    /// <summary>Jobs 1, 2, 3 and 10: the store domain (kept from one start to the next), preload and routing, the landing page, the shop home.</summary>
+    /// <summary>The store domain (kept from one start to the next), preload and routing, the landing page, the shop home.</summary>
     [Collection("App")]
     public class StartTests
     {

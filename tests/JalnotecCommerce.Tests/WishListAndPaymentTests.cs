@@ -18,7 +18,7 @@ using static JalnotecCommerce.Tests.AccountTests;
 
 namespace JalnotecCommerce.Tests
 {
-    /// <summary>Jobs 31 and 32: wish lists, saved payments.</summary>
+    /// <summary>Wish lists and saved payments.</summary>
     [Collection("App")]
     public class WishListAndPaymentTests
     {
