@@ -460,7 +460,8 @@ namespace Jalnotec.Commerce.Droid.Presenters
             JalnotecFragment mainAppFragment = null;
             // The current tab's root fragment is kept only when it is the sole entry and its
             // activity is the one on top, which single top reuses (not one destroyed, or left
-            // beneath a new one); deeper stacks are discarded entirely.
+            // beneath a new one); deeper stacks are discarded entirely, and then no tab is current,
+            // so the next tab request builds its root again.
             if (this.currentTabId != (int)MenuOptions.NONE && this.tabStacks.ContainsKey(this.currentTabId) && this.tabStacks[this.currentTabId].Count == 1 && this.tabStacks[this.currentTabId].Peek().Fragment.Activity == this.CurrentActivity && this.CurrentActivity != null)
                 mainAppFragment = this.tabStacks[this.currentTabId].First();
 
@@ -468,9 +469,6 @@ namespace Jalnotec.Commerce.Droid.Presenters
 
             this.tabStacks = new Dictionary<int, Stack<JalnotecFragment>>();
             this.tabClickOrder = new LinkedList<int>();
-
-            if (mainAppFragment == null)
-                this.currentTabId = (int)MenuOptions.NONE;
 
             if (mainAppFragment != null)
             {
@@ -481,6 +479,8 @@ namespace Jalnotec.Commerce.Droid.Presenters
                 mainAppFragment.ViewModel.Initialize();
                 mainAppFragment.ViewModel.ViewAppearing();
             }
+            else
+                this.currentTabId = (int)MenuOptions.NONE;
         }
 
         private void ResetFullscreenStack()
