@@ -49,6 +49,12 @@ namespace JalnotecCommerce.Tests
             dealer.DirectionsCommand.Execute(null);
             var position = FormattableString.Invariant($"{dealer.Dealer.Latitude},{dealer.Dealer.Longitude}");
             Assert.Equal($"geo:{position}?q={position}", Intent.LastStarted?.Data?.ToString());
+
+            // The distance unit is shown in the chosen language, as the titles are.
+            var spanish = (await app.Resolve<IWebsiteService>().GetLanguages()).Languages.Single(l => l.LanguageCode == "es-mx");
+            Assert.True(await app.Resolve<ILocalizationService>().ChangeLanguage(spanish));
+            await finder.SearchLocationCommand.ExecuteAsync("St. Paul");
+            await AppHarness.Until(() => !finder.IsLoading && finder.DealerLocationViewModels?.FirstOrDefault()?.Distance.EndsWith(" millas") == true);
         }
 
         [Fact]
@@ -149,6 +155,10 @@ namespace JalnotecCommerce.Tests
             var count = app.Current<CountInventoryViewModel>();
             var qty = count.Sections.SectionViewModels[0].Cells.OfType<StaticActionBarViewModel>().Single();
             Assert.Equal(12, qty.QtyValue);
+            // The bin's one count so far is shown as the previous count.
+            var info = count.Sections.SectionViewModels[0].Cells.OfType<CountInventoryProductInfoViewModel>().Single();
+            Assert.Equal("12", info.PreviousCountQtyValue);
+            Assert.NotEmpty(info.PreviousCountDateValue);
             qty.QtyValue = 0;
             count.SubmitCommand.Execute();
             Assert.Equal("Quantity is required or greater than 0.", app.Alerts.Last());

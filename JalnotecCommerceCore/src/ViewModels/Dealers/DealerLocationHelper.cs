@@ -32,9 +32,9 @@ namespace Jalnotec.Commerce.Core.ViewModels.Dealers
             dealerLocationViewModel.ThreeLinesViewModel.SecondLineValue = $"{dealer.City}, {dealer.State} {dealer.PostalCode}";
             dealerLocationViewModel.ThreeLinesViewModel.ThirdLineValue = dealer.Phone;
             // A distance of zero or less shows nothing. For example, 3.456 gives "3.46 " plus the
-            // unit keyword.
+            // localized unit.
             dealerLocationViewModel.Distance = dealer.Distance > 0
-                ? $"{dealer.Distance:0.00} {LocalizationConstants.Keyword.DistanceUnit}"
+                ? $"{dealer.Distance:0.00} {LocalizationConstants.Keyword.DistanceUnit.Localized()}"
                 : string.Empty;
             dealerLocationViewModel.HourTextHtml = dealer.HtmlContent;
         }

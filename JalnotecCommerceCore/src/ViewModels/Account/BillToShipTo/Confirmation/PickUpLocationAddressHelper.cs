@@ -1,6 +1,7 @@
 namespace Jalnotec.Commerce.Core.ViewModels.Account.BillToShipTo.Confirmation
 {
     using Jalnotec.Commerce.API.Models;
+    using Jalnotec.Commerce.Core.Services;
     using Jalnotec.Commerce.Core.Services.Constants;
     using Jalnotec.Commerce.Core.Services.Interfaces;
 
@@ -39,7 +40,7 @@ namespace Jalnotec.Commerce.Core.ViewModels.Account.BillToShipTo.Confirmation
             pickUpLocationViewModel.ThreeLinesViewModel.ThirdLineValue = warehouse.Phone;
             // Only a searched list knows distances; a distance of zero or less shows nothing.
             pickUpLocationViewModel.Distance = warehouse.Distance > 0
-                ? $"{warehouse.Distance:0.00} {LocalizationConstants.Keyword.DistanceUnit}"
+                ? $"{warehouse.Distance:0.00} {LocalizationConstants.Keyword.DistanceUnit.Localized()}"
                 : string.Empty;
         }
     }
