@@ -41,6 +41,16 @@ namespace JalnotecCommerce.Tests
             filter.SaveCommand.Execute();
             await AppHarness.Until(() => !list.IsLoading && list.ModelList.Count > 0 && list.ModelList.All(q => q.Quote.Status == "Proposed"));
 
+            // Saving the filter a second time reloads the list once.
+            var loads = 0;
+            list.PropertyChanged += (sender, e) => loads += e.PropertyName == nameof(QuoteViewModel.ModelList) ? 1 : 0;
+            list.SelectFilterCommand.Execute();
+            await AppHarness.Until(() => app.Current<QuoteFilterViewModel>()?.Sections != null);
+            app.Current<QuoteFilterViewModel>().SaveCommand.Execute();
+            await AppHarness.Until(() => loads > 0 && !list.IsLoading);
+            await Task.Delay(500);
+            Assert.Equal(1, loads);
+
             list.SelectQuoteCommand.Execute(list.ModelList.Single(q => q.QuoteNumber == "Q1003"));
             var details = app.Current<QuoteDetailsProposedViewModel>();
             await AppHarness.Until(() => details.DataSource != null);

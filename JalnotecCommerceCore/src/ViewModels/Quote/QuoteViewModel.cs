@@ -540,12 +540,10 @@ namespace Jalnotec.Commerce.Core.ViewModels.Quote
       var parameter = new QuoteFilterParameter { QuoteParameters = QuoteParameters };
       var resParameter = await navigationService.Navigate<QuoteFilterViewModel, QuoteFilterParameter, QuoteFilterParameter>(parameter);
 
-      // Removing before adding keeps at most one subscription when the filter is opened
-      // repeatedly.
+      // The filter screen has closed by now, so a close handler attached here would only reload
+      // on the next close, alongside that visit's own reload.
       navigationService.AfterClose -= UpdateFiltersHandler;
-      navigationService.AfterClose += UpdateFiltersHandler;
-      // A non-null result reloads right away. The close handler also reloads when the filter
-      // screen closes.
+      // A non-null result reloads right away.
       if (resParameter != null)
       {
         await ReloadQuote();
