@@ -215,12 +215,11 @@ namespace Jalnotec.Commerce.Core.ViewModels.VMI {
             // The last count is cast to int, so any fraction is dropped, e.g. 12.75 becomes 12.
             staticActionBarViewModelCell.QtyValue = vmiBin?.LastCountQty == null ? 0 : (int)vmiBin.LastCountQty;
 
-            // Null is tested on the previous count fields, but the text shown comes from the last
-            // count fields.
-            productInfoViewModelCell.PreviousCountDateValue = vmiBin?.PreviousCountDate == null ? string.Empty : vmiBin?.LastCountDate.ToString();
+            // The count before this one is the bin's last count, so its fields are tested and shown.
+            productInfoViewModelCell.PreviousCountDateValue = vmiBin?.LastCountDate == null ? string.Empty : vmiBin?.LastCountDate.ToString();
             // The format groups thousands and keeps up to two decimals, e.g. 1234.5 shows as
             // "1,234.5" and 1234 as "1,234".
-            productInfoViewModelCell.PreviousCountQtyValue = vmiBin?.PreviousCountQty == null ? string.Empty : vmiBin?.LastCountQty.Value.ToString("#,##0.##");
+            productInfoViewModelCell.PreviousCountQtyValue = vmiBin?.LastCountQty == null ? string.Empty : vmiBin?.LastCountQty.Value.ToString("#,##0.##");
             productInfoViewModelCell.BinNumberValue = vmiBin?.BinNumber;
 
             productInfoViewModelCell.PreviousOrderDateValue = string.Empty;
