@@ -819,8 +819,13 @@ namespace Jalnotec.Commerce.Core.ViewModels
                             bool loopСompleted = true;
                             foreach (var listViewModel in listDiscontinuedViewModel)
                             {
-                                // Every collected discontinued line is deleted, not just the ones
-                                // counted as out of stock.
+                                // Only the lines the prompt counted, those out of stock, are
+                                // deleted; discontinued lines still in stock stay.
+                                if (listViewModel.Availability?.MessageType != InventoryAvailabilityMessageType.OutOfStock)
+                                {
+                                    continue;
+                                }
+
                                 loopСompleted &= await wishListLineService.DeleteWishListLine(WishList.Id, listViewModel.WishListLine.Id);
                             }
 
