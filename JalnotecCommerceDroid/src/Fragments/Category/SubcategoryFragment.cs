@@ -196,12 +196,9 @@ namespace Jalnotec.Commerce.Droid.Fragments.Category
 
             protected override View GetBindableView(View convertView, object dataContext, ViewGroup parent, int templateId)
             {
-                // Only new cells are inflated. Recycled views are reused, but their frame is still
-                // resized.
-                if (convertView == null)
-                {
-                    convertView = base.GetBindableView(convertView, dataContext, parent, templateId);
-                }
+                // The base inflates a new cell or rebinds a recycled one to this item; either way the
+                // frame is resized.
+                convertView = base.GetBindableView(convertView, dataContext, parent, templateId);
 
                 var frame = convertView.FindViewById<LinearLayout>(2131297135);
                 var layoutParams = frame.LayoutParameters;
