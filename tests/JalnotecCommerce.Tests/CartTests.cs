@@ -226,6 +226,12 @@ namespace JalnotecCommerce.Tests
             Assert.Empty(quickOrder.QuickScanList);
             var cart = await shopper.App.Resolve<ICartService>().GetCurrentCart(true);
             Assert.Equal(new[] { "CW-HM16", "SW-NG100-L" }, cart.CartLines.Select(l => l.ErpNumber).OrderBy(n => n));
+
+            // Leaving the screen while the scanner is open lets go of the camera.
+            quickOrder.ShowScanViewCommand.Execute();
+            shopper.Main.GoBack();
+            await AppHarness.Until(() => shopper.App.Shown<QuickOrderViewModel>() == null);
+            Assert.False(CameraSource.See(new Barcode { RawValue = "CW-HM16" }));
         }
 
         [Fact]

@@ -224,23 +224,30 @@ namespace Jalnotec.Commerce.Droid.Fragments.QuickOrder
             base.OnResume();
             DismissKeyboard();
             AddGlobalLayoutListenerToRootView();
+            // The camera stopped on pause starts again if the scanner is still shown.
+            if (isScanViewShown)
+                cameraSource?.Start();
         }
 
         public override void OnPause()
         {
             // Runs before base.OnPause so the keyboard and layout listener are removed while the
-            // view is still attached.
+            // view is still attached. The camera is let go while the screen is not in front.
             DismissKeyboard();
             RemoveGlobalLayoutListenerFromRootView();
+            cameraSource?.Stop();
             base.OnPause();
         }
 
         public override void OnDestroyView()
         {
             // Only the delete handler is removed; the unit-of-measure subscription stays on the
-            // adapter.
+            // adapter. The camera built for this view is released, and the next view builds its
+            // own and shows the scanner anew.
             if (quickOrderListAdapter != null)
                 quickOrderListAdapter.OnItemDeletedEvent -= QuickOrderListAdapterOnItemDeletedEventAsync;
+            cameraSource?.Release();
+            isScanViewShown = false;
             base.OnDestroyView();
         }
 
@@ -421,7 +428,9 @@ namespace Jalnotec.Commerce.Droid.Fragments.QuickOrder
 
                     //setup action button
                     
-                    if (hostingFragment.ViewModel.ScanningMode == ScanningMode.Count)
+                    // Only a newly made row is bound; a recycled row's binding follows its new
+                    // item, and binding it again would run the action once more per tap.
+                    if (hostingFragment.ViewModel.ScanningMode == ScanningMode.Count && result != convertView)
                     {
                         var actionButton = result.FindViewById<SvgImageButton>(Resource.Id.quickscanner_manualinput_action);
                         var bindingSet = result.CreateBindingSet<MvxFrameControl, QuickScannerItemViewModel>();
