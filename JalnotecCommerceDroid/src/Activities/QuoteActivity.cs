@@ -276,10 +276,15 @@ namespace Jalnotec.Commerce.Droid.Activities
                                 quantityText.SetOnEditorActionListener(this);
                             }
 
-                            var actionButton = itemView.FindViewById<SvgImageButton>(Resource.Id.quote_line_action_button);
-                            var set = itemView.CreateBindingSet<MvxFrameControl, CartLineViewModel>();
-                            set.Bind(actionButton).For("Click").To(vm => vm.QuoteLineAction).CommandParameter(actionButton);
-                            set.Apply();
+                            // Only a newly made row is bound; a recycled row's binding follows its
+                            // new line, and binding it again would run the action once more per tap.
+                            if (itemView != convertView)
+                            {
+                                var actionButton = itemView.FindViewById<SvgImageButton>(Resource.Id.quote_line_action_button);
+                                var set = itemView.CreateBindingSet<MvxFrameControl, CartLineViewModel>();
+                                set.Bind(actionButton).For("Click").To(vm => vm.QuoteLineAction).CommandParameter(actionButton);
+                                set.Apply();
+                            }
                         }
 
                         if (flatListCell.ViewModel is BaseCellViewModel baseCell)

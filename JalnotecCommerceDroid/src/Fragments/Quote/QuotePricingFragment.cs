@@ -179,15 +179,20 @@ namespace Jalnotec.Commerce.Droid.Fragments.Quote
                                 price.Tag = new EditTextTag(priceBreakViewModel);
                             }
 
-                            var bindingSet = view.CreateBindingSet<MvxFrameControl, QuoteLinePricingPriceBreakItemViewModel>();
-                            bindingSet.Bind(deleteButton).For("Click").To(vm => vm.DeletePriceBreakItemCommand).CommandParameter(priceBreakViewModel);
-                            bindingSet.Bind(startQty).To(vm => vm.StartQtyDisplay).OneWay();
-                            bindingSet.Bind(endQty).To(vm => vm.EndQtyDisplay).OneWay();
-                            bindingSet.Bind(price).To(vm => vm.PriceDisplay).OneWay();
-                            // The end quantity can be switched off per price break by the view
-                            // model.
-                            bindingSet.Bind(endQty).For(v => v.Enabled).To(vm => vm.EndQtyEnabled).OneWay();
-                            bindingSet.Apply();
+                            // Only a newly made row is bound; a recycled row's bindings follow its
+                            // new break, and the delete button runs that break's own delete.
+                            if (view != convertView)
+                            {
+                                var bindingSet = view.CreateBindingSet<MvxFrameControl, QuoteLinePricingPriceBreakItemViewModel>();
+                                bindingSet.Bind(deleteButton).For("Click").To(vm => vm.DeleteItemButton);
+                                bindingSet.Bind(startQty).To(vm => vm.StartQtyDisplay).OneWay();
+                                bindingSet.Bind(endQty).To(vm => vm.EndQtyDisplay).OneWay();
+                                bindingSet.Bind(price).To(vm => vm.PriceDisplay).OneWay();
+                                // The end quantity can be switched off per price break by the view
+                                // model.
+                                bindingSet.Bind(endQty).For(v => v.Enabled).To(vm => vm.EndQtyEnabled).OneWay();
+                                bindingSet.Apply();
+                            }
 
                             // Caps the length of the start quantity text. The end quantity and
                             // price fields get no such filter here.
